@@ -1,0 +1,4 @@
+namespace Quail2D
+{
+   public delegate float dGetMasterSoundEffectVolume();
+}

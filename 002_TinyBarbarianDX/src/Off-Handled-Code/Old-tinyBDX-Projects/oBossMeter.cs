@@ -1,0 +1,379 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Quail2D;
+
+namespace TinyBarbarianDX
+{
+    public struct oBossMeter : IGameObject<oBossMeter>
+    {
+        // Declare your variables here
+
+        public int hp;
+        private int maxHp;
+        private float width;
+        private float maxWidth;
+        private float displayWidth;
+
+        private float time;
+        private int scale;
+
+        private cGameObjectCollection<oBossMeter> ParentCollection;
+        public cLayer Layer;
+        private int PrevObjectIndex;
+        private Vector2 OldLocation;
+        public Vector2 CollisionStepMovement;
+        public bool Destroy;
+        public bool Teleport;
+        public Vector2 Location;
+        public BoundingBox2D BoundingBox;
+        public BoundingBox2D CollisionBox;
+
+
+        private void Initialize()
+        {
+            // Add your initialization code here
+            scale = Game1.instance.scale;
+            maxHp = hp;
+            maxWidth = 240;
+
+            // Set object BoundingBox, this will be used to determine which objects are in view and eligible to draw
+            BoundingBox = new BoundingBox2D(0.0f, 0.0f, 100000, 100000);
+        }
+
+
+        private void Update()
+        {
+            time = Core.TimeElapsed;
+
+            width = ((float)hp / maxHp) * maxWidth;
+            if (displayWidth < width)
+            {
+                displayWidth += 80 * time;
+                if (displayWidth > width)
+                {
+                    displayWidth = width;
+                }
+            }
+            if (displayWidth > width)
+            {
+                displayWidth -= 120 * time;
+                if (displayWidth < width)
+                {
+                    displayWidth = width;
+                }
+            }
+
+            if (displayWidth <= 0)
+            {
+                Destroy = true;
+            }
+        }
+
+        private void Draw()
+        {
+            Color color = new Color();
+            color.A = 200;
+            color.R = 200;
+            Display.Transform = cTransform.Default;
+            Display.DrawSolidRectangle(((int)(640 - (displayWidth / 2) * scale)), 560, (int)displayWidth * scale, 2 * scale, color);
+            Color colorB = Color.White;
+            colorB.A = 200;
+            Display.DrawSolidRectangle((int)(640 - (displayWidth / 2) * scale - 6), 560 - 6, 3, 6 * scale, colorB);
+            Display.DrawSolidRectangle((int)(640 - (displayWidth / 2) * scale - 6), 560 - 6, (((int)displayWidth) * scale) + 9, 1 * scale, colorB);
+            Display.DrawSolidRectangle((int)(640 - (displayWidth / 2) * scale - 6 + ((int)displayWidth * scale) + 9), 560 - 6, 3, 6 * scale, colorB);
+            Display.DrawSolidRectangle((int)(640 - (displayWidth / 2) * scale - 6), 560 - 5 + 14, (((int)displayWidth) * scale) + 9, 1 * scale, colorB);
+        }
+
+
+        /// <summary>
+        /// This is used by the engine, do not mess with these
+        /// </summary>
+        #region "Internal Functions"
+        public int Internal_GetPrevObjectIndex()
+        {
+            return PrevObjectIndex;
+        }
+
+        public void Internal_SetPrevObjectIndex(int PrevObjectIndex)
+        {
+            this.PrevObjectIndex = PrevObjectIndex;
+        }
+
+        public bool Internal_GetDestroy()
+        {
+            return Destroy;
+        }
+
+        public bool Internal_GetTeleport()
+        {
+            return Teleport;
+        }
+
+        public void Internal_GetLocation(out Vector2 Location)
+        {
+            Location = this.Location;
+        }
+
+        public void Internal_GetBoundingBox(out BoundingBox2D BoundingBox)
+        {
+            BoundingBox = this.BoundingBox;
+        }
+
+        public void Internal_GetCollisionBox(out BoundingBox2D CollisionBox)
+        {
+            CollisionBox = this.CollisionBox;
+        }
+
+        public cGameObjectCollectionBase Internal_GetParentCollection()
+        {
+            return ParentCollection;
+        }
+
+        public void Internal_Initialize(cGameObjectCollection<oBossMeter> ParentCollection, cLayer Layer)
+        {
+            this.ParentCollection = ParentCollection;
+            this.Layer = Layer;
+
+            PrevObjectIndex = -1;
+            Teleport = true;
+
+            Initialize();
+
+            OldLocation = Location;
+        }
+
+        public void Internal_Kill()
+        {
+
+        }
+
+        public void Internal_PrepareForCollision()
+        {
+            Location = OldLocation;
+        }
+
+        public void Internal_DoCollisionStepMovement()
+        {
+            Location += CollisionStepMovement;
+        }
+
+        public void Internal_CheckForCollisions(int ObjectIndex, int LayerIndex)
+        {
+            BoundingBox2D CollisionRegion = new BoundingBox2D(ref CollisionBox, ref Location);
+
+            if (ParentCollection.CollideWithTileMap && Layer.TileMap != null && Location != OldLocation)
+            {
+                cTileMap TileMap = Layer.TileMap;
+                cTileSet TileSet = TileMap.TileSet;
+                int TileWidth = TileSet.TileWidth;
+                int TileHeight = TileSet.TileHeight;
+                bool CollisionFixed = false;
+
+                while (!CollisionFixed)
+                {
+                    int StartX = (int)CollisionRegion.X1 / TileWidth;
+                    int StartY = (int)CollisionRegion.Y1 / TileHeight;
+                    int EndX = (int)CollisionRegion.X2 / TileWidth;
+                    int EndY = (int)CollisionRegion.Y2 / TileHeight;
+
+                    if (StartX < 0) StartX = 0;
+                    if (StartY < 0) StartY = 0;
+                    if (EndX >= TileMap.Width) EndX = TileMap.Width - 1;
+                    if (EndY >= TileMap.Height) EndY = TileMap.Height - 1;
+
+                    int NumTiles = (EndY - StartY + 1) + (EndX - StartX + 1);
+                    if (Core.TilesToCheck.Length < NumTiles) Core.TilesToCheck = new Point[NumTiles];
+
+                    int TileIndex = 0;
+
+                    // Go through the pushing edge first
+                    if (CollisionStepMovement.X > 0)
+                    {
+                        for (int y = StartY; y <= EndY; y++)
+                        {
+                            Core.TilesToCheck[TileIndex++] = new Point(EndX, y);
+                        }
+                    }
+                    else if (CollisionStepMovement.X < 0)
+                    {
+                        for (int y = StartY; y <= EndY; y++)
+                        {
+                            Core.TilesToCheck[TileIndex++] = new Point(StartX, y);
+                        }
+                    }
+                    if (CollisionStepMovement.Y > 0)
+                    {
+                        for (int x = (CollisionStepMovement.X < 0 ? StartX + 1 : StartX); x <= (CollisionStepMovement.X > 0 ? EndX - 1 : EndX) ; x++)
+                        {
+                            Core.TilesToCheck[TileIndex++] = new Point(x, EndY);
+                        }
+                    }
+                    else if (CollisionStepMovement.Y < 0)
+                    {
+                        for (int x = (CollisionStepMovement.X < 0 ? StartX + 1 : StartX); x <= (CollisionStepMovement.X > 0 ? EndX - 1 : EndX); x++)
+                        {
+                            Core.TilesToCheck[TileIndex++] = new Point(x, StartY);
+                        }
+                    }
+
+                    CollisionFixed = true;
+                    for (int i = 0; i < TileIndex && CollisionFixed != false; i++)
+                    {
+                        int x = Core.TilesToCheck[i].X;
+                        int y = Core.TilesToCheck[i].Y;
+
+                        if (TileMap.Map[x, y].TileID != UInt16.MaxValue)
+                        {
+                            eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[x, y].TileID].Solidity;
+
+                            if (TileSolidity == eTileSolidity.Solid)
+                            {
+                                float X1Depth;
+                                if (CollisionStepMovement.X > 0)
+                                {
+                                    X1Depth = -(CollisionRegion.X2 - x * TileWidth);
+                                }
+                                else
+                                {
+                                    X1Depth = (x + 1) * TileWidth - CollisionRegion.X1;
+                                }
+
+                                float Y1Depth;
+                                if (CollisionStepMovement.Y > 0)
+                                {
+                                    Y1Depth = -(CollisionRegion.Y2 - y * TileHeight);
+                                }
+                                else
+                                {
+                                    Y1Depth = (y + 1) * TileHeight - CollisionRegion.Y1;
+                                }
+
+                                float XDepthPercent = CollisionStepMovement.X == 0 ? float.MaxValue : Math.Abs(X1Depth / CollisionStepMovement.X);
+                                float YDepthPercent = CollisionStepMovement.Y == 0 ? float.MaxValue : Math.Abs(Y1Depth / CollisionStepMovement.Y);
+
+                                if (CollisionStepMovement.X != 0)
+                                {
+                                    if (CollisionStepMovement.Y > 0)
+                                    {
+                                        if (y - 1 >= 0 && TileMap.Map[x, y - 1].TileID != UInt16.MaxValue)
+                                        {
+                                            eTileSolidity TopTileSolidity = TileSet.TileList[TileMap.Map[x, y - 1].TileID].Solidity;
+                                            if (TopTileSolidity == eTileSolidity.Solid)
+                                            {
+                                                YDepthPercent = float.MaxValue;
+                                            }
+                                        }
+                                    }
+                                    else if (CollisionStepMovement.Y < 0 && y + 1 < TileMap.Height)
+                                    {
+                                        if (TileMap.Map[x, y + 1].TileID != UInt16.MaxValue)
+                                        {
+                                            eTileSolidity TopTileSolidity = TileSet.TileList[TileMap.Map[x, y + 1].TileID].Solidity;
+                                            if (TopTileSolidity == eTileSolidity.Solid)
+                                            {
+                                                YDepthPercent = float.MaxValue;
+                                            }
+                                        }
+                                    }
+                                }
+
+                                if (CollisionStepMovement.Y != 0)
+                                {
+                                    if (CollisionStepMovement.X > 0)
+                                    {
+                                        if (x - 1 >= 0 && TileMap.Map[x - 1, y].TileID != UInt16.MaxValue)
+                                        {
+                                            eTileSolidity SideTileSolidity = TileSet.TileList[TileMap.Map[x - 1, y].TileID].Solidity;
+                                            if (SideTileSolidity == eTileSolidity.Solid)
+                                            {
+                                                XDepthPercent = float.MaxValue;
+                                            }
+                                        }
+                                    }
+                                    else if (CollisionStepMovement.X < 0 && x + 1 < TileMap.Width)
+                                    {
+                                        if (TileMap.Map[x + 1, y].TileID != UInt16.MaxValue)
+                                        {
+                                            eTileSolidity SideTileSolidity = TileSet.TileList[TileMap.Map[x + 1, y].TileID].Solidity;
+                                            if (SideTileSolidity == eTileSolidity.Solid)
+                                            {
+                                                XDepthPercent = float.MaxValue;
+                                            }
+                                        }
+                                    }
+                                }
+
+                                if (XDepthPercent < YDepthPercent)
+                                {
+                                    Location.X += X1Depth + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                }
+                                else
+                                {
+                                    Location.Y += Y1Depth + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                }
+
+                                CollisionFixed = false;
+                                break;
+                            }
+                            else if (TileSolidity == eTileSolidity.Platform && !(CollisionStepMovement.Y <= 0) && y == EndY && !(CollisionRegion.Y2 - CollisionStepMovement.Y > y * TileHeight))
+                            {
+                                float XLocationAtY = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) * (CollisionRegion.Y2 - y * TileHeight);
+                                if (XLocationAtY + CollisionBox.X1 < ((x + 1) * TileWidth) && XLocationAtY + CollisionBox.X2 > x * TileWidth)
+                                {
+                                    Location.Y = y * TileHeight - CollisionBox.Y2 - 0.1f;
+                                    CollisionFixed = false;
+                                }
+                            }
+                        }
+                    }
+                    CollisionRegion.Set(ref CollisionBox, ref Location);
+                }
+            }
+
+            if (ParentCollection.CollideWithObjectTypes != null)
+            {
+                foreach (Type objType in ParentCollection.CollideWithObjectTypes)
+                {
+                    Core.GameObjects.GameObjectCollections[objType].CollisionCheckOnLayer<oBossMeter>(ref this, ObjectIndex, LayerIndex);
+                }
+            }
+
+        }
+
+        public void Internal_Update()
+        {
+            Update();
+        }
+
+        public void Internal_LateUpdate()
+        {
+            
+        }
+
+        public void Internal_UpdateWithCollisions()
+        {
+            OldLocation = Location;
+            Update();
+            if (Teleport)
+            {
+                Teleport = false;
+                OldLocation = Location;
+            }
+            CollisionStepMovement = Location != OldLocation ? (Location - OldLocation) / Core.NumberOfCollisionSteps : Vector2.Zero;
+        }
+
+        public void Internal_Draw()
+        {
+            Display.LocalLocation = Location;
+            Draw();
+        }
+
+        public void Internal_Collide<U>(ref U GameObject, int ObjectIndex)
+            where U : struct, IGameObject<U>
+        {
+        }
+
+        #endregion
+    }
+}
