@@ -134,6 +134,11 @@ namespace Quail2D
         public T this[int Index] { get { return GetItem(Index); } }
 
         /// <summary>
+        /// Gets a resource stored in the list by its name
+        /// </summary>
+        public T this[string ResourceName] { get { return GetItem(ResourceName); } }
+
+        /// <summary>
         /// The number of resources in the dictionary
         /// </summary>
         public int NumberOfItems { get { return ItemDictionary.Count; } }
@@ -903,7 +908,7 @@ namespace Quail2D
         /// <param name="LayerLocationX"></param>
         /// <param name="LayerLocationY"></param>
         /// <returns></returns>
-        public bool IsTileSolid(int LayerLocationX, int LayerLocationY, bool FromAbove)
+        public bool IsTileSolid(int LayerLocationX, int LayerLocationY, bool FromAbove = false)
         {
             int i = LayerLocationX / TileMap.TileSet.TileWidth;
             int j = LayerLocationY / TileMap.TileSet.TileHeight;
@@ -925,7 +930,7 @@ namespace Quail2D
         /// <param name="LayerLocationX"></param>
         /// <param name="LayerLocationY"></param>
         /// <returns></returns>
-        public bool IsTileRowSolid(float LayerLocationY, float LayerLocationX1, float LayerLocationX2, bool FromAbove)
+        public bool IsTileRowSolid(float LayerLocationY, float LayerLocationX1, float LayerLocationX2, bool FromAbove = false)
         {
             int j = (int)LayerLocationY / TileMap.TileSet.TileHeight;
             int i1 = (int)LayerLocationX1 / TileMap.TileSet.TileWidth;
@@ -967,7 +972,7 @@ namespace Quail2D
                 if (TileMap.Map[i, j].TileID != cTileMap.BLANK_TILE)
                 {
                     eTileSolidity s = TileMap.TileSet.TileList[TileMap.Map[i, j].TileID].Solidity;
-                    if (s != eTileSolidity.NonSolid) return true;
+                    if (s != eTileSolidity.None) return true;
                 }
             }
 
@@ -1009,7 +1014,7 @@ namespace Quail2D
         /// <param name="LayerLocationX"></param>
         /// <param name="LayerLocationY"></param>
         /// <returns></returns>
-        public bool AreOverlappedTilesSolid(float LayerLocationX1, float LayerLocationY1, float LayerLocationX2, float LayerLocationY2, bool FromAbove)
+        public bool AreOverlappedTilesSolid(float LayerLocationX1, float LayerLocationY1, float LayerLocationX2, float LayerLocationY2, bool FromAbove = false)
         {
             int i1 = (int)LayerLocationX1 / TileMap.TileSet.TileWidth;
             int i2 = (int)LayerLocationX2 / TileMap.TileSet.TileWidth;
@@ -1136,7 +1141,7 @@ namespace Quail2D
                 // We need to render all this into an offscreen rendertarget, so prepare alll that here
                 Display.EndDrawing();
                 Display.SwapRenderTargets();
-                Display.Device.Clear(Color.TransparentBlack);
+                Display.Device.Clear(Color.Transparent);
 
                 Bounds = new Rect2D(Bounds.X - Display.SecondaryRenderTargetBufferSize * Display.TargetScaleX, Bounds.Y - Display.SecondaryRenderTargetBufferSize * Display.TargetScaleY,
                     Bounds.W + (Display.SecondaryRenderTargetBufferSize * 2 * Display.TargetScaleX), Bounds.H + (Display.SecondaryRenderTargetBufferSize * 2 * Display.TargetScaleY));

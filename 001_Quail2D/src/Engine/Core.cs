@@ -49,6 +49,7 @@ namespace Quail2D
         public static Color BackgroundColor = Color.Black;
         public static int NumberOfCollisionSteps = 4;
         public static Point[] TilesToCheck = new Point[20];
+        public const float CollisionResponseBias = 0.1f; // how far a game object is pushed clear of a solid tile it ran into
 
         public static Object CustomData; 
         public static dOnDrawBefore OnDrawBefore;

@@ -83,6 +83,14 @@ namespace Quail2D
          return RegisterGameObjectCollection<T>(ObjectCapacity, LayerCapacity, CollideWithTileMap, CollideWithObjectTypes, false);
       }
       /// <summary>
+      /// Wrapper function for a collection that collides with no other game object types.
+      /// </summary>
+      public cGameObjectCollection<T> RegisterGameObjectCollection<T>(int ObjectCapacity, int LayerCapacity, bool CollideWithTileMap)
+          where T : struct, IGameObject<T>
+      {
+         return RegisterGameObjectCollection<T>(ObjectCapacity, LayerCapacity, CollideWithTileMap, null, false);
+      }
+      /// <summary>
       /// Adds a game object to the pool.
       /// </summary>
       /// <typeparam name="T">The object collection type to look up in the dictionary.</typeparam>

@@ -343,17 +343,18 @@ namespace Quail2D
                 if (AdapterDisplayMode.Width != Width) continue;
                 if (AdapterDisplayMode.Height != Height) continue;
                 if (AdapterDisplayMode.Format != SurfaceFormat.Color) continue;
+                var RefreshRate = 60; // MonoGame 3.8's DisplayMode has no RefreshRate; SDL runs each mode at the desktop's rate
 
-                if (AdapterDisplayMode.RefreshRate == 60) Found60 = true;
-                else if (AdapterDisplayMode.RefreshRate == 59) Found59 = true;
+                if (RefreshRate == 60) Found60 = true;
+                else if (RefreshRate == 59) Found59 = true;
 
                 if (PreferredRate <= 60)
                 {
-                    if (AdapterDisplayMode.RefreshRate > PreferredRate) PreferredRate = AdapterDisplayMode.RefreshRate;
+                    if (RefreshRate > PreferredRate) PreferredRate = RefreshRate;
                 }
                 else
                 {
-                    if (AdapterDisplayMode.RefreshRate < PreferredRate && AdapterDisplayMode.RefreshRate > 60) PreferredRate = AdapterDisplayMode.RefreshRate;
+                    if (RefreshRate < PreferredRate && RefreshRate > 60) PreferredRate = RefreshRate;
                 }
             }
 
@@ -554,7 +555,7 @@ namespace Quail2D
 
         public static void Clear(Color ClearColor)
         {
-            if (ClearColor != Color.TransparentBlack) GD.Clear(ClearColor);
+            if (ClearColor != Color.Transparent) GD.Clear(ClearColor);
         }
 
         public static void SwapRenderTargets()
