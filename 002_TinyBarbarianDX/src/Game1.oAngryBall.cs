@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -315,7 +314,7 @@ namespace TinyBarbarianDX
                         if (TileMap.Map[TileX, TileY].TileID == 65535) continue;
 
                         // Get reference to tile to determine its solidity
-                        cTileSet.cTile Tile = TileSet.TileList[TileMap.Map[TileX, TileY].TileID];
+                        cTile Tile = TileSet.TileList[TileMap.Map[TileX, TileY].TileID];
                         eTileSolidity TileSolidity = Tile.Solidity;
 
                         // If collision occurs with solid tile
@@ -352,7 +351,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != 65535)
                                     {
-                                        cTileSet.cTile TileSticking = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID];
+                                        cTile TileSticking = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID];
                                         eTileSolidity TileStickingSolidity = TileSticking.Solidity;
 
                                         if (TileStickingSolidity == eTileSolidity.Solid)
@@ -366,7 +365,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != 65535)
                                     {
-                                        cTileSet.cTile TileSticking = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID];
+                                        cTile TileSticking = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID];
                                         eTileSolidity TileStickingSolidity = TileSticking.Solidity;
 
                                         if (TileStickingSolidity == eTileSolidity.Solid)
@@ -383,7 +382,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != 65535)
                                     {
-                                        cTileSet.cTile TileSticking = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID];
+                                        cTile TileSticking = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID];
                                         eTileSolidity TileStickingSolidity = TileSticking.Solidity;
 
                                         if (TileStickingSolidity == eTileSolidity.Solid)
@@ -397,7 +396,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != 65535)
                                     {
-                                        cTileSet.cTile TileSticking = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID];
+                                        cTile TileSticking = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID];
                                         eTileSolidity TileStickingSolidity = TileSticking.Solidity;
 
                                         if (TileStickingSolidity == eTileSolidity.Solid)
@@ -422,7 +421,7 @@ namespace TinyBarbarianDX
                             break;
                         }
 
-                        else if (TileSolidity == eTileSolidity.YSlopeUp)
+                        else if (TileSolidity == eTileSolidity.OneWayTop)
                         {
                             // Do not do y slope up check if moving up or horizontally
                             if (CollisionStepMovement.Y <= 0) continue;

@@ -44,7 +44,7 @@ namespace TinyBarbarianDX
                     pParticle particle = new pParticle();
                     particle.Location = new Vector2(Location.X + Core.RandomFloat(-2, 2), Location.Y + Core.RandomFloat(-2, 2));
                     particle.sheet = Game1.instance.objects16x16;
-                    particle.spriteSeq = (int)eSprite16x16.smallBlurPop;
+                    particle.spriteSeq = (int)Game1.Objects16x16spriteDefinition.smallBlurPop;
                     particle.angle = Core.RandomFloat(0, 359);
                     particle.speed = Core.RandomFloat(4, 30) * scale;
                     particle.alpha = 200;
@@ -300,7 +300,7 @@ namespace TinyBarbarianDX
                                 Continue = false;
                                 break;
                             }
-                            else if (Solidity == eTileSolidity.SlopeDown)
+                            else if (Solidity == eTileSolidity.OneWayTop)
                             {
                                 if (CollisionStepMovement.Y > 0 && CellY == BottomTile && CollBox.Y2 - CollisionStepMovement.Y <= CellY * TileHeight)
                                 {

@@ -357,7 +357,7 @@ namespace TinyBarbarianDX
                                 int TileX = Core.TilesToCheck[i].X;
                                 int TileY = Core.TilesToCheck[i].Y;
 
-                                if (TileMap.Map[TileX, TileY].TileID != cTileMap.NoTileTileID)
+                                if (TileMap.Map[TileX, TileY].TileID != cTileMap.BLANK_TILE)
                                 {
                                     eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
 
@@ -390,7 +390,7 @@ namespace TinyBarbarianDX
                                         {
                                             if (CollisionStepMovement.Y > 0)
                                             {
-                                                if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.NoTileTileID)
+                                                if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
                                                 {
                                                     eTileSolidity NeighborSolidity = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
                                                     if (NeighborSolidity == eTileSolidity.Solid)
@@ -401,7 +401,7 @@ namespace TinyBarbarianDX
                                             }
                                             else if (CollisionStepMovement.Y < 0)
                                             {
-                                                if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != cTileMap.NoTileTileID)
+                                                if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
                                                 {
                                                     eTileSolidity NeighborSolidity = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
                                                     if (NeighborSolidity == eTileSolidity.Solid)
@@ -415,7 +415,7 @@ namespace TinyBarbarianDX
                                         {
                                             if (CollisionStepMovement.X > 0)
                                             {
-                                                if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.NoTileTileID)
+                                                if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
                                                 {
                                                     eTileSolidity NeighborSolidity = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
                                                     if (NeighborSolidity == eTileSolidity.Solid)
@@ -426,7 +426,7 @@ namespace TinyBarbarianDX
                                             }
                                             else if (CollisionStepMovement.X < 0)
                                             {
-                                                if (TileX + 1 < TileMap.Width && (TileMap.Map[TileX + 1, TileY].TileID != cTileMap.NoTileTileID))
+                                                if (TileX + 1 < TileMap.Width && (TileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE))
                                                 {
                                                     eTileSolidity NeighborSolidity = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
                                                     if (NeighborSolidity == eTileSolidity.Solid)
@@ -450,7 +450,7 @@ namespace TinyBarbarianDX
 
                                         break; // This breaks out of the TilesToChecKCount loop
                                     }
-                                    else if ((TileSolidity == eTileSolidity.Platformed) && (CollisionStepMovement.Y > 0) && (TileY == TileY2))
+                                    else if ((TileSolidity == eTileSolidity.OneWayTop) && (CollisionStepMovement.Y > 0) && (TileY == TileY2))
                                     {
                                         if (Box.Y2 - CollisionStepMovement.Y <= (TileY * TileHeight))
                                         {

@@ -804,7 +804,7 @@ namespace TinyBarbarianDX
 								{
 									eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
 
-									if (TileSolidity == eTileSolidity.SOLID)
+									if (TileSolidity == eTileSolidity.Solid)
 									{
 										float diffX;
 										if (CollisionStepMovement.X > 0)
@@ -836,7 +836,7 @@ namespace TinyBarbarianDX
 												if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != 65535)
 												{
 													eTileSolidity TileSolidity2 = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
-													if (TileSolidity2 == eTileSolidity.SOLID)
+													if (TileSolidity2 == eTileSolidity.Solid)
 													{
 														dtY = float.MaxValue;
 													}
@@ -849,7 +849,7 @@ namespace TinyBarbarianDX
 													if (TileMap.Map[TileX, TileY + 1].TileID != 65535)
 													{
 														eTileSolidity TileSolidity2 = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
-														if (TileSolidity2 == eTileSolidity.SOLID)
+														if (TileSolidity2 == eTileSolidity.Solid)
 														{
 															dtY = float.MaxValue;
 														}
@@ -865,7 +865,7 @@ namespace TinyBarbarianDX
 												if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != 65535)
 												{
 													eTileSolidity TileSolidity2 = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
-													if (TileSolidity2 == eTileSolidity.SOLID)
+													if (TileSolidity2 == eTileSolidity.Solid)
 													{
 														dtX = float.MaxValue;
 													}
@@ -878,7 +878,7 @@ namespace TinyBarbarianDX
 													if (TileMap.Map[TileX + 1, TileY].TileID != 65535)
 													{
 														eTileSolidity TileSolidity2 = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
-														if (TileSolidity2 == eTileSolidity.SOLID)
+														if (TileSolidity2 == eTileSolidity.Solid)
 														{
 															dtX = float.MaxValue;
 														}
@@ -899,7 +899,7 @@ namespace TinyBarbarianDX
 										OnGround = false;
 										break;
 									}
-									else if (TileSolidity == eTileSolidity.PLATFORM)
+									else if (TileSolidity == eTileSolidity.OneWayTop)
 									{
 										if (CollisionStepMovement.Y > 0 && TileY == LastVertGridLocation && CollisionBoxWorld.Y2 - CollisionStepMovement.Y <= TileY * TileHeight)
 										{

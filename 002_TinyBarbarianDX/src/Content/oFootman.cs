@@ -696,7 +696,7 @@ namespace TinyBarbarianDX
                         if (Map.Map[x, y].TileID != 65535)
                         {
                             var Solidity = TileSet.TileList[Map.Map[x, y].TileID].Solidity;
-                            if (Solidity == eTileSolidity.Opaque)
+                            if (Solidity == eTileSolidity.Solid)
                             {
                                 float xAmount;
                                 if (CollisionStepMovement.X > 0f)
@@ -726,7 +726,7 @@ namespace TinyBarbarianDX
                                         if (y - 1 >= 0 && Map.Map[x, y - 1].TileID != 65535)
                                         {
                                             var NewUpSolidity = TileSet.TileList[Map.Map[x, y - 1].TileID].Solidity;
-                                            if (NewUpSolidity == eTileSolidity.Opaque) { yTime = float.MaxValue; }
+                                            if (NewUpSolidity == eTileSolidity.Solid) { yTime = float.MaxValue; }
                                         }
                                     }
                                     else if (CollisionStepMovement.Y < 0f)
@@ -734,7 +734,7 @@ namespace TinyBarbarianDX
                                         if (y + 1 < Map.Height && Map.Map[x, y + 1].TileID != 65535)
                                         {
                                             var NewDownSolidity = TileSet.TileList[Map.Map[x, y + 1].TileID].Solidity;
-                                            if (NewDownSolidity == eTileSolidity.Opaque) { yTime = float.MaxValue; }
+                                            if (NewDownSolidity == eTileSolidity.Solid) { yTime = float.MaxValue; }
                                         }
                                     }
                                 }
@@ -745,7 +745,7 @@ namespace TinyBarbarianDX
                                         if (x - 1 >= 0 && Map.Map[x - 1, y].TileID != 65535)
                                         {
                                             var NewLeftSolidity = TileSet.TileList[Map.Map[x - 1, y].TileID].Solidity;
-                                            if (NewLeftSolidity == eTileSolidity.Opaque) { xTime = float.MaxValue; }
+                                            if (NewLeftSolidity == eTileSolidity.Solid) { xTime = float.MaxValue; }
                                         }
                                     }
                                     else if (CollisionStepMovement.X < 0)
@@ -753,7 +753,7 @@ namespace TinyBarbarianDX
                                         if (x + 1 < Map.Width && Map.Map[x + 1, y].TileID != 65535)
                                         {
                                             var NewRightSolidity = TileSet.TileList[Map.Map[x + 1, y].TileID].Solidity;
-                                            if (NewRightSolidity == eTileSolidity.Opaque) { xTime = float.MaxValue; }
+                                            if (NewRightSolidity == eTileSolidity.Solid) { xTime = float.MaxValue; }
                                         }
                                     }
                                 }
@@ -768,7 +768,7 @@ namespace TinyBarbarianDX
                                 Looper = false;
                                 break;
                             }
-                            else if (Solidity == eTileSolidity.Platform && CollisionStepMovement.Y > 0 && y == yMax && BB2.Y2 - CollisionStepMovement.Y <= y * h)
+                            else if (Solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && y == yMax && BB2.Y2 - CollisionStepMovement.Y <= y * h)
                             {
                                 float xPos = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (BB2.Y2 - (y * h));
                                 if (xPos + CollisionBox.X1 < (x + 1) * w && xPos + CollisionBox.X2 > x * w)

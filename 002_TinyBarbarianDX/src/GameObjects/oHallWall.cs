@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -368,7 +367,7 @@ namespace TinyBarbarianDX
                         }
 
                         // Platformer Tiles
-                        if (TileType == eTileSolidity.Platformer)
+                        if (TileType == eTileSolidity.OneWayTop)
                         {
                             if (CollisionStepMovement.Y > 0 && TileY == EndY &&
                                 CIObjectBox.Y2 - CollisionStepMovement.Y <= TileY * TileHeight)

@@ -1,12 +1,10 @@
 using System;
 using System.Runtime.CompilerServices;
-using System.Windows.Forms;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using NAudio.Wave;
 using Quail2D;
 namespace TinyBarbarianDX
 {
@@ -933,7 +931,7 @@ namespace TinyBarbarianDX
 						if (tileMap.Map[x, y].TileID != ushort.MaxValue)
 						{
 							eTileSolidity solidity = tileSet.TileList[(int)tileMap.Map[x, y].TileID].Solidity;
-							if (solidity == eTileSolidity.SOLID)
+							if (solidity == eTileSolidity.Solid)
 							{
 								float num7;
 								if (this.CollisionStepMovement.X > 0f)
@@ -962,7 +960,7 @@ namespace TinyBarbarianDX
 										if (y - 1 >= 0 && tileMap.Map[x, y - 1].TileID != ushort.MaxValue)
 										{
 											eTileSolidity solidity2 = tileSet.TileList[(int)tileMap.Map[x, y - 1].TileID].Solidity;
-											if (solidity2 == eTileSolidity.SOLID)
+											if (solidity2 == eTileSolidity.Solid)
 											{
 												num10 = float.MaxValue;
 											}
@@ -971,7 +969,7 @@ namespace TinyBarbarianDX
 									else if (this.CollisionStepMovement.Y < 0f && y + 1 < tileMap.Height && tileMap.Map[x, y + 1].TileID != ushort.MaxValue)
 									{
 										eTileSolidity solidity3 = tileSet.TileList[(int)tileMap.Map[x, y + 1].TileID].Solidity;
-										if (solidity3 == eTileSolidity.SOLID)
+										if (solidity3 == eTileSolidity.Solid)
 										{
 											num10 = float.MaxValue;
 										}
@@ -984,7 +982,7 @@ namespace TinyBarbarianDX
 										if (x - 1 >= 0 && tileMap.Map[x - 1, y].TileID != ushort.MaxValue)
 										{
 											eTileSolidity solidity4 = tileSet.TileList[(int)tileMap.Map[x - 1, y].TileID].Solidity;
-											if (solidity4 == eTileSolidity.SOLID)
+											if (solidity4 == eTileSolidity.Solid)
 											{
 												num9 = float.MaxValue;
 											}
@@ -993,7 +991,7 @@ namespace TinyBarbarianDX
 									else if (this.CollisionStepMovement.X < 0f && x + 1 < tileMap.Width && tileMap.Map[x + 1, y].TileID != ushort.MaxValue)
 									{
 										eTileSolidity solidity5 = tileSet.TileList[(int)tileMap.Map[x + 1, y].TileID].Solidity;
-										if (solidity5 == eTileSolidity.SOLID)
+										if (solidity5 == eTileSolidity.Solid)
 										{
 											num9 = float.MaxValue;
 										}
@@ -1010,7 +1008,7 @@ namespace TinyBarbarianDX
 								flag = false;
 								break;
 							}
-							if (solidity == eTileSolidity.ONE_WAY_MAYBE_TYPE1 && this.CollisionStepMovement.Y > 0f && y == num4 && boundingBox2D.Y2 - this.CollisionStepMovement.Y <= (float)(y * tileHeight))
+							if (solidity == eTileSolidity.OneWayTop && this.CollisionStepMovement.Y > 0f && y == num4 && boundingBox2D.Y2 - this.CollisionStepMovement.Y <= (float)(y * tileHeight))
 							{
 								float num11 = this.Location.X - this.CollisionStepMovement.X / this.CollisionStepMovement.Y * (boundingBox2D.Y2 - (float)(y * tileHeight));
 								if (num11 + this.CollisionBox.X1 < (float)((x + 1) * tileWidth) && num11 + this.CollisionBox.X2 > (float)(x * tileWidth))

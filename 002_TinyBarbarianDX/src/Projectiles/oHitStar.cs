@@ -279,7 +279,7 @@ namespace TinyBarbarianDX
 									CheckTilesAgain = true;
 									break;
 								}
-								else if (Solidity == eTileSolidity.JumpThrough)
+								else if (Solidity == eTileSolidity.OneWayTop)
 								{
 									if (CollisionStepMovement.Y > 0 && TileY == TileY2)
 									{

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Xanadu;
-using System.Windows.Forms;
 using Quail2D;
 
 namespace TinyBarbarianDX

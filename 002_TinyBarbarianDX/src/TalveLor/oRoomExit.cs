@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Quail2D;
-using NAudio.Wave;
 
 namespace TinyBarbarianDX
 {
@@ -451,7 +450,7 @@ namespace TinyBarbarianDX
                             break;
                         }
 
-                        if (solidity == eTileSolidity.Platform && CollisionStepMovement.Y > 0 &&
+                        if (solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 &&
                             tileY == bottom && !(box.Y2 - CollisionStepMovement.Y > tileY * tileHeight))
                         {
                             float landingX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y *

@@ -285,7 +285,7 @@ namespace TinyBarbarianDX
 						if (TileMap.Map[XCounter, YCounter].TileID != 0xFFFF)
 						{
 							eTileSolidity TileSolidity = TileSet.TileList[(int)TileMap.Map[XCounter, YCounter].TileID].Solidity;
-							if (TileSolidity == eTileSolidity.Block)
+							if (TileSolidity == eTileSolidity.Solid)
 							{
 								// distance to X is how far we can travel before colliding with the nearest vertical wall in the direction we are moving
 								float DistanceX;
@@ -320,7 +320,7 @@ namespace TinyBarbarianDX
 										if (YCounter - 1 >= 0 && TileMap.Map[XCounter, YCounter - 1].TileID != 0xFFFF)
 										{
 											eTileSolidity BlockedSolidity = TileSet.TileList[(int)TileMap.Map[XCounter, YCounter - 1].TileID].Solidity;
-											if (BlockedSolidity == eTileSolidity.Block)
+											if (BlockedSolidity == eTileSolidity.Solid)
 											{ // if blocked only collide with X
 												TimeY = float.MaxValue;
 											}
@@ -331,7 +331,7 @@ namespace TinyBarbarianDX
 										if (YCounter + 1 < TileMap.Height && TileMap.Map[XCounter, YCounter + 1].TileID != 0xFFFF)
 										{
 											eTileSolidity BlockedSolidity = TileSet.TileList[(int)TileMap.Map[XCounter, YCounter + 1].TileID].Solidity;
-											if (BlockedSolidity == eTileSolidity.Block)
+											if (BlockedSolidity == eTileSolidity.Solid)
 											{ // if blocked only collide with X
 												TimeY = float.MaxValue;
 											}
@@ -345,7 +345,7 @@ namespace TinyBarbarianDX
 										if (XCounter - 1 >= 0 && TileMap.Map[XCounter - 1, YCounter].TileID != 0xFFFF)
 										{
 											eTileSolidity BlockedSolidity = TileSet.TileList[(int)TileMap.Map[XCounter - 1, YCounter].TileID].Solidity;
-											if (BlockedSolidity == eTileSolidity.Block)
+											if (BlockedSolidity == eTileSolidity.Solid)
 											{ // if blocked only collide with Y
 												TimeX = float.MaxValue;
 											}
@@ -356,7 +356,7 @@ namespace TinyBarbarianDX
 										if (XCounter + 1 < TileMap.Width && TileMap.Map[XCounter + 1, YCounter].TileID != 0xFFFF)
 										{
 											eTileSolidity BlockedSolidity = TileSet.TileList[(int)TileMap.Map[XCounter + 1, YCounter].TileID].Solidity;
-											if (BlockedSolidity == eTileSolidity.Block)
+											if (BlockedSolidity == eTileSolidity.Solid)
 											{ // if blocked only collide with Y
 												TimeX = float.MaxValue;
 											}
@@ -376,7 +376,7 @@ namespace TinyBarbarianDX
 								Finished = false;
 								break;
 							}
-							else if (TileSolidity == eTileSolidity.Platform
+							else if (TileSolidity == eTileSolidity.OneWayTop
 								// only collide if the movement is down
 								 && CollisionStepMovement.Y > 0f
 								// only collide if the tile is the current targeted row

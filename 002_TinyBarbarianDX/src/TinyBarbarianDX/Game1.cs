@@ -10,6 +10,7 @@ using Microsoft.Xna.Framework.Input;
 using XNAToMonoGameSupport;
 
 using Quail2D;
+using MasterVolume = XNAToMonoGameSupport.MasterVolume;
 
 
 namespace TinyBarbarianDX

@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework;
 
 using XNAToMonoGameSupport;
 using Quail2D;
+using MasterVolume = XNAToMonoGameSupport.MasterVolume;
 
 namespace TinyBarbarianDX
 {

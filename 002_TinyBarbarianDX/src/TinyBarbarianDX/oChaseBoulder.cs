@@ -601,7 +601,7 @@ namespace TinyBarbarianDX
                             break;
                         }
 
-                        if (solidity == eTileSolidity.Platform && CollisionStepMovement.Y > 0f && tileY == bottom
+                        if (solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0f && tileY == bottom
                             && worldBox.Y2 - CollisionStepMovement.Y <= tileY * tileHeight)
                         {
                             float previousX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (worldBox.Y2 - tileY * tileHeight);

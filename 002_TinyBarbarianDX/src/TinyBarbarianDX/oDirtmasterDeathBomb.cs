@@ -304,7 +304,7 @@ namespace TinyBarbarianDX
                                 break;
 
                             }
-                            else if (TileSolidity == eTileSolidity.OnlySolidFromAbove)
+                            else if (TileSolidity == eTileSolidity.OneWayTop)
                             {
 
                                 if (CollisionStepMovement.Y > 0 && TileY == TileY2 && (tmpCollisionBox.Y2 - CollisionStepMovement.Y) <= (TileY * TileHeight))

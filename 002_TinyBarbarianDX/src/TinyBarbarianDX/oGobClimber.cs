@@ -301,7 +301,7 @@ public struct oGobClimber : IGameObject<oGobClimber>
                     int TileX = Core.TilesToCheck[CornerCount].X;
                     int TileY = Core.TilesToCheck[CornerCount].Y;
                     
-                    cTile tile = TileMap.Map[TileX, TileY];
+                    cTileMapTile tile = TileMap.Map[TileX, TileY];
                     //Ignore empty tiles.
                     if(tile.TileID == ushort.MaxValue)
                         continue;
@@ -406,7 +406,7 @@ public struct oGobClimber : IGameObject<oGobClimber>
                         break;
                         #endregion
                     }
-                    else if(TileSolidity == eTileSolidity.RightDownNotch)
+                    else if(TileSolidity == eTileSolidity.OneWayTop)
                     {
                         #region Right Down Notch
                         //Move vertically.

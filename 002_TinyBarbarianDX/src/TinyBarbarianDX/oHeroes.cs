@@ -2062,7 +2062,7 @@ heroNum = 0;
         Collided = false;
         break;
        }
-       else if(TileSolidity == eTileSolidity.Platform){
+       else if(TileSolidity == eTileSolidity.OneWayTop){
         if(CollisionStepMovement.Y > 0 && TileY == Y2Tiles && CollisionBoxLocation.Y2 - CollisionStepMovement.Y <= TileY * TileHeight){
          float Yintercept = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (CollisionBoxLocation.Y2 - TileY * TileHeight);
          if(Yintercept + CollisionBox.X1 < (TileX + 1) * TileWidth && Yintercept + CollisionBox.X2 > TileX * TileWidth){

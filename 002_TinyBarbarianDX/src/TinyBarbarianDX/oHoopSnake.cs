@@ -843,7 +843,7 @@ namespace TinyBarbarianDX
                         {
                             eTileSolidity ts = TS.TileList[T.Map[Xt, Yt].TileID].Solidity;
 
-                            if (ts == eTileSolidity.Block)
+                            if (ts == eTileSolidity.Solid)
                             {
                                 #region X collision
 
@@ -877,7 +877,7 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity tsX = TS.TileList[T.Map[Xt, Yt - 1].TileID].Solidity;
 
-                                            if (tsX == eTileSolidity.Block)
+                                            if (tsX == eTileSolidity.Solid)
                                             {
                                                 TimeToReachY = float.MaxValue;
                                             }
@@ -889,7 +889,7 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity tsX = TS.TileList[T.Map[Xt, Yt + 1].TileID].Solidity;
 
-                                            if (tsX == eTileSolidity.Block)
+                                            if (tsX == eTileSolidity.Solid)
                                             {
                                                 TimeToReachY = float.MaxValue;
                                             }
@@ -905,7 +905,7 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity tsY = TS.TileList[T.Map[Xt - 1, Yt].TileID].Solidity;
 
-                                            if (tsY == eTileSolidity.Block)
+                                            if (tsY == eTileSolidity.Solid)
                                             {
                                                 TimeToReachX = float.MaxValue;
                                             }
@@ -917,7 +917,7 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity tsY = TS.TileList[T.Map[Xt + 1, Yt].TileID].Solidity;
 
-                                            if (tsY == eTileSolidity.Block)
+                                            if (tsY == eTileSolidity.Solid)
                                             {
                                                 TimeToReachX = float.MaxValue;
                                             }
@@ -940,7 +940,7 @@ namespace TinyBarbarianDX
 
                                 #endregion
                             }
-                            else if (ts == eTileSolidity.Platform)
+                            else if (ts == eTileSolidity.OneWayTop)
                             {
                                 #region Y collision
 

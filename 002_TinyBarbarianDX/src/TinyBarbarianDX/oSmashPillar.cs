@@ -391,7 +391,7 @@ namespace TinyBarbarianDX
               resolved = false;
               break;
             }
-            if (solidity == eTileSolidity.Platform && CollisionStepMovement.Y > 0 && tileY == bottom && box.Y2 - CollisionStepMovement.Y <= tileY * tileHeight)
+            if (solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && tileY == bottom && box.Y2 - CollisionStepMovement.Y <= tileY * tileHeight)
             {
               float entryX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (box.Y2 - tileY * tileHeight);
               if (entryX + CollisionBox.X1 < (tileX + 1) * tileWidth && entryX + CollisionBox.X2 > tileX * tileWidth)

@@ -1591,7 +1591,7 @@ namespace TinyBarbarianDX
                                     RestartCollisionLoop = true;
                                     break;
                                 }
-                                else if (Solidity == eTileSolidity.HalfUp && CollisionStepMovement.Y > 0 && TileY == EndTileY)
+                                else if (Solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && TileY == EndTileY)
                                 {
                                     // Check for a prior collision on the bottom side.
                                     if (BoundingBox.Y2 - CollisionStepMovement.Y <= TileY * TileHeight)

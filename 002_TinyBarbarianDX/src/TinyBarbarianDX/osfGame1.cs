@@ -115,7 +115,7 @@ namespace TinyBarbarianDX
 				}
 				if (currentScore > currentBestScore && drawEnd)
 				{	Display.DrawText("New Top Score!", mainFont, new Vector2(Core.TargetWidth-16*scale-((scoreLen+1)*8*scale),21*scale), fontSprite.TintColor,
-						eHorzTextAlign.Right, eVertTextAlign.Center, new Vector2(0.5f));
+						eHorzTextAlign.Right, eVertTextAlign.Middle, new Vector2(0.5f));
 				}
 
 				fontSprite.TintColor.B = 255;
@@ -197,7 +197,7 @@ namespace TinyBarbarianDX
 
 				if (myGameTime < currentBestTime && drawEnd)
 				{	Display.DrawText("New Best Time!", mainFont, new Vector2(Core.TargetWidth-16*scale-20*scale-((scoreLen+1)*8*scale)-48,31*scale), fontSprite.TintColor,
-						eHorzTextAlign.Right, eVertTextAlign.Center, new Vector2(0.5f));
+						eHorzTextAlign.Right, eVertTextAlign.Middle, new Vector2(0.5f));
 				}
 
 				fontSprite.TintColor.B = 255;
@@ -247,7 +247,7 @@ namespace TinyBarbarianDX
 				}
 
 				Display.DrawText("BEST:", mainFont, new Vector2(Core.TargetWidth-16*scale-20*scale-((scoreLen+1)*8*scale),21*scale), fontSprite.TintColor,
-					eHorzTextAlign.Right, eVertTextAlign.Center, new Vector2(0.5f));
+					eHorzTextAlign.Right, eVertTextAlign.Middle, new Vector2(0.5f));
 
 			}
 			
@@ -261,35 +261,35 @@ namespace TinyBarbarianDX
 				endTime += deltaTime;
 				if (endTime > 0.5f*row)
 				{	Display.DrawText("Congratulations!", mainFont, new Vector2(640,startRow),
-						drawColor, eHorzTextAlign.Center, eVertTextAlign.Center, new Vector2(0.5f));
+						drawColor, eHorzTextAlign.Center, eVertTextAlign.Middle, new Vector2(0.5f));
 					row += 2;
 				}
 				if (endTime > 0.5f*row)
 				{	Display.DrawText("Diamonds:", mainFont, new Vector2(column1,startRow + rowDist*row),
-						drawColor, eHorzTextAlign.Right, eVertTextAlign.Center, new Vector2(0.5f));
+						drawColor, eHorzTextAlign.Right, eVertTextAlign.Middle, new Vector2(0.5f));
 					Display.DrawText(diamonds.ToString()+"/"+totalDiamonds.ToString(), mainFont, new Vector2(column1+24, startRow + rowDist*row),
-						drawColor, eHorzTextAlign.Left, eVertTextAlign.Center, new Vector2(0.5f));
+						drawColor, eHorzTextAlign.Left, eVertTextAlign.Middle, new Vector2(0.5f));
 					row++;
 				}
 				if (endTime > 0.5f*row)
 				{	Display.DrawText("Died:", mainFont, new Vector2(column1,startRow + rowDist*row),
-						drawColor, eHorzTextAlign.Right, eVertTextAlign.Center, new Vector2(0.5f));
+						drawColor, eHorzTextAlign.Right, eVertTextAlign.Middle, new Vector2(0.5f));
 					Display.DrawText(deaths.ToString(), mainFont, new Vector2(column1+24, startRow + rowDist*row),
-						drawColor, eHorzTextAlign.Left, eVertTextAlign.Center, new Vector2(0.5f));
+						drawColor, eHorzTextAlign.Left, eVertTextAlign.Middle, new Vector2(0.5f));
 					row++;
 				}
 				if (endTime > 0.5f*row)
 				{	Display.DrawText(deaths==0 ? "Perfect Bonus:" : "Life Bonus:", mainFont, new Vector2(column1,startRow + rowDist*row),
-						drawColor, eHorzTextAlign.Right, eVertTextAlign.Center, new Vector2(0.5f));
+						drawColor, eHorzTextAlign.Right, eVertTextAlign.Middle, new Vector2(0.5f));
 					Display.DrawText(deathPoints.ToString(), mainFont, new Vector2(column1+24, startRow + rowDist*row),
-						drawColor, eHorzTextAlign.Left, eVertTextAlign.Center, new Vector2(0.5f));
+						drawColor, eHorzTextAlign.Left, eVertTextAlign.Middle, new Vector2(0.5f));
 					row++;
 				}
 				if (endTime > 0.5f*row)
 				{	Display.DrawText("Time Bonus:", mainFont, new Vector2(column1,startRow + rowDist*row),
-						drawColor, eHorzTextAlign.Right, eVertTextAlign.Center, new Vector2(0.5f));
+						drawColor, eHorzTextAlign.Right, eVertTextAlign.Middle, new Vector2(0.5f));
 					Display.DrawText(timePoints.ToString(), mainFont, new Vector2(column1+24, startRow + rowDist*row),
-						drawColor, eHorzTextAlign.Left, eVertTextAlign.Center, new Vector2(0.5f));
+						drawColor, eHorzTextAlign.Left, eVertTextAlign.Middle, new Vector2(0.5f));
 					row++;
 				}
 				if (endTime > 0.5f*row)
@@ -309,15 +309,15 @@ namespace TinyBarbarianDX
 					}
 
 					Display.DrawText("Final Score:", mainFont, new Vector2(column1,startRow + rowDist*row),
-						drawColor, eHorzTextAlign.Right, eVertTextAlign.Center, new Vector2(0.5f));
+						drawColor, eHorzTextAlign.Right, eVertTextAlign.Middle, new Vector2(0.5f));
 	
 					Display.DrawText((finalScore - finalPointsToAddToScore).ToString(), mainFont, new Vector2(column1+24, startRow + rowDist*row),
-						drawColor, eHorzTextAlign.Left, eVertTextAlign.Center, new Vector2(0.5f));
+						drawColor, eHorzTextAlign.Left, eVertTextAlign.Middle, new Vector2(0.5f));
 					row += 2;
 				}
 				if (endTime > 0.5f*(row+2))
 				{	Display.DrawText("...To Be Continued...", mainFont, new Vector2(640,startRow + rowDist*row),
-						drawColor, eHorzTextAlign.Center, eVertTextAlign.Center, new Vector2(0.5f));					
+						drawColor, eHorzTextAlign.Center, eVertTextAlign.Middle, new Vector2(0.5f));					
 					endDone = true;
 				}
 			}

@@ -371,7 +371,7 @@ namespace TinyBarbarianDX
 
                                     break;
                                 }
-                                else if (solidity == eTileSolidity.Platform && CollisionStepMovement.Y > 0 && squareY == squareBottom)
+                                else if (solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && squareY == squareBottom)
                                 {
                                     if (!(tempCollisionBox.Y2 - CollisionStepMovement.Y > squareY * squareHeight))
                                     {

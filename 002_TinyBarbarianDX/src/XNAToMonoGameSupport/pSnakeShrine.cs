@@ -511,7 +511,7 @@ namespace TinyBarbarianDX
 								done = false;
 								break;
 							}
-							else if (solidity == Quail2D.eTileSolidity.PlatformTop)
+							else if (solidity == Quail2D.eTileSolidity.OneWayTop)
 							{
 								if (CollisionStepMovement.Y > 0)
 								{

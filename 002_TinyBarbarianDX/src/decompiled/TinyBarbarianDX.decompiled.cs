@@ -566,7 +566,7 @@ namespace TinyBarbarianDX
                             resolved = false;
                             break;
                         }
-                        if (solidity == eTileSolidity.JumpThrough && !(CollisionStepMovement.Y <= 0f) && y == bottom && !(boxA.Y2 - CollisionStepMovement.Y > (float)(y * tileHeight)))
+                        if (solidity == eTileSolidity.OneWayTop && !(CollisionStepMovement.Y <= 0f) && y == bottom && !(boxA.Y2 - CollisionStepMovement.Y > (float)(y * tileHeight)))
                         {
                             float crossX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (boxA.Y2 - (float)(y * tileHeight));
                             if (crossX + CollisionBox.X1 < (float)((x + 1) * tileWidth) && crossX + CollisionBox.X2 > (float)(x * tileWidth))

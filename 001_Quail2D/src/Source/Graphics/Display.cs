@@ -50,6 +50,7 @@ namespace Quail2D
         private static Texture2D LineTexture;
         public static Vector2? LocalLocation = null;
         private static int ForceApplyChanges = 0;
+        private static bool MultiSampling = Environment.GetEnvironmentVariable("QUAIL2D_NO_MULTISAMPLING") == null; // a screen with no multisampled GL visuals (Xvfb) sets QUAIL2D_NO_MULTISAMPLING
 
         private static RenderTarget2D PrimaryRenderTarget = null;
         private static RenderTarget2D OldRenderTarget = null;
@@ -285,7 +286,7 @@ namespace Quail2D
                 GDM.IsFullScreen = false;
                 GDM.SynchronizeWithVerticalRetrace = Core.DesiredVSync;
                 GDM.PreferredDepthStencilFormat = DepthFormat.None;
-                GDM.PreferMultiSampling = true;
+                GDM.PreferMultiSampling = MultiSampling;
                 GDM.PreferredBackBufferWidth = GDM.IsFullScreen ? DesiredFullscreenWidth : DesiredWindowWidth;
                 GDM.PreferredBackBufferHeight = GDM.IsFullScreen ? DesiredFullscreenHeight : DesiredWindowHeight;
                 PrepareScreenResolution(GDM.IsFullScreen);
@@ -369,7 +370,7 @@ namespace Quail2D
 
             PP.RenderTargetUsage = RenderTargetUsage.DiscardContents;
             PP.DepthStencilFormat = DepthFormat.None;
-            PP.MultiSampleCount = 4;
+            PP.MultiSampleCount = MultiSampling ? 4 : 0;
         }
 
         public static bool ToggleFullScreen()

@@ -303,7 +303,7 @@ namespace TinyBarbarianDX
 								NoTilesCollided = false;
 								break;
 							}
-							else if (TileSolidity == Quail2D.eTileSolidity.Platform)
+							else if (TileSolidity == Quail2D.eTileSolidity.OneWayTop)
 							{
 								if (CollisionStepMovement.Y <= 0 || tileIndexY != cbBottomIndex || CollisionBox2D.Y2 - CollisionStepMovement.Y > (tileIndexY * tileHeight))
 									continue;

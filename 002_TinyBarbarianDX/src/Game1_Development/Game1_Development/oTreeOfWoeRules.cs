@@ -2164,7 +2164,7 @@ i <= (CollisionStepMovement.X <= 0 ? rightTile : rightTile - 1); i++)
                         if (myTileMap.Map[myX, myY].TileID != 65535)
                         {
                             eTileSolidity mySolidity = myTileSet.TileList[(int)myTileMap.Map[myX, myY].TileID].Solidity;
-                            if (mySolidity == eTileSolidity.Rigid)
+                            if (mySolidity == eTileSolidity.Solid)
                             {
                                 float xMove = CollisionStepMovement.X > 0 ? -(myColBox.X2 - (myX * w)) : ((myX + 1) * w) - myColBox.X1;
                                 float yMove = CollisionStepMovement.Y > 0 ? -(myColBox.Y2 - (myY * h)) : ((myY + 1) * h) - myColBox.Y1;
@@ -2177,7 +2177,7 @@ i <= (CollisionStepMovement.X <= 0 ? rightTile : rightTile - 1); i++)
                                         if (myY - 1 >= 0 && myTileMap.Map[myX, myY - 1].TileID != 65535)
                                         {
                                             eTileSolidity newMySolidity = myTileSet.TileList[(int)myTileMap.Map[myX, myY - 1].TileID].Solidity;
-                                            if (newMySolidity == eTileSolidity.Rigid)
+                                            if (newMySolidity == eTileSolidity.Solid)
                                             { yTime = float.MaxValue; }
                                         }
                                     }
@@ -2186,7 +2186,7 @@ i <= (CollisionStepMovement.X <= 0 ? rightTile : rightTile - 1); i++)
                                         if (myY + 1 < myTileMap.Height && myTileMap.Map[myX, myY + 1].TileID != 65535)
                                         {
                                             eTileSolidity newMySolidity = myTileSet.TileList[(int)myTileMap.Map[myX, myY + 1].TileID].Solidity;
-                                            if (newMySolidity == eTileSolidity.Rigid)
+                                            if (newMySolidity == eTileSolidity.Solid)
                                             { yTime = float.MaxValue; }
                                         }
                                     }
@@ -2199,7 +2199,7 @@ i <= (CollisionStepMovement.X <= 0 ? rightTile : rightTile - 1); i++)
                                         if (myX - 1 >= 0 && myTileMap.Map[myX - 1, myY].TileID != 65535)
                                         {
                                             eTileSolidity newMySolidity = myTileSet.TileList[(int)myTileMap.Map[myX - 1, myY].TileID].Solidity;
-                                            if (newMySolidity == eTileSolidity.Rigid)
+                                            if (newMySolidity == eTileSolidity.Solid)
                                             { xTime = float.MaxValue; }
                                         }
                                     }
@@ -2208,7 +2208,7 @@ i <= (CollisionStepMovement.X <= 0 ? rightTile : rightTile - 1); i++)
                                         if (myX + 1 < myTileMap.Width && myTileMap.Map[myX + 1, myY].TileID != 65535)
                                         {
                                             eTileSolidity newMySolidity = myTileSet.TileList[(int)myTileMap.Map[myX + 1, myY].TileID].Solidity;
-                                            if (newMySolidity == eTileSolidity.Rigid)
+                                            if (newMySolidity == eTileSolidity.Solid)
                                             { xTime = float.MaxValue; }
                                         }
                                     }
@@ -2218,7 +2218,7 @@ i <= (CollisionStepMovement.X <= 0 ? rightTile : rightTile - 1); i++)
                                 exitLoop = false;
                                 break;
                             }
-                            else if (mySolidity == eTileSolidity.OneWay)
+                            else if (mySolidity == eTileSolidity.OneWayTop)
                             {
                                 if (CollisionStepMovement.Y > 0 && myY == bottomTile &&
                                     myColBox.Y2 - CollisionStepMovement.Y <= (myY * h))

@@ -531,7 +531,7 @@ namespace TinyBarbarianDX
                                 break;
                             }
 
-                            else if (Solidity == eTileSolidity.Platform)
+                            else if (Solidity == eTileSolidity.OneWayTop)
                             {
                                 if (CollisionStepMovement.Y <= 0)
                                     continue;

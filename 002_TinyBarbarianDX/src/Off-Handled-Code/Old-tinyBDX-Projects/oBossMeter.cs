@@ -316,7 +316,7 @@ namespace TinyBarbarianDX
                                 CollisionFixed = false;
                                 break;
                             }
-                            else if (TileSolidity == eTileSolidity.Platform && !(CollisionStepMovement.Y <= 0) && y == EndY && !(CollisionRegion.Y2 - CollisionStepMovement.Y > y * TileHeight))
+                            else if (TileSolidity == eTileSolidity.OneWayTop && !(CollisionStepMovement.Y <= 0) && y == EndY && !(CollisionRegion.Y2 - CollisionStepMovement.Y > y * TileHeight))
                             {
                                 float XLocationAtY = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) * (CollisionRegion.Y2 - y * TileHeight);
                                 if (XLocationAtY + CollisionBox.X1 < ((x + 1) * TileWidth) && XLocationAtY + CollisionBox.X2 > x * TileWidth)

@@ -549,7 +549,7 @@ namespace TinyBarbarianDX
                             NoCollFound = false;
                             break;
                         }
-                        if (Solidity == eTileSolidity.TopOnly)
+                        if (Solidity == eTileSolidity.OneWayTop)
                         {
                             if (CollisionStepMovement.Y > 0 && y == y2 && (CollisionBox_Abs.Y2 - CollisionStepMovement.Y) <= y * TileHeight)
                             {

@@ -498,7 +498,7 @@ namespace TinyBarbarianDX
                                 int tileX = Core.TilesToCheck[i].X;
                                 int tileY = Core.TilesToCheck[i].Y;
 
-                                if(TileMap.Map[tileX, tileY].TileID != cTileMap.TileIDArray.None)
+                                if(TileMap.Map[tileX, tileY].TileID != cTileMap.BLANK_TILE)
                                 {
                                     eTileSolidity Solidity = TileSet.TileList[(int)TileMap.Map[tileX, tileY].TileID].Solidity;
 
@@ -534,7 +534,7 @@ namespace TinyBarbarianDX
                                             {
                                                 if (tileY - 1 >= 0)
                                                 {
-                                                    if (TileMap.Map[tileX, tileY - 1].TileID != cTileMap.TileIDArray.None)
+                                                    if (TileMap.Map[tileX, tileY - 1].TileID != cTileMap.BLANK_TILE)
                                                     {
                                                         eTileSolidity AboveSolidity = TileSet.TileList[(int)TileMap.Map[tileX, tileY - 1].TileID].Solidity;
                                                         if (AboveSolidity == eTileSolidity.Solid)
@@ -548,7 +548,7 @@ namespace TinyBarbarianDX
                                             {
                                                 if (tileY + 1 < TileMap.Height)
                                                 {
-                                                    if (TileMap.Map[tileX, tileY + 1].TileID != cTileMap.TileIDArray.None)
+                                                    if (TileMap.Map[tileX, tileY + 1].TileID != cTileMap.BLANK_TILE)
                                                     {
                                                         eTileSolidity BelowSolidity = TileSet.TileList[(int)TileMap.Map[tileX, tileY + 1].TileID].Solidity;
                                                         if (BelowSolidity == eTileSolidity.Solid)
@@ -566,7 +566,7 @@ namespace TinyBarbarianDX
                                             {
                                                 if (tileX - 1 >= 0)
                                                 {
-                                                    if (TileMap.Map[tileX - 1, tileY].TileID != cTileMap.TileIDArray.None)
+                                                    if (TileMap.Map[tileX - 1, tileY].TileID != cTileMap.BLANK_TILE)
                                                     {
                                                         eTileSolidity AboveSolidity = TileSet.TileList[(int)TileMap.Map[tileX - 1, tileY].TileID].Solidity;
                                                         if (AboveSolidity == eTileSolidity.Solid)
@@ -580,7 +580,7 @@ namespace TinyBarbarianDX
                                             {
                                                 if (tileX + 1 < TileMap.Width)
                                                 {
-                                                    if (TileMap.Map[tileX + 1, tileY].TileID != cTileMap.TileIDArray.None)
+                                                    if (TileMap.Map[tileX + 1, tileY].TileID != cTileMap.BLANK_TILE)
                                                     {
                                                         eTileSolidity BelowSolidity = TileSet.TileList[(int)TileMap.Map[tileX + 1, tileY].TileID].Solidity;
                                                         if (BelowSolidity == eTileSolidity.Solid)
@@ -604,7 +604,7 @@ namespace TinyBarbarianDX
                                         break;
                                     }
                                     // JUMP THROUGH
-                                    else if (Solidity == eTileSolidity.JumpThrough)
+                                    else if (Solidity == eTileSolidity.OneWayTop)
                                     {
                                         if (this.CollisionStepMovement.Y > 0)
                                         {

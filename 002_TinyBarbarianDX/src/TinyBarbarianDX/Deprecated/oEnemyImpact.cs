@@ -190,7 +190,7 @@ namespace TinyBarbarianDX {
 							continue;
 
 						var Solidity = TileSet.TileList[(int)TileID].Solidity;
-						if (Solidity == eTileSolidity.SOLID)
+						if (Solidity == eTileSolidity.Solid)
 						{
 							float XCheck;
 							if (CollisionStepMovement.X > 0)
@@ -211,13 +211,13 @@ namespace TinyBarbarianDX {
 								if (CollisionStepMovement.Y > 0 && TileY - 1 >= 0 && Map.Map[TileX, TileY - 1].TileID != 65535)
 								{
 									var otherSolidity = TileSet.TileList[(int)Map.Map[TileX, TileY - 1].TileID].Solidity;
-									if (otherSolidity == eTileSolidity.SOLID)
+									if (otherSolidity == eTileSolidity.Solid)
 										YSteps = float.MaxValue;
 								}
 								else if (CollisionStepMovement.Y < 0 && TileY + 1 < Map.Height && Map.Map[TileX, TileY + 1].TileID != 65535)
 								{
 									var otherSolidity = TileSet.TileList[(int)Map.Map[TileX, TileY + 1].TileID].Solidity;
-									if (otherSolidity == eTileSolidity.SOLID)
+									if (otherSolidity == eTileSolidity.Solid)
 										YSteps = float.MaxValue;
 								}
 							}
@@ -227,13 +227,13 @@ namespace TinyBarbarianDX {
 								if (CollisionStepMovement.X > 0 && TileX - 1 >= 0 && Map.Map[TileX - 1, TileY].TileID != 65535)
 								{
 									var otherSolidity = TileSet.TileList[(int)Map.Map[TileX - 1, TileY].TileID].Solidity;
-									if (otherSolidity == eTileSolidity.SOLID)
+									if (otherSolidity == eTileSolidity.Solid)
 										XSteps = float.MaxValue;
 								}
 								else if (CollisionStepMovement.X < 0 && TileX + 1 < Map.Width && Map.Map[TileX + 1, TileY].TileID != 65535)
 								{
 									var otherSolidity = TileSet.TileList[(int)Map.Map[TileX + 1, TileY].TileID].Solidity;
-									if (otherSolidity == eTileSolidity.SOLID)
+									if (otherSolidity == eTileSolidity.Solid)
 										XSteps = float.MaxValue;
 								}
 							}
@@ -251,7 +251,7 @@ namespace TinyBarbarianDX {
 							Done = false; 
 							break;
 						}
-						else if (Solidity == eTileSolidity.TOPONLY
+						else if (Solidity == eTileSolidity.OneWayTop
 						        && CollisionStepMovement.Y > 0 && TileY == MaxY &&
 						        CombBox.Y2 - CollisionStepMovement.Y <= TileY * TileHeight)
 						{

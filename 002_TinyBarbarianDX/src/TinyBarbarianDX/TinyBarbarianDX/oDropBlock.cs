@@ -420,7 +420,7 @@ namespace TinyBarbarianDX
                         if (TileMap.Map[tx, ty].TileID != 65535)
                         {
                             eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[tx, ty].TileID].Solidity;
-                            if (TileSolidity == eTileSolidity.Impassable)
+                            if (TileSolidity == eTileSolidity.Solid)
                             {
                                 float xOverlap;
                                 if (CollisionStepMovement.X > 0.0f)
@@ -455,7 +455,7 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity TileSolidityB =
                                                 TileSet.TileList[TileMap.Map[tx, ty - 1].TileID].Solidity;
-                                            if (TileSolidityB == eTileSolidity.Impassable)
+                                            if (TileSolidityB == eTileSolidity.Solid)
                                             {
                                                 yOverlapRatio = float.MaxValue;
                                             }
@@ -468,7 +468,7 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity TileSolidityB =
                                                 TileSet.TileList[TileMap.Map[tx, ty + 1].TileID].Solidity;
-                                            if (TileSolidityB == eTileSolidity.Impassable)
+                                            if (TileSolidityB == eTileSolidity.Solid)
                                             {
                                                 yOverlapRatio = float.MaxValue;
                                             }
@@ -484,7 +484,7 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity TileSolidityB =
                                                 TileSet.TileList[TileMap.Map[tx - 1, ty].TileID].Solidity;
-                                            if (TileSolidityB == eTileSolidity.Impassable)
+                                            if (TileSolidityB == eTileSolidity.Solid)
                                             {
                                                 xOverlapRatio = float.MaxValue;
                                             }
@@ -497,7 +497,7 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity TileSolidityB =
                                                 TileSet.TileList[TileMap.Map[tx + 1, ty].TileID].Solidity;
-                                            if (TileSolidityB == eTileSolidity.Impassable)
+                                            if (TileSolidityB == eTileSolidity.Solid)
                                             {
                                                 xOverlapRatio = float.MaxValue;
                                             }
@@ -518,7 +518,7 @@ namespace TinyBarbarianDX
                                 break;
                             }
                             else
-                            if (TileSolidity == eTileSolidity.SemiPassable)
+                            if (TileSolidity == eTileSolidity.OneWayTop)
                             {
                                 if (CollisionStepMovement.Y > 0.0f &&
                                     ty == CollisionSouthTile &&

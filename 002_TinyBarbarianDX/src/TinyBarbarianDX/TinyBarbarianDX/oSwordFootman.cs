@@ -105,7 +105,7 @@ namespace TinyBarbarianDX
                 playerDead = true;
 
             if (alert && !hit && !dead && !Quail2D.Helper.IsOffScreen(Layer, ref Location, ref BoundingBox, 50))
-                Game1.instance.treeOfWoeRulesCollection.GameObjectsList[0].enemiesAlertTime = 2f;
+                Game1.instance.treeOfWoeRulesCollection.GameObjectsList[0].enemiesAlertTime = 2;
 
             if (Location.X < 0 || Location.X > Layer.TileMap.Width * 16 * scale || Location.Y > Layer.TileMap.Height * 16 * scale)
                 Destroy = true;
@@ -598,7 +598,7 @@ namespace TinyBarbarianDX
                         if (TileMap.Map[x, y].TileID != 65535)
                         {
                             Quail2D.eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[x, y].TileID].Solidity;
-                            if (TileSolidity == Quail2D.eTileSolidity.Opaque)
+                            if (TileSolidity == Quail2D.eTileSolidity.Solid)
                             {
                                 float XCorrect;
                                 if (CollisionStepMovement.X > 0)
@@ -631,7 +631,7 @@ namespace TinyBarbarianDX
                                         if (y - 1 >= 0 && TileMap.Map[x, y - 1].TileID != 65535)
                                         {
                                             Quail2D.eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[x, y - 1].TileID].Solidity;
-                                            if (TileAboveSolidity == Quail2D.eTileSolidity.Opaque)
+                                            if (TileAboveSolidity == Quail2D.eTileSolidity.Solid)
                                                 YCollideTime = float.MaxValue;
                                         }
                                     }
@@ -640,7 +640,7 @@ namespace TinyBarbarianDX
                                         if (y + 1 >= 0 && y + 1 < TileMap.Height && TileMap.Map[x, y + 1].TileID != 65535)
                                         {
                                             Quail2D.eTileSolidity TileBelowSolidity = TileSet.TileList[TileMap.Map[x, y + 1].TileID].Solidity;
-                                            if (TileBelowSolidity == Quail2D.eTileSolidity.Opaque)
+                                            if (TileBelowSolidity == Quail2D.eTileSolidity.Solid)
                                                 YCollideTime = float.MaxValue;
                                         }
                                     }
@@ -652,7 +652,7 @@ namespace TinyBarbarianDX
                                         if (x - 1 >= 0 && TileMap.Map[x - 1, y].TileID != 65535)
                                         {
                                             Quail2D.eTileSolidity TileLeftSolidity = TileSet.TileList[TileMap.Map[x - 1, y].TileID].Solidity;
-                                            if (TileLeftSolidity == Quail2D.eTileSolidity.Opaque)
+                                            if (TileLeftSolidity == Quail2D.eTileSolidity.Solid)
                                                 XCollideTime = float.MaxValue;
                                         }
                                     }
@@ -661,7 +661,7 @@ namespace TinyBarbarianDX
                                         if (x + 1 >= 0 && x + 1 < TileMap.Width && TileMap.Map[x + 1, y].TileID != 65535)
                                         {
                                             Quail2D.eTileSolidity TileRightSolidity = TileSet.TileList[TileMap.Map[x + 1, y].TileID].Solidity;
-                                            if (TileRightSolidity == Quail2D.eTileSolidity.Opaque)
+                                            if (TileRightSolidity == Quail2D.eTileSolidity.Solid)
                                                 XCollideTime = float.MaxValue;
                                         }
                                     }
@@ -674,7 +674,7 @@ namespace TinyBarbarianDX
                                 Done = false;
                                 break;
                             }
-                            else if (TileSolidity == Quail2D.eTileSolidity.Platform)
+                            else if (TileSolidity == Quail2D.eTileSolidity.OneWayTop)
                             {
                                 if (CollisionStepMovement.Y > 0 && y == HighTileY && BoundingBox.Y2 - CollisionStepMovement.Y <= y * TileHeight)
                                 {

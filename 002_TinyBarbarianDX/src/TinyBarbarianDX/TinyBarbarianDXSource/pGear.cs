@@ -250,7 +250,7 @@ namespace TinyBarbarianDX {
                                 int X = Core.TilesToCheck[ Idx ].X,
                                     Y = Core.TilesToCheck[ Idx ].Y;
 
-                                if( TileMap.Map[ X, Y ].TileID != cTileMap.EmptyTile )
+                                if( TileMap.Map[ X, Y ].TileID != cTileMap.BLANK_TILE )
                                 {
                                     cTile Tile = TileSet.TileList[ TileMap.Map[ X, Y ].TileID ];
 
@@ -287,7 +287,7 @@ namespace TinyBarbarianDX {
                                             {
                                                 if( CollisionStepMovement.Y > 0.0f )
                                                 {
-                                                    if( ( Y - 1 ) >= 0 && TileMap.Map[ X, Y - 1 ].TileID != cTileMap.EmptyTile )
+                                                    if( ( Y - 1 ) >= 0 && TileMap.Map[ X, Y - 1 ].TileID != cTileMap.BLANK_TILE )
                                                     {
                                                         cTile UpTile = TileSet.TileList[ TileMap.Map[ X, Y - 1 ].TileID ];
 
@@ -299,7 +299,7 @@ namespace TinyBarbarianDX {
                                                 }
                                                 else if( CollisionStepMovement.Y < 0.0f )
                                                 {
-                                                    if( ( Y + 1 ) < TileMap.Height && TileMap.Map[ X, Y + 1 ].TileID != cTileMap.EmptyTile )
+                                                    if( ( Y + 1 ) < TileMap.Height && TileMap.Map[ X, Y + 1 ].TileID != cTileMap.BLANK_TILE )
                                                     {
                                                         cTile DownTile = TileSet.TileList[ TileMap.Map[ X, Y + 1 ].TileID ];
 
@@ -314,7 +314,7 @@ namespace TinyBarbarianDX {
                                             {
                                                 if( CollisionStepMovement.X > 0.0f )
                                                 {
-                                                    if( ( X - 1 ) >= 0 && TileMap.Map[ X - 1, Y ].TileID != cTileMap.EmptyTile )
+                                                    if( ( X - 1 ) >= 0 && TileMap.Map[ X - 1, Y ].TileID != cTileMap.BLANK_TILE )
                                                     {
                                                         cTile LeftTile = TileSet.TileList[ TileMap.Map[ X - 1, Y ].TileID ];
 
@@ -326,7 +326,7 @@ namespace TinyBarbarianDX {
                                                 }
                                                 else if( CollisionStepMovement.X < 0.0f )
                                                 {
-                                                    if( ( X + 1 ) < TileMap.Width && TileMap.Map[ X + 1, Y ].TileID != cTileMap.EmptyTile )
+                                                    if( ( X + 1 ) < TileMap.Width && TileMap.Map[ X + 1, Y ].TileID != cTileMap.BLANK_TILE )
                                                     {
                                                         cTile RightTile = TileSet.TileList[ TileMap.Map[ X + 1, Y ].TileID ];
 
@@ -350,7 +350,7 @@ namespace TinyBarbarianDX {
 
                                             break;
                                         }
-                                    case eTileSolidity.Platform:
+                                    case eTileSolidity.OneWayTop:
                                         {
                                             if( CollisionStepMovement.Y > 0.0f && Y == EndY )
                                             {

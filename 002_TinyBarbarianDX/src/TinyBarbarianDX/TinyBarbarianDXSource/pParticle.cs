@@ -299,7 +299,7 @@ namespace TinyBarbarianDX {
                                 int X = Core.TilesToCheck[ Idx ].X,
                                     Y = Core.TilesToCheck[ Idx ].Y;
 
-                                if( TileMap.Map[ X, Y ].TileID != cTileMap.EmptyTile )
+                                if( TileMap.Map[ X, Y ].TileID != cTileMap.BLANK_TILE )
                                 {
                                     cTile Tile = TileSet.TileList[ TileMap.Map[ X, Y ].TileID ];
 
@@ -336,7 +336,7 @@ namespace TinyBarbarianDX {
                                             {
                                                 if( CollisionStepMovement.Y > 0.0f )
                                                 {
-                                                    if( ( Y - 1 ) >= 0 && TileMap.Map[ X, Y - 1 ].TileID != cTileMap.EmptyTile )
+                                                    if( ( Y - 1 ) >= 0 && TileMap.Map[ X, Y - 1 ].TileID != cTileMap.BLANK_TILE )
                                                     {
                                                         cTile UpTile = TileSet.TileList[ TileMap.Map[ X, Y - 1 ].TileID ];
 
@@ -348,7 +348,7 @@ namespace TinyBarbarianDX {
                                                 }
                                                 else if( CollisionStepMovement.Y < 0.0f )
                                                 {
-                                                    if( ( Y + 1 ) < TileMap.Height && TileMap.Map[ X, Y + 1 ].TileID != cTileMap.EmptyTile )
+                                                    if( ( Y + 1 ) < TileMap.Height && TileMap.Map[ X, Y + 1 ].TileID != cTileMap.BLANK_TILE )
                                                     {
                                                         cTile DownTile = TileSet.TileList[ TileMap.Map[ X, Y + 1 ].TileID ];
 
@@ -363,7 +363,7 @@ namespace TinyBarbarianDX {
                                             {
                                                 if( CollisionStepMovement.X > 0.0f )
                                                 {
-                                                    if( ( X - 1 ) >= 0 && TileMap.Map[ X - 1, Y ].TileID != cTileMap.EmptyTile )
+                                                    if( ( X - 1 ) >= 0 && TileMap.Map[ X - 1, Y ].TileID != cTileMap.BLANK_TILE )
                                                     {
                                                         cTile LeftTile = TileSet.TileList[ TileMap.Map[ X - 1, Y ].TileID ];
 
@@ -375,7 +375,7 @@ namespace TinyBarbarianDX {
                                                 }
                                                 else if( CollisionStepMovement.X < 0.0f )
                                                 {
-                                                    if( ( X + 1 ) < TileMap.Width && TileMap.Map[ X + 1, Y ].TileID != cTileMap.EmptyTile )
+                                                    if( ( X + 1 ) < TileMap.Width && TileMap.Map[ X + 1, Y ].TileID != cTileMap.BLANK_TILE )
                                                     {
                                                         cTile RightTile = TileSet.TileList[ TileMap.Map[ X + 1, Y ].TileID ];
 
@@ -399,7 +399,7 @@ namespace TinyBarbarianDX {
 
                                             break;
                                         }
-                                    case eTileSolidity.Platform:
+                                    case eTileSolidity.OneWayTop:
                                         {
                                             if( CollisionStepMovement.Y > 0.0f && Y == EndY )
                                             {

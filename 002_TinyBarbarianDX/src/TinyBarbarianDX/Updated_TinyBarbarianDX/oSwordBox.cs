@@ -199,7 +199,7 @@ namespace TinyBarbarianDX
                     {
                         int xCheck = Core.TilesToCheck[i].X;
                         int yCheck = Core.TilesToCheck[i].Y;
-                        if (cTileMap.Map[xCheck, yCheck].TileID != cTileMap.NoTile)
+                        if (cTileMap.Map[xCheck, yCheck].TileID != cTileMap.BLANK_TILE)
                         {
                             eTileSolidity eTileSolidity = cTileSet.TileList[(int)cTileMap.Map[xCheck, yCheck].TileID].Solidity;
                             if (eTileSolidity == Quail2D.eTileSolidity.Solid)
@@ -223,7 +223,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (this.CollisionStepMovement.Y > 0)
                                     {
-                                        if (yCheck - 1 >= 0 && cTileMap.Map[xCheck, yCheck - 1].TileID != cTileMap.NoTile)
+                                        if (yCheck - 1 >= 0 && cTileMap.Map[xCheck, yCheck - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileSolidityTop = cTileSet.TileList[(int)cTileMap.Map[xCheck, yCheck - 1].TileID].Solidity;
                                             if (TileSolidityTop == Quail2D.eTileSolidity.Solid)
@@ -234,7 +234,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (this.CollisionStepMovement.Y < 0)
                                     {
-                                        if (yCheck + 1 < cTileMap.Height && cTileMap.Map[xCheck, yCheck + 1].TileID != cTileMap.NoTile)
+                                        if (yCheck + 1 < cTileMap.Height && cTileMap.Map[xCheck, yCheck + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileSolidityBottom = cTileSet.TileList[(int)cTileMap.Map[xCheck, yCheck + 1].TileID].Solidity;
                                             if (TileSolidityBottom == Quail2D.eTileSolidity.Solid)
@@ -248,7 +248,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (this.CollisionStepMovement.X > 0)
                                     {
-                                        if (xCheck - 1 >= 0 && cTileMap.Map[xCheck - 1, yCheck].TileID != cTileMap.NoTile)
+                                        if (xCheck - 1 >= 0 && cTileMap.Map[xCheck - 1, yCheck].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileSolidityLeft = cTileSet.TileList[(int)cTileMap.Map[xCheck - 1, yCheck].TileID].Solidity;
                                             if (TileSolidityLeft == Quail2D.eTileSolidity.Solid)
@@ -259,7 +259,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (this.CollisionStepMovement.X < 0)
                                     {
-                                        if (xCheck + 1 < cTileMap.Width && cTileMap.Map[xCheck + 1, yCheck].TileID != cTileMap.NoTile)
+                                        if (xCheck + 1 < cTileMap.Width && cTileMap.Map[xCheck + 1, yCheck].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileSolidityRight = cTileSet.TileList[(int)cTileMap.Map[xCheck + 1, yCheck].TileID].Solidity;
                                             if (TileSolidityRight == Quail2D.eTileSolidity.Solid)
@@ -277,7 +277,7 @@ namespace TinyBarbarianDX
                                 TileFound = false;
                                 break;
                             }
-                            else if (eTileSolidity == Quail2D.eTileSolidity.PassableFromTop &&
+                            else if (eTileSolidity == Quail2D.eTileSolidity.OneWayTop &&
                                 this.CollisionStepMovement.Y > 0 && yCheck == yBig && BoundingBox.Y2 - this.CollisionStepMovement.Y <= yCheck * cTileMap_Height)
                             {
                                 float Xat = this.Location.X - (this.CollisionStepMovement.X / this.CollisionStepMovement.Y) * (BoundingBox.Y2 - yCheck * cTileMap_Height);

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -415,7 +414,7 @@ namespace TinyBarbarianDX
                         {
                             switch (TileSet.TileList[TileMap.Map[X, Y].TileID].Solidity)
                             {
-                                case eTileSolidity.Full:
+                                case eTileSolidity.Solid:
                                     float SX, SY;
                                     if (CollisionStepMovement.X > 0)
                                     {
@@ -443,7 +442,7 @@ namespace TinyBarbarianDX
                                         if (Y - 1 >= 0 && TileMap.Map[X, Y - 1].TileID != ushort.MaxValue)
                                         {
                                             eTileSolidity TS = TileSet.TileList[TileMap.Map[X, Y - 1].TileID].Solidity;
-                                            if (TS == eTileSolidity.Full)
+                                            if (TS == eTileSolidity.Solid)
                                             {
                                                 YTime = float.MaxValue;
                                             }
@@ -454,7 +453,7 @@ namespace TinyBarbarianDX
                                         if (Y + 1 < TileMap.Height && TileMap.Map[X, Y + 1].TileID != ushort.MaxValue)
                                         {
                                             eTileSolidity TS = TileSet.TileList[TileMap.Map[X, Y + 1].TileID].Solidity;
-                                            if (TS == eTileSolidity.Full)
+                                            if (TS == eTileSolidity.Solid)
                                             {
                                                 YTime = float.MaxValue;
                                             }
@@ -466,7 +465,7 @@ namespace TinyBarbarianDX
                                         if (X - 1 >= 0 && TileMap.Map[X - 1, Y].TileID != ushort.MaxValue)
                                         {
                                             eTileSolidity TS = TileSet.TileList[TileMap.Map[X - 1, Y].TileID].Solidity;
-                                            if (TS == eTileSolidity.Full)
+                                            if (TS == eTileSolidity.Solid)
                                             {
                                                 XTime = float.MaxValue;
                                             }
@@ -477,7 +476,7 @@ namespace TinyBarbarianDX
                                         if (X + 1 < TileMap.Width && TileMap.Map[X + 1, Y].TileID != ushort.MaxValue)
                                         {
                                             eTileSolidity TS = TileSet.TileList[TileMap.Map[X + 1, Y].TileID].Solidity;
-                                            if (TS == eTileSolidity.Full)
+                                            if (TS == eTileSolidity.Solid)
                                             {
                                                 XTime = float.MaxValue;
                                             }
@@ -494,7 +493,7 @@ namespace TinyBarbarianDX
 
                                     Test = false;
                                     break;
-                                case eTileSolidity.TopHalf:
+                                case eTileSolidity.OneWayTop:
                                     if (CollisionStepMovement.Y > 0 && Y == EndY)
                                     {
                                         if (TestBox.Y2 - CollisionStepMovement.Y <= Y * TileHeight)

@@ -1,8 +1,8 @@
 using System;
 using Microsoft.Xna.Framework;
-using MonoGameUtils;
 using Quail2D;
 using XNAToMonoGameSupport;
+using MasterVolume = XNAToMonoGameSupport.MasterVolume;
 
 namespace TinyBarbarianDX {
     public struct oReflectHomingShot : IGameObject<oReflectHomingShot>
@@ -521,7 +521,7 @@ namespace TinyBarbarianDX {
                             break;
                         }
 
-                        if (solidity == eTileSolidity.Platform && CollisionStepMovement.Y > 0 && ty == bottom && box.Y2 - CollisionStepMovement.Y <= ty * tileH) {
+                        if (solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && ty == bottom && box.Y2 - CollisionStepMovement.Y <= ty * tileH) {
                             float crossX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (box.Y2 - ty * tileH);
                             if (crossX + CollisionBox.X1 < (tx + 1) * tileW && crossX + CollisionBox.X2 > tx * tileW) {
                                 Location.Y = ty * tileH - CollisionBox.Y2 - 0.1f;

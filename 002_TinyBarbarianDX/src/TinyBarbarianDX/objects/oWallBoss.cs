@@ -682,7 +682,7 @@ namespace TinyBarbarianDX
                       done = false;
                       break;
                     }
-                    else if (Solidty == eTileSolidity.Platform)
+                    else if (Solidty == eTileSolidity.OneWayTop)
                     {
                       // If tile is a platform, it is only solid when moving down.
                       if (CollisionStepMovement.Y > 0)

@@ -1,7 +1,6 @@
 using System;
 using Quail2D;
 using Microsoft.Xna.Framework;
-using Quail2D.Mathematics;
 
 namespace TinyBarbarianDX
 {
@@ -951,7 +950,7 @@ namespace TinyBarbarianDX
                             break;
                         }
 
-                        if (solidity == eTileSolidity.Platform && CollisionStepMovement.Y > 0 && tileY == bottom
+                        if (solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && tileY == bottom
                             && box.Y2 - CollisionStepMovement.Y <= tileY * tileHeight)
                         {
                             float landingX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (box.Y2 - tileY * tileHeight);

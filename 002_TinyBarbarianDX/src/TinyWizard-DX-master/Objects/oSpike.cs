@@ -436,7 +436,7 @@ namespace TinyBarbarianDX
                                 TileCollisionFound = false;
                                 break;
                             }
-                            else if (cTileSolidity == eTileSolidity.SolidOnTop && CollisionStepMovement.Y > 0 && TileY == CollisionBoxBottom)
+                            else if (cTileSolidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && TileY == CollisionBoxBottom)
                             {
                                 //Check if it started above tile
                                 if (BoundingBoxAfterCollisionStepMovement.Y2 - CollisionStepMovement.Y <= TileY * TileHeight)
@@ -460,7 +460,7 @@ namespace TinyBarbarianDX
             {
                 foreach (Type CollectionType in ParentCollection.CollideWithObjectTypes)
                 {
-                    IGameObjectCollection curCollection = Core.GameObjects.GameObjectCollections[CollectionType];
+                    cGameObjectCollectionBase curCollection = Core.GameObjects.GameObjectCollections[CollectionType];
                     curCollection.CollisionCheckOnLayer(ref this, ObjectIndex, LayerIndex);
                 }
             }

@@ -1072,7 +1072,7 @@ namespace TinyBarbarianDX
                         if (TileMap.Map[XIndex, YIndex].TileID == 65535)
                             continue;
                         eTileSolidity TileSolidity = TileSet.TileList[(int)TileMap.Map[XIndex, YIndex].TileID].Solidity;
-                        if (TileSolidity == eTileSolidity.SOLID)
+                        if (TileSolidity == eTileSolidity.Solid)
                         {
                             // the tile is solid, where does the object collide
                             float XSubtract = CollisionStepMovement.X > 0.0f ? -(LocalCollisionBoundingBox.X2 - (XIndex * TileWidth)) : ((XIndex + 1) * TileWidth) - LocalCollisionBoundingBox.X1;
@@ -1093,7 +1093,7 @@ namespace TinyBarbarianDX
                                         if (TileMap.Map[XIndex, YIndex - 1].TileID != 65535)
                                         {
                                             TileIdentifier = TileSet.TileList[(int)TileMap.Map[XIndex, YIndex - 1].TileID].Solidity;
-                                            if (TileIdentifier == eTileSolidity.SOLID)
+                                            if (TileIdentifier == eTileSolidity.Solid)
                                                 YTime = float.MaxValue; // this tile acts as though it has nothing there
                                         }
                                     }
@@ -1106,7 +1106,7 @@ namespace TinyBarbarianDX
                                         if (TileMap.Map[XIndex, YIndex + 1].TileID != 65535)
                                         {
                                             TileIdentifier = TileSet.TileList[(int)TileMap.Map[XIndex, YIndex + 1].TileID].Solidity;
-                                            if (TileIdentifier == eTileSolidity.SOLID)
+                                            if (TileIdentifier == eTileSolidity.Solid)
                                                 YTime = float.MaxValue; // this tile acts as though it has nothing there
                                         }
                                     }
@@ -1122,7 +1122,7 @@ namespace TinyBarbarianDX
                                         if (TileMap.Map[XIndex - 1, YIndex].TileID != 65535)
                                         {
                                             TileIdentifier = TileSet.TileList[(int)TileMap.Map[XIndex - 1, YIndex].TileID].Solidity;
-                                            if (TileIdentifier == eTileSolidity.SOLID)
+                                            if (TileIdentifier == eTileSolidity.Solid)
                                                 XTime = float.MaxValue; // this tile acts as though it has nothing there
                                         }
                                     }
@@ -1135,7 +1135,7 @@ namespace TinyBarbarianDX
                                         if (TileMap.Map[XIndex + 1, YIndex].TileID != 65535)
                                         {
                                             TileIdentifier = TileSet.TileList[(int)TileMap.Map[XIndex + 1, YIndex].TileID].Solidity;
-                                            if (TileIdentifier == eTileSolidity.SOLID)
+                                            if (TileIdentifier == eTileSolidity.Solid)
                                                 XTime = float.MaxValue; // this tile acts as though it has nothing there
                                         }
                                     }
@@ -1149,7 +1149,7 @@ namespace TinyBarbarianDX
                             TileCollided = true;
                             break;
                         }
-                        else if (TileSolidity == eTileSolidity.TOP)
+                        else if (TileSolidity == eTileSolidity.OneWayTop)
                         {
                             // the tile is a platform
                             if ((CollisionStepMovement.Y > 0.0f) && (YIndex == EndTileY) && (LocalCollisionBoundingBox.Y2 - CollisionStepMovement.Y <= YIndex * TileHeight))

@@ -470,7 +470,7 @@ namespace TinyBarbarianDX {
 							settled = false;
 							break;
 						}
-						if (solidity == eTileSolidity.Platform && CollisionStepMovement.Y > 0 && tileY == bottom &&
+						if (solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && tileY == bottom &&
 							box.Y2 - CollisionStepMovement.Y <= tileY * tileHeight) {
 							float crossX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (box.Y2 - tileY * tileHeight);
 							if (crossX + CollisionBox.X1 < (tileX + 1) * tileWidth && crossX + CollisionBox.X2 > tileX * tileWidth) {

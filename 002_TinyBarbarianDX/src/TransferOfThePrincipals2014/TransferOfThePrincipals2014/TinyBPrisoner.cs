@@ -554,7 +554,7 @@ namespace TinyBarbarianDX
                             int x = Core.TilesToCheck[i].X;
                             int y = Core.TilesToCheck[i].Y;
 
-                            if (TileMap.Map[x, y].TileID == cTile.EmptyTileID)
+                            if (TileMap.Map[x, y].TileID == cTileMap.BLANK_TILE)
                                 continue;
 
 
@@ -583,7 +583,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.Y > 0)
                                     {
-                                        if (y - 1 >= 0 && TileMap.Map[x, y - 1].TileID != cTile.EmptyTileID)
+                                        if (y - 1 >= 0 && TileMap.Map[x, y - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileBehindSolidity = TileSet.TileList[TileMap.Map[x, y - 1].TileID].Solidity;
                                             if (TileBehindSolidity == eTileSolidity.Solid)
@@ -592,7 +592,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.Y < 0)
                                     {
-                                        if (y + 1 < TileMap.Height && TileMap.Map[x, y + 1].TileID != cTile.EmptyTileID)
+                                        if (y + 1 < TileMap.Height && TileMap.Map[x, y + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileBehindSolidity = TileSet.TileList[TileMap.Map[x, y + 1].TileID].Solidity;
                                             if (TileBehindSolidity == eTileSolidity.Solid)
@@ -604,7 +604,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.X > 0)
                                     {
-                                        if (x - 1 >= 0 && TileMap.Map[x - 1, y].TileID != cTile.EmptyTileID)
+                                        if (x - 1 >= 0 && TileMap.Map[x - 1, y].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileBehindSolidity = TileSet.TileList[TileMap.Map[x - 1, y].TileID].Solidity;
                                             if (TileBehindSolidity == eTileSolidity.Solid)
@@ -613,7 +613,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.X < 0)
                                     {
-                                        if (x + 1 < TileMap.Width && TileMap.Map[x + 1, y].TileID != cTile.EmptyTileID)
+                                        if (x + 1 < TileMap.Width && TileMap.Map[x + 1, y].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileBehindSolidity = TileSet.TileList[TileMap.Map[x + 1, y].TileID].Solidity;
                                             if (TileBehindSolidity == eTileSolidity.Solid)
@@ -624,7 +624,7 @@ namespace TinyBarbarianDX
 
                                 if (MoveAmountX < MoveAmountY)
                                 {
-                                    Location.X += xMoveWithoutCollisoin + (CollisionStepMovement.X > 0 ? -Core.CollisionOverlapBias : Core.CollisionOverlapBias);
+                                    Location.X += xMoveWithoutCollisoin + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 
                                     CollisionBox.Set(ref this.CollisionBox, ref Location);
 
@@ -635,7 +635,7 @@ namespace TinyBarbarianDX
                                 }
                                 else
                                 {
-                                    Location.Y += yMoveWithoutCollisoin + (CollisionStepMovement.Y > 0 ? -Core.CollisionOverlapBias : Core.CollisionOverlapBias);
+                                    Location.Y += yMoveWithoutCollisoin + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     CollisionBox.Set(ref this.CollisionBox, ref Location);
 
                                     vspeed = 0;
@@ -646,7 +646,7 @@ namespace TinyBarbarianDX
                             #endregion
 
                             #region Platform
-                            else if (TileSolidity == eTileSolidity.Platform)
+                            else if (TileSolidity == eTileSolidity.OneWayTop)
                             {
                                 // Move while only checking the bottom 2 pixels, and only when moving down
                                 if (CollisionStepMovement.Y <= 0 || y != ty2)
@@ -660,7 +660,7 @@ namespace TinyBarbarianDX
                                     xPosAtYBottom + this.CollisionBox.X2 <= (x) * w)
                                     continue;
 
-                                Location.Y = (y) * h - this.CollisionBox.Y2 - Core.CollisionOverlapBias;
+                                Location.Y = (y) * h - this.CollisionBox.Y2 - Core.CollisionResponseBias;
                                 finished = false;
                             }
                             #endregion

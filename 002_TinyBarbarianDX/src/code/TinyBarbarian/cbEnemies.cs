@@ -475,7 +475,7 @@ namespace TinyBarbarianDX
                         {
                             eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[x, y].TileID].Solidity;
 
-                            if (TileSolidity == eTileSolidity.SOLID)
+                            if (TileSolidity == eTileSolidity.Solid)
                             {
                                 float CollisionX;
 
@@ -500,7 +500,7 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity TileUpSolidity = TileSet.TileList[TileMap.Map[x, y - 1].TileID].Solidity;
 
-                                            if (TileUpSolidity == eTileSolidity.SOLID)
+                                            if (TileUpSolidity == eTileSolidity.Solid)
                                             {
                                                 MostY = float.MaxValue;
                                             }
@@ -513,7 +513,7 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity TileDownSolidity = TileSet.TileList[TileMap.Map[x, y + 1].TileID].Solidity;
 
-                                            if (TileDownSolidity == eTileSolidity.SOLID)
+                                            if (TileDownSolidity == eTileSolidity.Solid)
                                             {
                                                 MostY = float.MaxValue;
                                             }
@@ -529,7 +529,7 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity TileLeftSolidity = TileSet.TileList[TileMap.Map[x - 1, y].TileID].Solidity;
 
-                                            if (TileLeftSolidity == eTileSolidity.SOLID)
+                                            if (TileLeftSolidity == eTileSolidity.Solid)
                                             {
                                                 MostX = float.MaxValue;
                                             }
@@ -542,7 +542,7 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity TileRightSolidity = TileSet.TileList[TileMap.Map[x + 1, y].TileID].Solidity;
 
-                                            if (TileRightSolidity == eTileSolidity.SOLID)
+                                            if (TileRightSolidity == eTileSolidity.Solid)
                                             {
                                                 MostX = float.MaxValue;
                                             }
@@ -562,7 +562,7 @@ namespace TinyBarbarianDX
                                 DoneColliding = false;
                                 break;
                             }
-                            else if (TileSolidity == eTileSolidity.TOPONLY && CollisionStepMovement.Y > 0)
+                            else if (TileSolidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0)
                             {
                                 if (y == toTileY && CollisionLocationBox.Y2 - CollisionStepMovement.Y <= y * TileHeight)
                                 {

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -512,7 +511,7 @@ namespace TinyBarbarianDX
                                 loop = false;
                                 break;
                             }
-                            else if (solidity == eTileSolidity.SouthTopSolid)
+                            else if (solidity == eTileSolidity.OneWayTop)
                             {
                                 if (CollisionStepMovement.Y > 0 &&
                                     /* On same row */ TileLocationY == yBottom &&

@@ -323,7 +323,7 @@ namespace TinyBarbarianDX
 						int TheTileY = Core.TilesToCheck[ i ].Y;
 
 						// Check if there's a tile at the current x and y
-						if (myTileMap.Map[TheTileX, TheTileY].TileID != cTileMap.EmptyTileID)
+						if (myTileMap.Map[TheTileX, TheTileY].TileID != cTileMap.BLANK_TILE)
 						{
 							// Now we'll decide how to deal with the collision based on the
 							// tile's solidity, which boils down to what category it falls in.
@@ -392,7 +392,7 @@ namespace TinyBarbarianDX
 								{
 									if( CollisionStepMovement.Y > 0 )
 									{
-										if( TheTileY - 1 >= 0 && myTileMap.Map[TheTileX,TheTileY-1].TileID != cTileMap.EmptyTileID )
+										if( TheTileY - 1 >= 0 && myTileMap.Map[TheTileX,TheTileY-1].TileID != cTileMap.BLANK_TILE )
 										{
 											eTileSolidity otherTileSolidity = myTileSet.TileList[ myTileMap.Map[TheTileX,TheTileY-1].TileID ].Solidity;
 										
@@ -404,7 +404,7 @@ namespace TinyBarbarianDX
 									}
 									else if( CollisionStepMovement.Y < 0 )
 									{
-										if( TheTileY + 1 < myTileMap.Height && myTileMap.Map[TheTileX,TheTileY+1].TileID != cTileMap.EmptyTileID )
+										if( TheTileY + 1 < myTileMap.Height && myTileMap.Map[TheTileX,TheTileY+1].TileID != cTileMap.BLANK_TILE )
 										{
 											eTileSolidity otherTileSolidity = myTileSet.TileList[ myTileMap.Map[TheTileX,TheTileY+1].TileID ].Solidity;
 										
@@ -426,7 +426,7 @@ namespace TinyBarbarianDX
 								{
 									if( CollisionStepMovement.X > 0 )
 									{
-										if( TheTileX - 1 >= 0 && myTileMap.Map[TheTileX-1,TheTileY].TileID != cTileMap.EmptyTileID )
+										if( TheTileX - 1 >= 0 && myTileMap.Map[TheTileX-1,TheTileY].TileID != cTileMap.BLANK_TILE )
 										{
 											eTileSolidity otherTileSolidity = myTileSet.TileList[ myTileMap.Map[TheTileX-1,TheTileY].TileID ].Solidity;
 										
@@ -438,7 +438,7 @@ namespace TinyBarbarianDX
 									}
 									else if( CollisionStepMovement.X < 0 )
 									{
-										if( TheTileX + 1 < myTileMap.Width && myTileMap.Map[TheTileX+1,TheTileY].TileID != cTileMap.EmptyTileID )
+										if( TheTileX + 1 < myTileMap.Width && myTileMap.Map[TheTileX+1,TheTileY].TileID != cTileMap.BLANK_TILE )
 										{
 											eTileSolidity otherTileSolidity = myTileSet.TileList[ myTileMap.Map[TheTileX+1,TheTileY].TileID ].Solidity;
 										
@@ -474,7 +474,7 @@ namespace TinyBarbarianDX
 							// and the top edge of our bounding box passes the top edge of the
 							// tile if we weren't still moving.
 
-							else if( thisTileSolidity == eTileSolidity.BarCapOnly )
+							else if( thisTileSolidity == eTileSolidity.OneWayTop )
 							{
 								// Only bother if we're moving down
 

@@ -1,9 +1,7 @@
-using Quail2D.Processes;
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Quail2D;
-using Quail2D.Input;
 
 namespace TinyBarbarianDX
 {
@@ -508,7 +506,7 @@ namespace TinyBarbarianDX
                                 TileCollisionGood = false;
                                 break;
                             }
-                            else if (Solidity == eTileSolidity.SolidTop && CollisionStepMovement.Y > 0 && y == Max_Y)
+                            else if (Solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && y == Max_Y)
                             {
                                 if (TempCollisionBox.Y2 - CollisionStepMovement.Y <= (y * TileHeight))
                                 {

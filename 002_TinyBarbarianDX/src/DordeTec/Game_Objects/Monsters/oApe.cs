@@ -923,7 +923,7 @@ namespace TinyBarbarianDX
                         {
                             int X = Core.TilesToCheck[T].X;
                             int Y = Core.TilesToCheck[T].Y;
-                            if (tileMap.Map[X, Y].TileID == TileInfo.NoTile) continue;
+                            if (tileMap.Map[X, Y].TileID == cTileMap.BLANK_TILE) continue;
                             eTileSolidity TileCollisionType = tileSet.TileList[tileMap.Map[X, Y].TileID].Solidity;
                             //if this is a "solid" tile, do simple collision stuff
                             if (TileCollisionType == eTileSolidity.Solid)
@@ -947,7 +947,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.Y > 0)
                                     {
-                                        if (Y - 1 >= 0 && tileMap.Map[X, Y - 1].TileID != TileInfo.NoTile)
+                                        if (Y - 1 >= 0 && tileMap.Map[X, Y - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             TileCollisionType = tileSet.TileList[tileMap.Map[X, Y - 1].TileID].Solidity;
                                             if (TileCollisionType == eTileSolidity.Solid)
@@ -958,7 +958,7 @@ namespace TinyBarbarianDX
                                     {
                                         if (Y + 1 < tileMap.Height)
                                         {
-                                            if (tileMap.Map[X, Y + 1].TileID != TileInfo.NoTile)
+                                            if (tileMap.Map[X, Y + 1].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 TileCollisionType = tileSet.TileList[tileMap.Map[X, Y + 1].TileID].Solidity;
                                                 if (TileCollisionType == eTileSolidity.Solid)
@@ -975,7 +975,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.X > 0)
                                     {
-                                        if (X - 1 >= 0 && tileMap.Map[X - 1, Y].TileID != TileInfo.NoTile)
+                                        if (X - 1 >= 0 && tileMap.Map[X - 1, Y].TileID != cTileMap.BLANK_TILE)
                                         {
                                             TileCollisionType = tileSet.TileList[tileMap.Map[X - 1, Y].TileID].Solidity;
                                             if (TileCollisionType == eTileSolidity.Solid)
@@ -986,7 +986,7 @@ namespace TinyBarbarianDX
                                     {
                                         if (X + 1 < tileMap.Width)
                                         {
-                                            if (tileMap.Map[X + 1, Y].TileID != TileInfo.NoTile)
+                                            if (tileMap.Map[X + 1, Y].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 TileCollisionType = tileSet.TileList[tileMap.Map[X + 1, Y].TileID].Solidity;
                                                 if (TileCollisionType == eTileSolidity.Solid)
@@ -1004,7 +1004,7 @@ namespace TinyBarbarianDX
                                 break;
                             }
                             //if this is a "platform" tile, only collide when we're falling on it from the top
-                            else if (TileCollisionType == eTileSolidity.Platform)
+                            else if (TileCollisionType == eTileSolidity.OneWayTop)
                             {
                                 if (!(CollisionStepMovement.Y <= 0 || Y != currentMaxY || (CollisionRectangle.Y2 - CollisionStepMovement.Y > Y * tileHeight)))
                                 {

@@ -968,7 +968,7 @@ namespace TinyBarbarianDX
                                 break;
                             }
                             // One-way Platform, collide downwards
-                            else if (TileSolidity == eTileSolidity.Platform && CollisionStepMovement.Y > 0 && Row == BottomRow &&
+                            else if (TileSolidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && Row == BottomRow &&
                                 (CurrentCollisionBox.Y2 - CollisionStepMovement.Y) <= (Row * TileHeight))
                             {
                                 float CrossXPosition = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * ((CurrentCollisionBox.Y2) - (Row * TileHeight));

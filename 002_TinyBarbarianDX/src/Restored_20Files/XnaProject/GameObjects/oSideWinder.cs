@@ -552,7 +552,7 @@ namespace TinyBarbarianDX
                             settled = false;
                             break;
                         }
-                        if ((solidity == eTileSolidity.Platform) && (this.CollisionStepMovement.Y > 0f) && (tileY == bottom) && !((box.Y2 - this.CollisionStepMovement.Y) > (tileY * tileHeight)))
+                        if ((solidity == eTileSolidity.OneWayTop) && (this.CollisionStepMovement.Y > 0f) && (tileY == bottom) && !((box.Y2 - this.CollisionStepMovement.Y) > (tileY * tileHeight)))
                         {
                             float landingX = this.Location.X - ((this.CollisionStepMovement.X / this.CollisionStepMovement.Y) * (box.Y2 - (tileY * tileHeight)));
                             if (((landingX + this.CollisionBox.X1) < ((tileX + 1) * tileWidth)) && ((landingX + this.CollisionBox.X2) > (tileX * tileWidth)))

@@ -716,7 +716,7 @@ namespace TinyBarbarianDX
                                     Collided = false;
                                     break;
                                 }
-                                else if (Solidity == eTileSolidity.TopSolid)
+                                else if (Solidity == eTileSolidity.OneWayTop)
                                 {
                                     if (CollisionStepMovement.Y > 0 && iy == maxY &&
                                         WorldBB.Y2 - CollisionStepMovement.Y <= (iy * TileHeight))

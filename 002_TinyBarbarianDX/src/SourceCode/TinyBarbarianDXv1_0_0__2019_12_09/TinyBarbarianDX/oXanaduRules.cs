@@ -962,7 +962,7 @@ namespace TinyBarbarianDX
                                     FinishedCollisionStep = false;
                                     break;
                                 }
-                                else if (CollisionType == eTileSolidity.Platform)
+                                else if (CollisionType == eTileSolidity.OneWayTop)
                                 {
                                     if (CollisionStepMovement.Y > 0 && tiley == LargestY)
                                     {

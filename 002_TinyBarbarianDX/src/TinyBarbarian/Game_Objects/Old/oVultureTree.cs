@@ -557,7 +557,7 @@ namespace TinyBarbarianDX
 
                                 break;
                             }
-                            else if (Solidity == eTileSolidity.Platformer)
+                            else if (Solidity == eTileSolidity.OneWayTop)
                                 if (CollisionStepMovement.Y > 0)
                                     if (Y == EY)
                                         if (CollideBox.Y2 - CollisionStepMovement.Y <= Y * TH)

@@ -964,7 +964,7 @@ namespace TinyBarbarianDX
                                     NoCollision = false;
                                     break; //We stop here, we will recheck all tiles for collision again next step.
                                 }
-                                else if (TileType == eTileSolidity.Platform)
+                                else if (TileType == eTileSolidity.OneWayTop)
                                 {
                                     if (CollisionStepMovement.Y > 0) //If low intersection, make sure both the top and bottom of the tile weren't breached.
                                     {

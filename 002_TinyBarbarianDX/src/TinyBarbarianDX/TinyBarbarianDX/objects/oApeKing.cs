@@ -732,7 +732,7 @@ namespace TinyBarbarianDX
                                 break;
                             }
                             // One-way tiles block only on collisions from the top 
-                            else if (TileSolidity == eTileSolidity.OneWay && CollisionStepMovement.Y > 0)
+                            else if (TileSolidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0)
                             {
                                 // Only if the bottom of the object was above the tile before this step
                                 if (TileLocY == CollisionBoxY2TileIndex && CenteredBoundingBox.Y2 - CollisionStepMovement.Y <= TileLocY * TileHeight)

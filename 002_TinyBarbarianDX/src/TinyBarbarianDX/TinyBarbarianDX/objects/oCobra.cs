@@ -586,7 +586,7 @@ namespace TinyBarbarianDX
                             int TileY = Core.TilesToCheck[i].Y;
 
                             //First check for a collision with the actual tile
-                            if (TileMap.Map[TileX, TileY].TileID != TileMap.NoTile)
+                            if (TileMap.Map[TileX, TileY].TileID != cTileMap.BLANK_TILE)
                             {
                                 eTileSolidity Solidity = TileSet.TileList[(int)TileMap.Map[TileX, TileY].TileID].Solidity;
 
@@ -622,7 +622,7 @@ namespace TinyBarbarianDX
                                     {
                                         if (CollisionStepMovement.Y > 0)
                                         {
-                                            if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != TileMap.NoTile)
+                                            if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity AboveSolidity = TileSet.TileList[(int)TileMap.Map[TileX, TileY - 1].TileID].Solidity;
 
@@ -633,7 +633,7 @@ namespace TinyBarbarianDX
 
                                         else if (CollisionStepMovement.Y < 0)
                                         {
-                                            if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != TileMap.NoTile)
+                                            if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity BelowSolidity = TileSet.TileList[(int)TileMap.Map[TileX, TileY + 1].TileID].Solidity;
 
@@ -647,7 +647,7 @@ namespace TinyBarbarianDX
                                     {
                                         if (CollisionStepMovement.X > 0)
                                         {
-                                            if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != TileMap.NoTile)
+                                            if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity LeftSolidity = TileSet.TileList[(int)TileMap.Map[TileX - 1, TileY].TileID].Solidity;
 
@@ -658,7 +658,7 @@ namespace TinyBarbarianDX
 
                                         else if (CollisionStepMovement.X < 0)
                                         {
-                                            if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != TileMap.NoTile)
+                                            if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity RightSolidity = TileSet.TileList[(int)TileMap.Map[TileX + 1, TileY].TileID].Solidity;
 
@@ -681,7 +681,7 @@ namespace TinyBarbarianDX
                                 }
 
                                 //After that, check for sloped stuff
-                                else if (Solidity == eTileSolidity.SlopeUp && CollisionStepMovement.Y > 0 && TileY == MaxY)
+                                else if (Solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && TileY == MaxY)
                                 {
                                     //We only care if we can see the diagonal plane, so check for it!
                                     if (Test.Y2 - CollisionStepMovement.Y <= (TileY * TileHeight))

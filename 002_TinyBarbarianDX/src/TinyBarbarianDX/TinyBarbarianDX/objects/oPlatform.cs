@@ -649,7 +649,7 @@ namespace TinyBarbarianDX
                                     eTileSolidity tileSolidity =
                                         set.TileList[map.Map[x, y].TileID].Solidity;
 
-                                    if (tileSolidity == eTileSolidity.ALL)
+                                    if (tileSolidity == eTileSolidity.Solid)
                                     {
                                         float xOverlap;
                                         if (CollisionStepMovement.X > 0)
@@ -687,7 +687,7 @@ namespace TinyBarbarianDX
                                                         eTileSolidity blockingTileSolidity =
                                                             set.TileList[map.Map[x, y - 1].TileID].Solidity;
 
-                                                        if (blockingTileSolidity == eTileSolidity.ALL)
+                                                        if (blockingTileSolidity == eTileSolidity.Solid)
                                                         {
                                                             yCollisionStepMovement = float.MaxValue;
                                                         }
@@ -703,7 +703,7 @@ namespace TinyBarbarianDX
                                                         eTileSolidity blockingTileSolidity =
                                                             set.TileList[map.Map[x, y + 1].TileID].Solidity;
 
-                                                        if (blockingTileSolidity == eTileSolidity.ALL)
+                                                        if (blockingTileSolidity == eTileSolidity.Solid)
                                                         {
                                                             yCollisionStepMovement = float.MaxValue;
                                                         }
@@ -723,7 +723,7 @@ namespace TinyBarbarianDX
                                                         eTileSolidity blockingTileSolidity =
                                                             set.TileList[map.Map[x - 1, y].TileID].Solidity;
 
-                                                        if (blockingTileSolidity == eTileSolidity.ALL)
+                                                        if (blockingTileSolidity == eTileSolidity.Solid)
                                                         {
                                                             xCollisionStepMovement = float.MaxValue;
                                                         }
@@ -739,7 +739,7 @@ namespace TinyBarbarianDX
                                                         eTileSolidity blockingTileSolidity =
                                                             set.TileList[map.Map[x + 1, y].TileID].Solidity;
 
-                                                        if (blockingTileSolidity == eTileSolidity.ALL)
+                                                        if (blockingTileSolidity == eTileSolidity.Solid)
                                                         {
                                                             xCollisionStepMovement = float.MaxValue;
                                                         }
@@ -760,7 +760,7 @@ namespace TinyBarbarianDX
                                         checkForTileCollisions = true;
                                         break; // exit loop
                                     }
-                                    else if (tileSolidity == eTileSolidity.TOPONLY)
+                                    else if (tileSolidity == eTileSolidity.OneWayTop)
                                     {
                                         if (CollisionStepMovement.Y > 0 && y == tileY2)
                                         {

@@ -287,7 +287,7 @@ namespace TinyBarbarianDX
                         int TileY = Core.TilesToCheck[i].Y;
                         if (TileMap.Map[TileX, TileY].TileID == 65535) { continue; }
                         eTileSolidity Solidity = Set.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
-                        if (Solidity == eTileSolidity.SolidAll)
+                        if (Solidity == eTileSolidity.Solid)
                         {
                             float XClip;
                             if (CollisionStepMovement.X > 0)
@@ -308,7 +308,7 @@ namespace TinyBarbarianDX
                                     if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != 65535)
                                     {
                                         eTileSolidity BlockingTile = Set.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
-                                        if (BlockingTile == eTileSolidity.SolidAll)
+                                        if (BlockingTile == eTileSolidity.Solid)
                                             YSteps = float.MaxValue;
                                     }
                                 }
@@ -317,7 +317,7 @@ namespace TinyBarbarianDX
                                     if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != 65535)
                                     {
                                         eTileSolidity BlockingTile = Set.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
-                                        if (BlockingTile == eTileSolidity.SolidAll)
+                                        if (BlockingTile == eTileSolidity.Solid)
                                             YSteps = float.MaxValue;
                                     }
                                 }
@@ -329,7 +329,7 @@ namespace TinyBarbarianDX
                                     if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != 65535)
                                     {
                                         eTileSolidity BlockingTile = Set.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
-                                        if (BlockingTile == eTileSolidity.SolidAll)
+                                        if (BlockingTile == eTileSolidity.Solid)
                                             XSteps = float.MaxValue;
                                     }
                                 }
@@ -338,7 +338,7 @@ namespace TinyBarbarianDX
                                     if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != 65535)
                                     {
                                         eTileSolidity BlockingTile = Set.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
-                                        if (BlockingTile == eTileSolidity.SolidAll)
+                                        if (BlockingTile == eTileSolidity.Solid)
                                             XSteps = float.MaxValue;
                                     }
                                 }
@@ -350,7 +350,7 @@ namespace TinyBarbarianDX
                             TileMapCollided = false;
                             break;
                         }
-                        else if (Solidity == eTileSolidity.SemiSolidTop && CollisionStepMovement.Y > 0 && TileY == ImpactY && Box.Y2 - CollisionStepMovement.Y <= TileY * TileHeight)
+                        else if (Solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && TileY == ImpactY && Box.Y2 - CollisionStepMovement.Y <= TileY * TileHeight)
                         {
                             float XCollideLoc = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) * (Box.Y2 - TileY * TileHeight);
                             if (XCollideLoc + CollisionBox.X1 < (TileX + 1) * TileWidth && XCollideLoc + CollisionBox.X2 > TileX * TileWidth)

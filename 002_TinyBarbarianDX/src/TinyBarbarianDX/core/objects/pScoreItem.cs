@@ -318,7 +318,7 @@ namespace TinyBarbarianDX
                                     Done = false;
                                     break;
                                 }
-                                else if (Solidity == eTileSolidity.JumpThrough)
+                                else if (Solidity == eTileSolidity.OneWayTop)
                                 {
                                     if (CollisionStepMovement.Y > 0) //moving down
                                     {

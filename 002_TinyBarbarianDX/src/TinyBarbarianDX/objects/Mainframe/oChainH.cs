@@ -165,7 +165,7 @@ namespace TinyBarbarianDX
                         int TilesX = Core.TilesToCheck[TilesToCheckIndex].X;
                         int TilesY = Core.TilesToCheck[TilesToCheckIndex].Y;
 
-                        if (TileMap.Map[TilesX, TilesY].TileID != cTile.EmptyTile)
+                        if (TileMap.Map[TilesX, TilesY].TileID != cTileMap.BLANK_TILE)
                         {
                             eTileSolidity TileToCheckSolidity = TileSet.TileList[TileMap.Map[TilesX, TilesY].TileID].Solidity;
 
@@ -194,7 +194,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.Y > 0f)
                                     {
-                                        if (TilesY - 1 >= 0 && TileMap.Map[TilesX, TilesY - 1].TileID != cTile.EmptyTile)
+                                        if (TilesY - 1 >= 0 && TileMap.Map[TilesX, TilesY - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[TilesX, TilesY - 1].TileID].Solidity;
 
@@ -203,7 +203,7 @@ namespace TinyBarbarianDX
                                         }
                                     }
                                     else if (CollisionStepMovement.Y < 0f)
-                                        if (TilesY + 1 < TileMap.Height && TileMap.Map[TilesX, TilesY + 1].TileID != cTile.EmptyTile)
+                                        if (TilesY + 1 < TileMap.Height && TileMap.Map[TilesX, TilesY + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[TilesX, TilesY + 1].TileID].Solidity;
 
@@ -215,7 +215,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.X > 0f)
                                     {
-                                        if (TilesX - 1 >= 0 && TileMap.Map[TilesX - 1, TilesY].TileID != cTile.EmptyTile)
+                                        if (TilesX - 1 >= 0 && TileMap.Map[TilesX - 1, TilesY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[TilesX - 1, TilesY].TileID].Solidity;
 
@@ -224,7 +224,7 @@ namespace TinyBarbarianDX
                                         }
                                     }
                                     else if (CollisionStepMovement.X < 0f)
-                                        if (TilesX + 1 < TileMap.Width && TileMap.Map[TilesX + 1, TilesY].TileID != cTile.EmptyTile)
+                                        if (TilesX + 1 < TileMap.Width && TileMap.Map[TilesX + 1, TilesY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[TilesX + 1, TilesY].TileID].Solidity;
 
@@ -244,7 +244,7 @@ namespace TinyBarbarianDX
                                 DoMovePosition = false;
                                 break;
                             }
-                            else if (TileToCheckSolidity == eTileSolidity.Platform) // A platform tile. Only do MTV along the Y axis if the object is hitting the platform from above.
+                            else if (TileToCheckSolidity == eTileSolidity.OneWayTop) // A platform tile. Only do MTV along the Y axis if the object is hitting the platform from above.
                             {
                                 if (CollisionStepMovement.Y > 0f)
                                 {
@@ -488,7 +488,7 @@ namespace TinyBarbarianDX
                         int TilesX = Core.TilesToCheck[TilesToCheckIndex].X;
                         int TilesY = Core.TilesToCheck[TilesToCheckIndex].Y;
 
-                        if (TileMap.Map[TilesX, TilesY].TileID != cTile.EmptyTile)
+                        if (TileMap.Map[TilesX, TilesY].TileID != cTileMap.BLANK_TILE)
                         {
                             eTileSolidity TileToCheckSolidity = TileSet.TileList[TileMap.Map[TilesX, TilesY].TileID].Solidity;
 
@@ -517,7 +517,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.Y > 0f)
                                     {
-                                        if (TilesY - 1 >= 0 && TileMap.Map[TilesX, TilesY - 1].TileID != cTile.EmptyTile)
+                                        if (TilesY - 1 >= 0 && TileMap.Map[TilesX, TilesY - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[TilesX, TilesY - 1].TileID].Solidity;
 
@@ -526,7 +526,7 @@ namespace TinyBarbarianDX
                                         }
                                     }
                                     else if (CollisionStepMovement.Y < 0f)
-                                        if (TilesY + 1 < TileMap.Height && TileMap.Map[TilesX, TilesY + 1].TileID != cTile.EmptyTile)
+                                        if (TilesY + 1 < TileMap.Height && TileMap.Map[TilesX, TilesY + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[TilesX, TilesY + 1].TileID].Solidity;
 
@@ -538,7 +538,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.X > 0f)
                                     {
-                                        if (TilesX - 1 >= 0 && TileMap.Map[TilesX - 1, TilesY].TileID != cTile.EmptyTile)
+                                        if (TilesX - 1 >= 0 && TileMap.Map[TilesX - 1, TilesY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[TilesX - 1, TilesY].TileID].Solidity;
 
@@ -547,7 +547,7 @@ namespace TinyBarbarianDX
                                         }
                                     }
                                     else if (CollisionStepMovement.X < 0f)
-                                        if (TilesX + 1 < TileMap.Width && TileMap.Map[TilesX + 1, TilesY].TileID != cTile.EmptyTile)
+                                        if (TilesX + 1 < TileMap.Width && TileMap.Map[TilesX + 1, TilesY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[TilesX + 1, TilesY].TileID].Solidity;
 
@@ -567,7 +567,7 @@ namespace TinyBarbarianDX
                                 DoMovePosition = false;
                                 break;
                             }
-                            else if (TileToCheckSolidity == eTileSolidity.Platform) // A platform tile. Only do MTV along the Y axis if the object is hitting the platform from above.
+                            else if (TileToCheckSolidity == eTileSolidity.OneWayTop) // A platform tile. Only do MTV along the Y axis if the object is hitting the platform from above.
                             {
                                 if (CollisionStepMovement.Y > 0f)
                                 {

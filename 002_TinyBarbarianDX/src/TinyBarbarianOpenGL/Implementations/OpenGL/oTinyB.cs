@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -1734,7 +1733,7 @@ namespace TinyBarbarianDX
                         int Col = Core.TilesToCheck[aa].X;
                         int Row = Core.TilesToCheck[aa].Y;
 
-                        if (TileMap.Map[Col, Row].TileID == Framework.NullTileID)
+                        if (TileMap.Map[Col, Row].TileID == cTileMap.BLANK_TILE)
                             continue;
 
                         eTileSolidity Solidity = TileSet.TileList[(int)TileMap.Map[Col, Row].TileID].Solidity;
@@ -1761,7 +1760,7 @@ namespace TinyBarbarianDX
                             {
                                 if (CollisionStepMovement.Y > 0)
                                 {
-                                    if (Row - 1 >= 0 && TileMap.Map[Col, Row - 1].TileID != Framework.NullTileID)
+                                    if (Row - 1 >= 0 && TileMap.Map[Col, Row - 1].TileID != cTileMap.BLANK_TILE)
                                     {
                                         // it's on top
                                         eTileSolidity SolidityAbove = TileSet.TileList[(int)TileMap.Map[Col, Row - 1].TileID].Solidity;
@@ -1772,7 +1771,7 @@ namespace TinyBarbarianDX
                                 }
                                 else if (CollisionStepMovement.Y < 0)
                                 {
-                                    if (Row + 1 < TileMap.Height && TileMap.Map[Col, Row + 1].TileID != Framework.NullTileID)
+                                    if (Row + 1 < TileMap.Height && TileMap.Map[Col, Row + 1].TileID != cTileMap.BLANK_TILE)
                                     {
                                         // it's on bottom
                                         eTileSolidity SolidityBelow = TileSet.TileList[(int)TileMap.Map[Col, Row + 1].TileID].Solidity;
@@ -1788,7 +1787,7 @@ namespace TinyBarbarianDX
                             {
                                 if (CollisionStepMovement.X > 0)
                                 {
-                                    if (Col - 1 >= 0 && TileMap.Map[Col - 1, Row].TileID != Framework.NullTileID)
+                                    if (Col - 1 >= 0 && TileMap.Map[Col - 1, Row].TileID != cTileMap.BLANK_TILE)
                                     {
                                         // it's on left
                                         eTileSolidity SolidityLeft = TileSet.TileList[(int)TileMap.Map[Col - 1, Row].TileID].Solidity;
@@ -1799,7 +1798,7 @@ namespace TinyBarbarianDX
                                 }
                                 else if (CollisionStepMovement.X < 0)
                                 {
-                                    if (Col + 1 < TileMap.Width && TileMap.Map[Col + 1, Row].TileID != Framework.NullTileID)
+                                    if (Col + 1 < TileMap.Width && TileMap.Map[Col + 1, Row].TileID != cTileMap.BLANK_TILE)
                                     {
                                         // it's on right
                                         eTileSolidity SoliditRight = TileSet.TileList[(int)TileMap.Map[Col + 1, Row].TileID].Solidity;
@@ -1822,7 +1821,7 @@ namespace TinyBarbarianDX
                             break;
 
                         }
-                        else if (Solidity == eTileSolidity.Slope45Degrees && CollisionStepMovement.Y < 0
+                        else if (Solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y < 0
                             && Row == BottomTile && OldLocation.Y + CollisionBox.Y1 >= Row * TileHeight)
                         {
                             // special check for angled tiles for proper collisions 45 degree to the left

@@ -287,7 +287,7 @@ namespace TinyBarbarianDX
                         int TileY = Core.TilesToCheck[i].Y;
 
                         //Check to see if the tile is not an empty one, and needs to be checked
-                        if (TileMap.Map[TileX, TileY].TileID != cConst.EmptyTile)
+                        if (TileMap.Map[TileX, TileY].TileID != cTileMap.BLANK_TILE)
                         {
                             //If it is solid, check the direction we're coming from can collide and bounce if so
                             eTileSolidity tileSolidity = TileSet.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
@@ -320,7 +320,7 @@ namespace TinyBarbarianDX
                                     if (CollisionStepMovement.Y > 0)
                                     {
                                         //Moving up, check for solid block below
-                                        if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cConst.EmptyTile)
+                                        if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity NewTileSolidity = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
                                             if (NewTileSolidity == eTileSolidity.Solid)
@@ -332,7 +332,7 @@ namespace TinyBarbarianDX
                                     else if (CollisionStepMovement.Y < 0)
                                     {
                                         //Moving down, check for solid block above
-                                        if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != cConst.EmptyTile)
+                                        if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity NewTileSolidity = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
                                             if (NewTileSolidity == eTileSolidity.Solid)
@@ -347,7 +347,7 @@ namespace TinyBarbarianDX
                                     if (CollisionStepMovement.X > 0)
                                     {
                                         //Moving right, check for solid block to left
-                                        if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cConst.EmptyTile)
+                                        if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity NewTileSolidity = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
                                             if (NewTileSolidity == eTileSolidity.Solid)
@@ -359,7 +359,7 @@ namespace TinyBarbarianDX
                                     else if (CollisionStepMovement.X < 0)
                                     {
                                         //Moving left, check for solid block to right
-                                        if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != cConst.EmptyTile)
+                                        if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity NewTileSolidity = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
                                             if (NewTileSolidity == eTileSolidity.Solid)
@@ -385,7 +385,7 @@ namespace TinyBarbarianDX
                                 break;
                             }
                             //Check to see if the tile is a one way platform and we're coming from the top
-                            else if (tileSolidity == eTileSolidity.Platform
+                            else if (tileSolidity == eTileSolidity.OneWayTop
                                       && CollisionStepMovement.Y > 0
                                       && TileY == maxY
                                       && Box.Y2 - CollisionStepMovement.Y <= (TileY * TileHeight))

@@ -575,7 +575,7 @@ namespace TinyBarbarianDX
                                 }
 
                                 // Else, if the tile is solid from the top only, give the object a push if it's close enough to the top...
-                                else if (Solidity == eTileSolidity.PlatformHorizontal)
+                                else if (Solidity == eTileSolidity.OneWayTop)
                                 {
                                     // If the object is moving down
                                     if (CollisionStepMovement.Y > 0)

@@ -556,7 +556,7 @@ namespace TinyBarbarianDX
                             // Check for some solidity!
                             eTileSolidity TileSolidity = LayerTileSet.TileList[LayerTileMap.Map[TileX, TileY].TileID].Solidity;
 
-                            if (TileSolidity == eTileSolidity.Block)
+                            if (TileSolidity == eTileSolidity.Solid)
                             {
                                 // First get the boundaries
                                 float CollideValueX;
@@ -599,7 +599,7 @@ namespace TinyBarbarianDX
                                             eTileSolidity OtherSideSolidity = LayerTileSet.TileList[LayerTileMap.Map[TileX, TileY - 1].TileID].Solidity;
 
                                             // If a tile exists on the side we are about to bump into, we'll adjust the compensation so it doesn't look as in place collision was detected.
-                                            if (OtherSideSolidity == eTileSolidity.Block)
+                                            if (OtherSideSolidity == eTileSolidity.Solid)
                                             {
                                                 CompensateY = float.MaxValue;
                                             }
@@ -613,7 +613,7 @@ namespace TinyBarbarianDX
                                             eTileSolidity OtherSideSolidity = LayerTileSet.TileList[LayerTileMap.Map[TileX, TileY + 1].TileID].Solidity;
 
                                             // If a tile exists on the side we are about to bump into, we'll adjust the compensation so it doesn't look as in place collision was detected.
-                                            if (OtherSideSolidity == eTileSolidity.Block)
+                                            if (OtherSideSolidity == eTileSolidity.Solid)
                                             {
                                                 CompensateY = float.MaxValue;
                                             }
@@ -633,7 +633,7 @@ namespace TinyBarbarianDX
                                             eTileSolidity OtherSideSolidity = LayerTileSet.TileList[LayerTileMap.Map[TileX - 1, TileY].TileID].Solidity;
 
                                             // If a tile exists on the side we are about to bump into, we'll adjust the compensation so it doesn't look as in place collision was detected.
-                                            if (OtherSideSolidity == eTileSolidity.Block)
+                                            if (OtherSideSolidity == eTileSolidity.Solid)
                                             {
                                                 CompensateX = float.MaxValue;
                                             }
@@ -647,7 +647,7 @@ namespace TinyBarbarianDX
                                             eTileSolidity OtherSideSolidity = LayerTileSet.TileList[LayerTileMap.Map[TileX + 1, TileY].TileID].Solidity;
 
                                             // If a tile exists on the side we are about to bump into, we'll adjust the compensation so it doesn't look as in place collision was detected.
-                                            if (OtherSideSolidity == eTileSolidity.Block)
+                                            if (OtherSideSolidity == eTileSolidity.Solid)
                                             {
                                                 CompensateX = float.MaxValue;
                                             }
@@ -671,7 +671,7 @@ namespace TinyBarbarianDX
                                 Collided = false;
                                 break;
                             }
-                            else if (TileSolidity == eTileSolidity.Platform)
+                            else if (TileSolidity == eTileSolidity.OneWayTop)
                             {
                                 // Only an issue if we are trying to move down.  Also make sure we were above the test
                                 if (CollisionStepMovement.Y > 0 && TileY == TileBottom && TempBoundingBox.Y2 - CollisionStepMovement.Y <= (TileY * LayerTileHeight))

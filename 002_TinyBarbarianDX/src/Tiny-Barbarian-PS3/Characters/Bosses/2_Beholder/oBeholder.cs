@@ -564,7 +564,7 @@ namespace TinyBarbarianDX
                                     break;
                                 }
 
-                                if (WorkingSolidity == eTileSolidity.Platform && CollisionStepMovement.Y > 0 && GridY == MaxY && WorkingBox.Y2 - CollisionStepMovement.Y <= GridY * TileHeight)
+                                if (WorkingSolidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && GridY == MaxY && WorkingBox.Y2 - CollisionStepMovement.Y <= GridY * TileHeight)
                                 {
                                     float XIntersect = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) * (WorkingBox.Y2 - (GridY * TileHeight));
 

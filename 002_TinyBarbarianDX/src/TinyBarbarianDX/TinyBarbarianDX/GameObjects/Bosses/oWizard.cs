@@ -1087,7 +1087,7 @@ namespace TinyBarbarianDX
                         int TileX = Core.TilesToCheck[k].X;
                         int TileY = Core.TilesToCheck[k].Y;
 
-                        if (TileMap.Map[TileX, TileY].TileID != cTileMap.NoTile)
+                        if (TileMap.Map[TileX, TileY].TileID != cTileMap.BLANK_TILE)
                         {
                             eTileSolidity Solidity = TileSet.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
                             if (Solidity == eTileSolidity.Solid)
@@ -1113,7 +1113,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.Y > 0)
                                     {
-                                        if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.NoTile)
+                                        if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity Solidity2 = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
                                             if (Solidity2 == eTileSolidity.Solid)
@@ -1123,7 +1123,7 @@ namespace TinyBarbarianDX
                                     else if (CollisionStepMovement.Y < 0)
                                     {
                                         if (TileY + 1 < TileMap.Height &&
-                                            TileMap.Map[TileX, TileY + 1].TileID != cTileMap.NoTile)
+                                            TileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity Solidity2 = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
                                             if (Solidity2 == eTileSolidity.Solid)
@@ -1136,7 +1136,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.X > 0)
                                     {
-                                        if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.NoTile)
+                                        if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity Solidity2 = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
                                             if (Solidity2 == eTileSolidity.Solid)
@@ -1146,7 +1146,7 @@ namespace TinyBarbarianDX
                                     else if (CollisionStepMovement.X < 0)
                                     {
                                         if (TileX + 1 < TileMap.Width &&
-                                            TileMap.Map[TileX + 1, TileY].TileID != cTileMap.NoTile)
+                                            TileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity Solidity2 = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
                                             if (Solidity2 == eTileSolidity.Solid)
@@ -1168,7 +1168,7 @@ namespace TinyBarbarianDX
                                 GoAgain = false;
                                 break;
                             }
-                            else if (Solidity == eTileSolidity.OneWay)
+                            else if (Solidity == eTileSolidity.OneWayTop)
                             {
                                 if (CollisionStepMovement.Y > 0 && TileY == EndY && !(ObjBoundingBox.Y2 - CollisionStepMovement.Y > TileY * TileHeight))
                                 {

@@ -343,7 +343,7 @@ namespace TinyBarbarianDX
                                 Success = false;
                                 break;
                             }
-                            else if (ts == eTileSolidity.Platform)
+                            else if (ts == eTileSolidity.OneWayTop)
                             {
                                 if (CollisionStepMovement.Y > 0 && y == MaxHeight && CollisionBox.Y2 - CollisionStepMovement.Y <= y * Height)
                                 {

@@ -608,7 +608,7 @@ namespace TinyBarbarianDX
                             break;
                         }
 
-                        if (solidity == eTileSolidity.Platform && CollisionStepMovement.Y > 0 && tileY == bottom
+                        if (solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && tileY == bottom
                             && box.Y2 - CollisionStepMovement.Y <= tileY * tileHeight)
                         {
                             float crossX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (box.Y2 - tileY * tileHeight);

@@ -4,10 +4,8 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using NAudio.Wave;
 using Quail2D;
 using System;
-using System.Windows.Forms;
 
 namespace TinyBarbarianDX
 {
@@ -626,11 +624,11 @@ namespace TinyBarbarianDX
                         {
                             int tx = Core.TilesToCheck[i].X, ty = Core.TilesToCheck[i].Y;
 
-                            if (l.Map[tx, ty].TileID != cTile.EmptyTile)
+                            if (l.Map[tx, ty].TileID != cTileMap.BLANK_TILE)
                             {
                                 eTileSolidity ts = s.TileList[l.Map[tx, ty].TileID].Solidity;
 
-                                if (ts == eTileSolidity.SlopeFull)
+                                if (ts == eTileSolidity.Solid)
                                 {
                                     float Ov1 = CollisionStepMovement.X > 0 ? -(b.X2 - tx * tw) : (tx + 1) * tw - b.X1;
                                     float Ov2 = CollisionStepMovement.Y > 0 ? -(b.Y2 - ty * th) : (ty + 1) * th - b.Y1;
@@ -641,18 +639,18 @@ namespace TinyBarbarianDX
                                     {
                                         if (CollisionStepMovement.Y > 0)
                                         {
-                                            if (ty - 1 >= 0 && l.Map[tx, ty - 1].TileID != cTile.EmptyTile)
+                                            if (ty - 1 >= 0 && l.Map[tx, ty - 1].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity ts2 = s.TileList[l.Map[tx, ty - 1].TileID].Solidity;
-                                                if (ts2 == eTileSolidity.SlopeFull) { t2 = float.MaxValue; }
+                                                if (ts2 == eTileSolidity.Solid) { t2 = float.MaxValue; }
                                             }
                                         }
                                         else if (CollisionStepMovement.Y < 0)
                                         {
-                                            if (ty + 1 < l.Height && l.Map[tx, ty + 1].TileID != cTile.EmptyTile)
+                                            if (ty + 1 < l.Height && l.Map[tx, ty + 1].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity ts2 = s.TileList[l.Map[tx, ty + 1].TileID].Solidity;
-                                                if (ts2 == eTileSolidity.SlopeFull) { t2 = float.MaxValue; }
+                                                if (ts2 == eTileSolidity.Solid) { t2 = float.MaxValue; }
                                             }
                                         }
                                     }
@@ -660,18 +658,18 @@ namespace TinyBarbarianDX
                                     {
                                         if (CollisionStepMovement.X > 0)
                                         {
-                                            if (tx - 1 >= 0 && l.Map[tx - 1, ty].TileID != cTile.EmptyTile)
+                                            if (tx - 1 >= 0 && l.Map[tx - 1, ty].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity ts2 = s.TileList[l.Map[tx - 1, ty].TileID].Solidity;
-                                                if (ts2 == eTileSolidity.SlopeFull) { t1 = float.MaxValue; }
+                                                if (ts2 == eTileSolidity.Solid) { t1 = float.MaxValue; }
                                             }
                                         }
                                         else if (CollisionStepMovement.X < 0)
                                         {
-                                            if (tx + 1 < l.Width && l.Map[tx + 1, ty].TileID != cTile.EmptyTile)
+                                            if (tx + 1 < l.Width && l.Map[tx + 1, ty].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity ts2 = s.TileList[l.Map[tx + 1, ty].TileID].Solidity;
-                                                if (ts2 == eTileSolidity.SlopeFull) { t1 = float.MaxValue; }
+                                                if (ts2 == eTileSolidity.Solid) { t1 = float.MaxValue; }
                                             }
                                         }
                                     }
@@ -680,7 +678,7 @@ namespace TinyBarbarianDX
 
                                     Done = false; break;
                                 }
-                                else if (ts == eTileSolidity.SlopeTop && CollisionStepMovement.Y > 0)
+                                else if (ts == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0)
                                 {
                                     if (ty == y2 && b.Y2 - CollisionStepMovement.Y <= ty * th)
                                     {

@@ -341,7 +341,7 @@ namespace TinyBarbarianDX
                     {
                         int TileX = Core.TilesToCheck[TileIndex].X, TileY = Core.TilesToCheck[TileIndex].Y;
 
-                        if (TileMap.Map[TileX, TileY].TileID != cTile.NO_TILE)
+                        if (TileMap.Map[TileX, TileY].TileID != cTileMap.BLANK_TILE)
                         {
                             eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
                             if (TileSolidity == eTileSolidity.Solid)
@@ -363,7 +363,7 @@ namespace TinyBarbarianDX
                                     {
                                         if (TileY - 1 >= 0)
                                         {
-                                            if (TileMap.Map[TileX, TileY - 1].TileID != cTile.NO_TILE)
+                                            if (TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity TileU = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
                                                 if (TileU == eTileSolidity.Solid) Right = float.MaxValue;
@@ -372,7 +372,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.Y < 0)
                                     {
-                                        if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != cTile.NO_TILE)
+                                        if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileD = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
                                             if (TileD == eTileSolidity.Solid) Right = float.MaxValue;
@@ -385,7 +385,7 @@ namespace TinyBarbarianDX
                                     {
                                         if (TileX - 1 >= 0)
                                         {
-                                            if (TileMap.Map[TileX - 1, TileY].TileID != cTile.NO_TILE)
+                                            if (TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity TileL = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
                                                 if (TileL == eTileSolidity.Solid) Left = float.MaxValue;
@@ -394,7 +394,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.X < 0)
                                     {
-                                        if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != cTile.NO_TILE)
+                                        if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileR = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
                                             if (TileR == eTileSolidity.Solid) Left = float.MaxValue;
@@ -412,7 +412,7 @@ namespace TinyBarbarianDX
                                 Done = false;
                                 break;
                             }
-                            else if (TileSolidity == eTileSolidity.Platform && CollisionStepMovement.Y > 0 && TileY == MaxTileY)
+                            else if (TileSolidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && TileY == MaxTileY)
                             {
                                 if (BoundingBox.Y2 - CollisionStepMovement.Y <= TileY * TileHeight)
                                 {

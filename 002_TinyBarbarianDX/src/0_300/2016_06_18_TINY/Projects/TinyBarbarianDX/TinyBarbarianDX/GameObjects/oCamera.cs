@@ -560,7 +560,7 @@ namespace TinyBarbarianDX
 
                         int TileIndex = Map.Map[X, Y].TileID;
                         eTileSolidity Solidity = TileSet.TileList[TileIndex].Solidity;
-                        if (Solidity == eTileSolidity.Full)
+                        if (Solidity == eTileSolidity.Solid)
                         {
                             float DistX;
                             if (CollisionStepMovement.X > 0)
@@ -585,7 +585,7 @@ namespace TinyBarbarianDX
                                         Map.Map[X, Y - 1].TileID != 65535)
                                     {
                                         eTileSolidity PreviousSolidity = TileSet.TileList[Map.Map[X, Y - 1].TileID].Solidity;
-                                        if (PreviousSolidity == eTileSolidity.Full)
+                                        if (PreviousSolidity == eTileSolidity.Solid)
                                             timeY = float.MaxValue;
                                     }
                                 }
@@ -595,7 +595,7 @@ namespace TinyBarbarianDX
                                         Map.Map[X, Y + 1].TileID != 65535)
                                     {
                                         eTileSolidity NextSolidity = TileSet.TileList[Map.Map[X, Y + 1].TileID].Solidity;
-                                        if (NextSolidity == eTileSolidity.Full)
+                                        if (NextSolidity == eTileSolidity.Solid)
                                             timeY = float.MaxValue;
                                     }
                                 }
@@ -609,7 +609,7 @@ namespace TinyBarbarianDX
                                         Map.Map[X - 1, Y].TileID != 65535)
                                     {
                                         eTileSolidity PreviousSolidity = TileSet.TileList[Map.Map[X - 1, Y].TileID].Solidity;
-                                        if (PreviousSolidity == eTileSolidity.Full)
+                                        if (PreviousSolidity == eTileSolidity.Solid)
                                             timeX = float.MaxValue;
                                     }
                                 }
@@ -619,7 +619,7 @@ namespace TinyBarbarianDX
                                         Map.Map[X + 1, Y].TileID != 65535)
                                     {
                                         eTileSolidity NextSolidity = TileSet.TileList[Map.Map[X + 1, Y].TileID].Solidity;
-                                        if (NextSolidity == eTileSolidity.Full)
+                                        if (NextSolidity == eTileSolidity.Solid)
                                             timeX = float.MaxValue;
                                     }
                                 }
@@ -634,7 +634,7 @@ namespace TinyBarbarianDX
                             Collided = false;
                             break;
                         }
-                        else if (Solidity == eTileSolidity.Platform)
+                        else if (Solidity == eTileSolidity.OneWayTop)
                         {
                             if (CollisionStepMovement.Y <= 0) continue;
 

@@ -709,7 +709,7 @@ public struct oGnome : IGameObject<oGnome>
 							int x = Core.TilesToCheck[i].X;
 							int y = Core.TilesToCheck[i].Y;
 
-							if (TileMap.Map[x, y].TileID != cTileMap.BlankTileIndex)
+							if (TileMap.Map[x, y].TileID != cTileMap.BLANK_TILE)
 							{
 								eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[x, y].TileID].Solidity;
 
@@ -746,7 +746,7 @@ public struct oGnome : IGameObject<oGnome>
 									{
 										if (CollisionStepMovement.Y > 0)
 										{
-											if ((y - 1) >= 0 && TileMap.Map[x, y - 1].TileID != cTileMap.BlankTileIndex)
+											if ((y - 1) >= 0 && TileMap.Map[x, y - 1].TileID != cTileMap.BLANK_TILE)
 											{
 												eTileSolidity NeighborSolidity = TileSet.TileList[TileMap.Map[x, y - 1].TileID].Solidity;
 												if (NeighborSolidity == eTileSolidity.Solid)
@@ -757,7 +757,7 @@ public struct oGnome : IGameObject<oGnome>
 										}
 										else if (CollisionStepMovement.Y < 0)
 										{
-											if ((y + 1) < TileMap.Height && TileMap.Map[x, y + 1].TileID != cTileMap.BlankTileIndex)
+											if ((y + 1) < TileMap.Height && TileMap.Map[x, y + 1].TileID != cTileMap.BLANK_TILE)
 											{
 												eTileSolidity NeighborSolidity = TileSet.TileList[TileMap.Map[x, y + 1].TileID].Solidity;
 												if (NeighborSolidity == eTileSolidity.Solid)
@@ -774,7 +774,7 @@ public struct oGnome : IGameObject<oGnome>
 									{
 										if (CollisionStepMovement.X > 0)
 										{
-											if ((x - 1) >= 0 && TileMap.Map[x - 1, y].TileID != cTileMap.BlankTileIndex)
+											if ((x - 1) >= 0 && TileMap.Map[x - 1, y].TileID != cTileMap.BLANK_TILE)
 											{
 												eTileSolidity NeighborSolidity = TileSet.TileList[TileMap.Map[x - 1, y].TileID].Solidity;
 												if (NeighborSolidity == eTileSolidity.Solid)
@@ -785,7 +785,7 @@ public struct oGnome : IGameObject<oGnome>
 										}
 										else if (CollisionStepMovement.X < 0)
 										{
-											if ((x + 1) < TileMap.Width && TileMap.Map[x + 1, y].TileID != cTileMap.BlankTileIndex)
+											if ((x + 1) < TileMap.Width && TileMap.Map[x + 1, y].TileID != cTileMap.BLANK_TILE)
 											{
 												eTileSolidity NeighborSolidity = TileSet.TileList[TileMap.Map[x + 1, y].TileID].Solidity;
 												if (NeighborSolidity == eTileSolidity.Solid)
@@ -814,7 +814,7 @@ public struct oGnome : IGameObject<oGnome>
 								}
 								else
 								{
-									if (TileSolidity == eTileSolidity.JumpThrough &&
+									if (TileSolidity == eTileSolidity.OneWayTop &&
 										CollisionStepMovement.Y > 0 &&
 										y == EndY)
 									{
