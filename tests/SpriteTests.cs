@@ -51,15 +51,18 @@ namespace Tests
         }
 
         [Fact]
-        public void ForcedFrameIsShownAndHeld()
+        public void ForcedFrameIsShownAndTheAnimationGoesOn()
         {
             SetCore("fTimeElapsed", 0.1f);
             cSprite Sprite = default(cSprite);
             Sprite.Init(Sheet(), 0, 0, 0);
             Sprite.ForceAnimationFrame(2);
-            Sprite.Update();
             Assert.Equal(2, Sprite.AnimationFrame);
-            Assert.False(Sprite.IsAnimating());
+            Assert.True(Sprite.IsAnimating());       // a grabbing hand forces its frame and still waits for the end
+            Sprite.Update();
+            Assert.Equal(0, Sprite.AnimationFrame);
+            Sprite.ForceAnimationFrame(9);
+            Assert.Equal(2, Sprite.AnimationFrame);
         }
 
         [Fact]

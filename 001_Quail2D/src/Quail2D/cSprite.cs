@@ -68,7 +68,7 @@ namespace Quail2D
       }
 
       /// <summary>
-      /// Shows the given frame of the current sequence and holds it.
+      /// Shows the given frame of the current sequence; a running animation goes on from there.
       /// </summary>
       public void ForceAnimationFrame(int AnimationFrame)
       {
@@ -77,7 +77,6 @@ namespace Quail2D
 
          fAnimationFrame = MathHelper.Clamp(AnimationFrame, 0, Sequence.Frames.Length - 1);
          fFrameTime = 0;
-         fAnimating = false;
       }
 
       /// <summary>
