@@ -1,5 +1,6 @@
 /* Stands in for WinMM.dll's joystick calls (joyGetNumDevs, joyGetDevCaps, joyGetPosEx) on Linux:
-   reports the joysticks of the Linux joystick API (/dev/input/jsN), with the Windows structs filled in. */
+   reports the joysticks of the Linux joystick API (/dev/input/jsN), with the Windows structs filled in.
+   Also stands in for the wave-out device that NAudio's WaveOut (the songs) opens and closes: there is none. */
 
 #include <errno.h>
 #include <fcntl.h>
@@ -139,5 +140,24 @@ int joyGetPosEx(int id, JOYINFOEX *info)
     info->dwButtonNumber = __builtin_popcount(Joys[id].pressed);
     int hx = Joys[id].value[ABS_HAT0X], hy = Joys[id].value[ABS_HAT0Y];
     info->dwPOV = Pov[(hy > 0) - (hy < 0) + 1][(hx > 0) - (hx < 0) + 1];
+    return 0;
+}
+
+/* Wave-out: no device, so opening fails the way Windows answers without a driver; closing has nothing to do. */
+#define MMSYSERR_NODRIVER 6
+
+unsigned int waveOutGetNumDevs(void)
+{
+    return 0;
+}
+
+unsigned int waveOutOpen(void **phwo, unsigned int uDeviceID, void *pwfx, void *dwCallback, void *dwInstance, unsigned int fdwOpen)
+{
+    if (phwo) *phwo = 0;
+    return MMSYSERR_NODRIVER;
+}
+
+unsigned int waveOutClose(void *hwo)
+{
     return 0;
 }

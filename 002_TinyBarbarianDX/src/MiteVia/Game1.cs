@@ -97,7 +97,7 @@ namespace TinyBarbarianDX
 			{
 				Game1.instance.ambient.Volume = MathHelper.Clamp(Game1.instance.ambient.Volume + this.time / 4f, 0f, 1f);
 			}
-			else if (this.gameOver && Game1.instance.ambient.State == SoundState.Playing)
+			else if (this.gameOver && Game1.instance.ambient != null && Game1.instance.ambient.State == SoundState.Playing)
 			{
 				Game1.instance.ambient.Volume = MathHelper.Clamp(Game1.instance.ambient.Volume - this.time * 2f, 0f, 1f);
 				if (Game1.instance.ambient.Volume <= 0f)
