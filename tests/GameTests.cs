@@ -73,21 +73,24 @@ namespace Tests
             string Data = Path.Combine(Path.GetTempPath(), "tbdx-config-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Data);
             Environment.SetEnvironmentVariable("QUAIL2D_NO_MULTISAMPLING", "1");
-            using (Game1 Game = new Game1())
+            GameThread.Invoke(() =>
             {
-                Game.loadConfig();
-                Assert.Equal(new ConfigData().songVol, XNAToMonoGameSupport.MasterVolume.MasterSongVolume);
+                using (Game1 Game = new Game1())
+                {
+                    Game.loadConfig();
+                    Assert.Equal(new ConfigData().songVol, XNAToMonoGameSupport.MasterVolume.MasterSongVolume);
 
-                Assert.True(Core.SaveObjectToStorage("configData", new ConfigData { songVol = 0.45f, fxVol = 0.9f }));
-                Game.loadConfig();
-                Assert.Equal(0.45f, XNAToMonoGameSupport.MasterVolume.MasterSongVolume);
-                Assert.Equal(0.9f, XNAToMonoGameSupport.MasterVolume.MasterSoundEffectVolume);
+                    Assert.True(Core.SaveObjectToStorage("configData", new ConfigData { songVol = 0.45f, fxVol = 0.9f }));
+                    Game.loadConfig();
+                    Assert.Equal(0.45f, XNAToMonoGameSupport.MasterVolume.MasterSongVolume);
+                    Assert.Equal(0.9f, XNAToMonoGameSupport.MasterVolume.MasterSoundEffectVolume);
 
-                Assert.True(Core.SaveTextToStorage("SavedObjects", "configData", "Root (class):\n songVol (float): loud\n"));
-                Game.loadConfig();
-                Assert.Equal(new ConfigData().songVol, XNAToMonoGameSupport.MasterVolume.MasterSongVolume);
-                Assert.Equal(new ConfigData().fxVol, XNAToMonoGameSupport.MasterVolume.MasterSoundEffectVolume);
-            }
+                    Assert.True(Core.SaveTextToStorage("SavedObjects", "configData", "Root (class):\n songVol (float): loud\n"));
+                    Game.loadConfig();
+                    Assert.Equal(new ConfigData().songVol, XNAToMonoGameSupport.MasterVolume.MasterSongVolume);
+                    Assert.Equal(new ConfigData().fxVol, XNAToMonoGameSupport.MasterVolume.MasterSoundEffectVolume);
+                }
+            });
         }
     }
 }

@@ -40,21 +40,24 @@ namespace Tests
 
             Environment.SetEnvironmentVariable("QUAIL2D_NO_MULTISAMPLING", "1");
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Dir, "userdata"));
-            using (EngineGame Game = new EngineGame())
+            GameThread.Invoke(() =>
             {
-                Game.RunOneFrame();
-                cSpriteSheet Sheet = cSpriteSheet.Load("testSheet");
+                using (EngineGame Game = new EngineGame())
+                {
+                    Game.RunOneFrame();
+                    cSpriteSheet Sheet = cSpriteSheet.Load("testSheet");
 
-                Assert.Equal(64, Sheet.Texture.Width);
-                Assert.Equal(new Vector2(8, 16), Sheet.Origin);
-                Assert.Equal(0.2f, Sheet.GetSequence(0).FrameTime);
-                Assert.True(Sheet.GetSequence(0).Loop);
-                Assert.False(Sheet.GetSequence(3).Loop);
-                Assert.Equal(new Rectangle(0, 16, 32, 16), Sheet.GetSequence(3).Frames[0]);
-                Assert.Null(Sheet.GetSequence(1));
-                Assert.Same(Sheet, cSpriteSheet.Load("testSheet"));
-                Assert.Null(cSpriteSheet.Load("noSuchSheet"));
-            }
+                    Assert.Equal(64, Sheet.Texture.Width);
+                    Assert.Equal(new Vector2(8, 16), Sheet.Origin);
+                    Assert.Equal(0.2f, Sheet.GetSequence(0).FrameTime);
+                    Assert.True(Sheet.GetSequence(0).Loop);
+                    Assert.False(Sheet.GetSequence(3).Loop);
+                    Assert.Equal(new Rectangle(0, 16, 32, 16), Sheet.GetSequence(3).Frames[0]);
+                    Assert.Null(Sheet.GetSequence(1));
+                    Assert.Same(Sheet, cSpriteSheet.Load("testSheet"));
+                    Assert.Null(cSpriteSheet.Load("noSuchSheet"));
+                }
+            });
         }
     }
 }
