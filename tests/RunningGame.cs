@@ -79,6 +79,16 @@ namespace Tests
             Thread.Sleep(400);
         }
 
+        // Holds a key only until the game has seen it (for keys the game acts on in every frame they are down).
+        public void HoldUntil(string Key, Func<bool> Seen, double Seconds, string What)
+        {
+            Run("xdotool", "keydown " + Key);
+            Stopwatch Clock = Stopwatch.StartNew();
+            while (!Seen() && Clock.Elapsed.TotalSeconds < Seconds) Thread.Sleep(2);
+            Run("xdotool", "keyup " + Key);
+            Until(Seen, 0, What);
+        }
+
         public void KeyDown(string Key) { Run("xdotool", "keydown " + Key); }
         public void KeyUp(string Key) { Run("xdotool", "keyup " + Key); }
 
@@ -90,7 +100,7 @@ namespace Tests
             {
                 if (Failure != null) throw new Exception("the game stopped", Failure);
                 try { if (Condition()) return; } catch (NullReferenceException) { }
-                if (Clock.Elapsed.TotalSeconds > Seconds) Assert.Fail("timed out waiting " + What);
+                if (Clock.Elapsed.TotalSeconds > Seconds) Assert.Fail("timed out waiting " + What + " (in " + Game.currentLevelName + ", room " + Game.roomNumber + ", player at " + Player.Location + ")");
                 Thread.Sleep(50);
             }
         }
