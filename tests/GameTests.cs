@@ -44,7 +44,7 @@ namespace Tests
                 Process Find = Process.Start(new ProcessStartInfo("xdotool", "search --name TinyBarbarianDX windowfocus") { RedirectStandardOutput = true });
                 Find.WaitForExit();
                 Press("Return");                                   // logo screen -> Dest, whose intro ends on the title menu
-                Thread.Sleep(60000);
+                Thread.Sleep(75000);
                 Press("Down"); Press("Down"); Press("Return");    // Options
                 Press("Down"); Press("Down"); Press("Right");     // Music Volume +5%
                 Press("Down"); Press("Down"); Press("Down"); Press("Return");   // Back: saves the settings

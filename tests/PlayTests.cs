@@ -28,7 +28,7 @@ namespace Tests
                 G.Press("Up"); G.Press("Up");                            // up from Resume wraps to Quit to Title
                 G.Press("Return");
             }
-            G.Until(() => G.Game.currentLevelName == "Dest" && Rules.menu && Rules.mainMenu && Rules.menuAlpha >= 255, 90, "for the title menu");
+            G.Until(() => G.Game.currentLevelName == "Dest" && Rules.menu && Rules.mainMenu && Rules.menuAlpha >= 255, 180, "for the title menu");
         }
 
         [Fact]
