@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using Quail2D;
+using MasterVolume = XNAToMonoGameSupport.MasterVolume;
 
 using TinyBarbarianDX;
 
