@@ -8,7 +8,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class PlayTests : IClassFixture<RunningGame>
+    [Collection("Game")]
+    public class PlayTests
     {
         readonly RunningGame G;
 

@@ -11,6 +11,9 @@ using Xunit;
 
 namespace Tests
 {
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<RunningGame> { }
+
     // MonoGame makes its graphics devices on one thread only: every game of the tests runs on this one.
     public static class GameThread
     {
@@ -109,8 +112,10 @@ namespace Tests
         public void Do(Action Call)
         {
             ManualResetEventSlim Done = new ManualResetEventSlim();
-            Calls.Enqueue(() => { try { Call(); } finally { Done.Set(); } });
+            Exception Thrown = null;
+            Calls.Enqueue(() => { try { Call(); } catch (Exception E) { Thrown = E; } finally { Done.Set(); } });
             Until(() => Done.IsSet, 10, "for the game thread");
+            if (Thrown != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(Thrown).Throw();
         }
 
         public oTinyB Player { get { return Game.tinyBCollection.GameObjectsList[0]; } }

@@ -7,12 +7,13 @@ using Xunit;
 
 namespace Tests
 {
+    // Runs in the one game the tests start: a second MonoGame game in the same process crashes in SDL's GL code.
+    [Collection("Game")]
     public class SheetFileTests
     {
-        class EngineGame : Game
-        {
-            public EngineGame() { Core.Setup(this); Content.RootDirectory = "Content"; }
-        }
+        readonly RunningGame G;
+
+        public SheetFileTests(RunningGame Game) { G = Game; }
 
         // A one-colour Texture2D as MonoGame's content reader takes it (XNB, DesktopGL, uncompressed Color).
         static void WriteTexture(string File, int W, int H)
@@ -38,25 +39,19 @@ namespace Tests
                 "<SpriteSheet Texture=\"testTex\" Origin=\"8,16\"><Sequence Number=\"0\" FrameTime=\"0.2\"><Frame Rect=\"0,0,16,16\"/><Frame Rect=\"16,0,16,16\"/></Sequence>" +
                 "<Sequence Number=\"3\" Loop=\"false\"><Frame Rect=\"0,16,32,16\"/></Sequence></SpriteSheet>");
 
-            Environment.SetEnvironmentVariable("QUAIL2D_NO_MULTISAMPLING", "1");
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Dir, "userdata"));
-            GameThread.Invoke(() =>
+            G.Do(() =>
             {
-                using (EngineGame Game = new EngineGame())
-                {
-                    Game.RunOneFrame();
-                    cSpriteSheet Sheet = cSpriteSheet.Load("testSheet");
+                cSpriteSheet Sheet = cSpriteSheet.Load("testSheet");
 
-                    Assert.Equal(64, Sheet.Texture.Width);
-                    Assert.Equal(new Vector2(8, 16), Sheet.Origin);
-                    Assert.Equal(0.2f, Sheet.GetSequence(0).FrameTime);
-                    Assert.True(Sheet.GetSequence(0).Loop);
-                    Assert.False(Sheet.GetSequence(3).Loop);
-                    Assert.Equal(new Rectangle(0, 16, 32, 16), Sheet.GetSequence(3).Frames[0]);
-                    Assert.Null(Sheet.GetSequence(1));
-                    Assert.Same(Sheet, cSpriteSheet.Load("testSheet"));
-                    Assert.Null(cSpriteSheet.Load("noSuchSheet"));
-                }
+                Assert.Equal(64, Sheet.Texture.Width);
+                Assert.Equal(new Vector2(8, 16), Sheet.Origin);
+                Assert.Equal(0.2f, Sheet.GetSequence(0).FrameTime);
+                Assert.True(Sheet.GetSequence(0).Loop);
+                Assert.False(Sheet.GetSequence(3).Loop);
+                Assert.Equal(new Rectangle(0, 16, 32, 16), Sheet.GetSequence(3).Frames[0]);
+                Assert.Null(Sheet.GetSequence(1));
+                Assert.Same(Sheet, cSpriteSheet.Load("testSheet"));
+                Assert.Null(cSpriteSheet.Load("noSuchSheet"));
             });
         }
     }
