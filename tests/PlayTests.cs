@@ -51,20 +51,24 @@ namespace Tests
         }
 
         // Main menu: Adventure Mode, then "1. The Serpent Lord"; with a save point, New Game in the menu that asks.
+        // Each key is held until the menu has taken it (a short press can fall between two frames of a slow machine).
         void NewGame()
         {
             ToTitleMenu();
-            G.Press("Return");
-            G.Press("Return");
-            if (Rules.continueMenu) G.Press("Return");
+            G.HoldUntil("Return", () => Rules.adventureMenu, 10, "for the adventure menu");
+            Thread.Sleep(400);
+            G.HoldUntil("Return", () => !Rules.adventureMenu, 10, "for the Serpent Lord");
+            Thread.Sleep(400);
+            if (Rules.continueMenu) G.HoldUntil("Return", () => G.Game.fullScreenAlpha > 0, 10, "for New Game");
             G.Until(() => G.Game.currentLevelName == "Woe_A", 30, "for Woe_A");
         }
 
-        // Tab, PageDown and Home with Tab held turn the cheats on; then each W warps one room ahead.
+        // Tab, PageDown and Home (held together, the game takes them in that order in one frame) turn the cheats on; then each W warps one room ahead.
         void WarpTo(int Room)
         {
-            G.KeyDown("Tab"); G.Press("Next"); G.Press("Home"); G.KeyUp("Tab");
-            G.Until(() => G.Game.cheats, 5, "for the cheats");
+            G.KeyDown("Tab"); G.KeyDown("Next");
+            G.HoldUntil("Home", () => G.Game.cheats, 5, "for the cheats");
+            G.KeyUp("Next"); G.KeyUp("Tab");
             while (G.Game.roomNumber < Room)
             {
                 int From = G.Game.roomNumber;
@@ -72,6 +76,26 @@ namespace Tests
                 Assert.Equal(From + 1, G.Game.roomNumber);
                 Thread.Sleep(1000);
             }
+        }
+
+        // The Serpent Lord's menu with a save point: New Game, Continue, Back.
+        void Continue(string Room)
+        {
+            ToTitleMenu();
+            G.HoldUntil("Return", () => Rules.adventureMenu, 10, "for the adventure menu");
+            Thread.Sleep(400);
+            G.HoldUntil("Return", () => Rules.continueMenu, 10, "for the continue menu");
+            Thread.Sleep(400);
+            G.HoldUntil("Down", () => Rules.menuItem == 1, 10, "for Continue");
+            Thread.Sleep(400);
+            G.HoldUntil("Return", () => G.Game.fullScreenAlpha > 0, 10, "for the fade");
+            G.Until(() => G.Game.currentLevelName == Room, 30, "for " + Room);
+        }
+
+        void ContinueFrom(int SavePoint, string Room)
+        {
+            G.Do(() => { G.Game.woeSavePoint = SavePoint; G.Game.saveGameData(); });   // the menu reads the save file
+            Continue(Room);
         }
 
         [Fact]
@@ -103,13 +127,28 @@ namespace Tests
             G.Until(() => G.Game.woeSavePoint == 1, 10, "for the checkpoint");
             Assert.Contains("woeSavePoint (int): 1", File.ReadAllText(Path.Combine(G.Data, "testhost/SavedObjects/save")));
 
-            ToTitleMenu();
-            G.Press("Return");
-            G.Press("Return");                                   // the Serpent Lord: New Game / Continue / Back
-            G.Press("Down");
-            G.Press("Return");
-            G.Until(() => G.Game.currentLevelName == "Court_A", 30, "for Court_A");
+            Continue("Court_A");
             Assert.Equal(10, G.Game.roomNumber);
+        }
+
+        [Fact]
+        public void DunESavePointKeepsTimeDiamondsAndDeathsForContinue()
+        {
+            NewGame();
+            G.Do(() => { G.Game.deaths = 3; G.Game.diamonds = 7; });
+            WarpTo(20);
+            Assert.Equal("dun_E", G.Game.currentLevelName);
+            G.Until(() => G.Game.woeSavePoint == 3, 10, "for the save point");
+            float Time = G.Game.woeSaveTime;
+            Assert.True(Time > 0);
+
+            ToTitleMenu();
+            G.Do(() => { G.Game.deaths = 0; G.Game.diamonds = 0; G.Game.myGameTime = 0; });
+            Continue("dun_E");
+            Assert.Equal(20, G.Game.roomNumber);
+            Assert.Equal(3, G.Game.deaths);
+            Assert.Equal(7, G.Game.diamonds);
+            Assert.InRange(G.Game.myGameTime, Time, Time + 10);
         }
 
         [Fact]
@@ -163,6 +202,62 @@ namespace Tests
             G.Until(() => { G.Press("x"); return Cobras[Cobra].hp < Hp; }, 10, "for the cobra to be hurt");
 
             G.Until(() => P.hp < PlayerHp, 30, "for the player to be hurt");
+        }
+    
+        [Fact]
+        public void SnakeBossFightStartsTakesHitsAndEnds()
+        {
+            ContinueFrom(5, "Pal_K");
+            WarpTo(38);
+            Assert.Equal("Pal_Z", G.Game.currentLevelName);
+            oSnakeBoss[] Snake = G.Game.snakeBossCollection.GameObjectsList;
+            int Head = Live<oSnakeBoss>().Single(i => Snake[i].head);
+            int Hp = Snake[Head].hp;
+            G.KeyDown("p");                                      // the cheats' P keeps the player's health full
+            try
+            {
+                G.Until(() => { G.Press("x"); return Snake[Head].hp < Hp; }, 90, "for the snake to be hurt");
+                G.Do(() => Snake[Head].hp = 1);                  // spares the test the other hundred and more hits
+                G.Until(() => { G.Press("x"); return Snake[Head].hp <= 0; }, 90, "for the last hit");
+                G.Until(() => G.Game.currentLevelName == "pal_Z3", 30, "for pal_Z3 after the snake's death");
+            }
+            finally { G.KeyUp("p"); }
+        }
+
+        [Fact]
+        public void PalZ2ShowsTheEndScreensAndGoesBackToTheTitle()
+        {
+            ContinueFrom(5, "Pal_K");
+            WarpTo(40);
+            G.Until(() => G.Game.drawEnd && G.Game.endDone, 120, "for the end screens");
+            G.Press("x");
+            G.Until(() => G.Game.currentLevelName == "Dest", 30, "for the title");
+            Assert.Equal(0, G.Game.woeSavePoint);
+        }
+
+        // EndScores keeps a final score or time for the adventure only when it beats the best one.
+        [Fact]
+        public void BestScoreAndTimeAreKeptOnlyWhenBeaten()
+        {
+            ToTitleMenu();
+            G.Do(() =>
+            {
+                Game1 Game = G.Game;
+                Game.treeOfWoe = true;
+                Game.deaths = 10; Game.myGameTime = 3599; Game.currentScore = 5000;   // no death bonus, a time bonus of 5
+                Game.bestWoeScore = Game.currentBestScore = 4000; Game.bestWoeTime = Game.currentBestTime = 5000;
+                Game.EndScores();
+                Assert.Equal(5005, Game.bestWoeScore);
+                Assert.Equal(3599f, Game.bestWoeTime);
+
+                Game.bestWoeScore = Game.currentBestScore = 6000; Game.bestWoeTime = Game.currentBestTime = 3000;
+                Game.EndScores();
+                Assert.Equal(6000, Game.bestWoeScore);
+                Assert.Equal(3000f, Game.bestWoeTime);
+                Game.treeOfWoe = Game.drawEnd = false;
+            });
+            G.Until(() => File.Exists(Path.Combine(G.Data, "testhost/SavedObjects/scoreData")), 10, "for the scores file");
+            Assert.Contains("bestWoeScore (int): 6000", File.ReadAllText(Path.Combine(G.Data, "testhost/SavedObjects/scoreData")));
         }
     }
 }
