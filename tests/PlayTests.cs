@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -149,6 +150,60 @@ namespace Tests
             Assert.Equal(3, G.Game.deaths);
             Assert.Equal(7, G.Game.diamonds);
             Assert.InRange(G.Game.myGameTime, Time, Time + 10);
+        }
+
+        // Each room's exit (an oRoomExit that LoadLevel makes from marker 5), the player put on it, loads the next room.
+        [Fact]
+        public void FromPalaceATheExitsLeadOnToPalG()
+        {
+            NewGame();
+            WarpTo(14);
+            oRoomExit[] Exits = ((cGameObjectCollection<oRoomExit>)Core.GameObjects.GameObjectCollections[typeof(oRoomExit)]).GameObjectsList;
+            for (int Room = 14; Room < 30; Room++)
+            {
+                Assert.Equal(Room, G.Game.roomNumber);
+                G.Until(() => Live<oRoomExit>().Any(i => Exits[i].exit) && P.onScreen, 20, "for an exit");
+                G.Do(() => G.Game.tinyBCollection.GameObjectsList[0].Location = Exits[Live<oRoomExit>().First(i => Exits[i].exit)].Location - new Microsoft.Xna.Framework.Vector2(0, 10));
+                G.Until(() => G.Game.roomNumber == Room + 1, 20, "for room " + (Room + 1));
+            }
+            Assert.Equal("Pal_G", G.Game.currentLevelName);
+        }
+
+        [Fact]
+        public void DirtmasterFightStartsTakesHitsAndEnds()
+        {
+            NewGame();
+            WarpTo(19);
+            G.Press("z");
+            G.Until(Standing, 10, "for the player to stand");
+            Assert.Empty(Live<oDirtmaster>());                   // he drops in when the player drops into the arena
+            G.KeyDown("Right");
+            try { G.Until(() => Live<oDirtmaster>().Length == 1, 15, "for the dirtmaster"); }
+            finally { G.KeyUp("Right"); }
+            oDirtmaster[] Dirts = G.Game.dirtmasterCollection.GameObjectsList;
+            int D = Live<oDirtmaster>()[0], Hp = Dirts[D].hp, Floor = Live<oSpecialSmashTile>().Length;
+            Func<bool> Swing = () =>
+            {
+                G.Do(() =>                                       // beside him, facing him
+                {
+                    Microsoft.Xna.Framework.Vector2 L = Dirts[D].Location;
+                    int Side = L.X > 912 ? -1 : 1;
+                    G.Game.tinyBCollection.GameObjectsList[0].Location = new Microsoft.Xna.Framework.Vector2(L.X + Side * 40, L.Y);
+                    G.Game.tinyBCollection.GameObjectsList[0].sprite.HorzFlip = Side == 1;
+                });
+                G.Press("x");
+                return true;
+            };
+            G.KeyDown("p");                                      // the cheats' P keeps the player's health full
+            try
+            {
+                G.Until(() => Swing() && Dirts[D].hp < Hp, 60, "for the dirtmaster to be hurt");
+                G.Do(() => Dirts[D].hp = 1);                     // spares the test his other forty hits
+                G.Until(() => Swing() && Dirts[D].hp <= 0, 60, "for the last hit");
+            }
+            finally { G.KeyUp("p"); }
+            G.Until(() => Dirts[D].deathBombs, 30, "for the death bombs");
+            G.Until(() => Live<oSpecialSmashTile>().Length < Floor, 20, "for the bombs to break the arena floor");
         }
 
         [Fact]
