@@ -260,6 +260,50 @@ namespace Tests
         }
     
         [Fact]
+        public void WizardFightStartsTakesHitsAndEndsOpeningTheShrine()
+        {
+            ContinueFrom(5, "Pal_K");
+            WarpTo(35);
+            Assert.Equal("dun_g", G.Game.currentLevelName);
+            oWizard[] Wizard = G.Game.wizardCollection.GameObjectsList;
+            Func<string, bool> Is = Name => (bool)typeof(oWizard).GetField(Name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Wizard[0]);
+            Func<bool> Swing = () =>                             // beside him, facing him, when he is not teleporting
+            {
+                if (Wizard[0].hit || Is("warp") || Is("warpOut") || Wizard[0].Location.Y >= 760) return true;
+                G.Do(() =>
+                {
+                    oTinyB T = G.Game.tinyBCollection.GameObjectsList[0];
+                    T.Location = new Microsoft.Xna.Framework.Vector2(Wizard[0].Location.X - 45, Wizard[0].Location.Y - 1); T.vspeed = 0; T.platNum = -1;
+                    G.Game.tinyBCollection.GameObjectsList[0] = T;
+                });
+                G.Press("Right", 30);
+                G.Press("x");
+                return true;
+            };
+            G.Press("z");
+            G.Until(Standing, 10, "for the player to land");
+            G.KeyDown("Right");
+            try { G.Until(() => Wizard[0].active, 30, "for the fight to start"); }
+            finally { G.KeyUp("Right"); }
+            int Hp = Wizard[0].hp;
+            G.KeyDown("p");                                      // the cheats' P keeps the player's health full
+            try
+            {
+                G.Until(() => Swing() && Wizard[0].hp < Hp, 60, "for the wizard to be hurt");
+                G.Do(() => Wizard[0].hp = 1);                    // spares the test his other hits
+                G.Until(() => Swing() && Wizard[0].hp <= 0, 60, "for the last hit");
+            }
+            finally { G.KeyUp("p"); }
+            G.Until(() => Wizard[0].dead, 20, "for the wizard's death");
+            G.Do(() => { oTinyB T = G.Game.tinyBCollection.GameObjectsList[0]; T.Location = new Microsoft.Xna.Framework.Vector2(700, 815); T.vspeed = 0; T.platNum = -1; G.Game.tinyBCollection.GameObjectsList[0] = T; });
+            G.KeyDown("Right");                                  // along the walkway into the dip under the shrine
+            try { G.Until(() => P.Location.X >= 1250, 20, "for the player under the shrine"); }
+            finally { G.KeyUp("Right"); }
+            G.Until(() => G.Game.snakeShrineCollection.GameObjectsList[0].openDoor, 30, "for the shrine's door");
+            G.Until(() => { if (Standing()) G.Press("z", 300); return G.Game.currentLevelName == "Pal_Y"; }, 30, "for Pal_Y through the door");
+        }
+
+        [Fact]
         public void SnakeBossFightStartsTakesHitsAndEnds()
         {
             ContinueFrom(5, "Pal_K");
