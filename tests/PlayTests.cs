@@ -169,6 +169,21 @@ namespace Tests
             Assert.Equal("Pal_G", G.Game.currentLevelName);
         }
 
+        // Swings at a boss until his health drops, then leaves him one point (sparing the test his other hits) and
+        // swings until he is down; the cheats' P keeps the player's health full meanwhile.
+        void HitUntilDown(Func<bool> Swing, Func<int> Hp, Action LeaveOnePoint, string Who)
+        {
+            int Start = Hp();
+            G.KeyDown("p");
+            try
+            {
+                G.Until(() => Swing() && Hp() < Start, 90, "for " + Who + " to be hurt");
+                G.Do(LeaveOnePoint);
+                G.Until(() => Swing() && Hp() <= 0, 90, "for the last hit on " + Who);
+            }
+            finally { G.KeyUp("p"); }
+        }
+
         [Fact]
         public void DirtmasterFightStartsTakesHitsAndEnds()
         {
@@ -181,7 +196,7 @@ namespace Tests
             try { G.Until(() => Live<oDirtmaster>().Length == 1, 15, "for the dirtmaster"); }
             finally { G.KeyUp("Right"); }
             oDirtmaster[] Dirts = G.Game.dirtmasterCollection.GameObjectsList;
-            int D = Live<oDirtmaster>()[0], Hp = Dirts[D].hp, Floor = Live<oSpecialSmashTile>().Length;
+            int D = Live<oDirtmaster>()[0], Floor = Live<oSpecialSmashTile>().Length;
             Func<bool> Swing = () =>
             {
                 G.Do(() =>                                       // beside him, facing him
@@ -194,14 +209,7 @@ namespace Tests
                 G.Press("x");
                 return true;
             };
-            G.KeyDown("p");                                      // the cheats' P keeps the player's health full
-            try
-            {
-                G.Until(() => Swing() && Dirts[D].hp < Hp, 60, "for the dirtmaster to be hurt");
-                G.Do(() => Dirts[D].hp = 1);                     // spares the test his other forty hits
-                G.Until(() => Swing() && Dirts[D].hp <= 0, 60, "for the last hit");
-            }
-            finally { G.KeyUp("p"); }
+            HitUntilDown(Swing, () => Dirts[D].hp, () => Dirts[D].hp = 1, "the dirtmaster");
             G.Until(() => Dirts[D].deathBombs, 30, "for the death bombs");
             G.Until(() => Live<oSpecialSmashTile>().Length < Floor, 20, "for the bombs to break the arena floor");
         }
@@ -285,15 +293,7 @@ namespace Tests
             G.KeyDown("Right");
             try { G.Until(() => Wizard[0].active, 30, "for the fight to start"); }
             finally { G.KeyUp("Right"); }
-            int Hp = Wizard[0].hp;
-            G.KeyDown("p");                                      // the cheats' P keeps the player's health full
-            try
-            {
-                G.Until(() => Swing() && Wizard[0].hp < Hp, 60, "for the wizard to be hurt");
-                G.Do(() => Wizard[0].hp = 1);                    // spares the test his other hits
-                G.Until(() => Swing() && Wizard[0].hp <= 0, 60, "for the last hit");
-            }
-            finally { G.KeyUp("p"); }
+            HitUntilDown(Swing, () => Wizard[0].hp, () => Wizard[0].hp = 1, "the wizard");
             G.Until(() => Wizard[0].dead, 20, "for the wizard's death");
             G.Do(() => { oTinyB T = G.Game.tinyBCollection.GameObjectsList[0]; T.Location = new Microsoft.Xna.Framework.Vector2(700, 815); T.vspeed = 0; T.platNum = -1; G.Game.tinyBCollection.GameObjectsList[0] = T; });
             G.KeyDown("Right");                                  // along the walkway into the dip under the shrine
@@ -311,16 +311,8 @@ namespace Tests
             Assert.Equal("Pal_Z", G.Game.currentLevelName);
             oSnakeBoss[] Snake = G.Game.snakeBossCollection.GameObjectsList;
             int Head = Live<oSnakeBoss>().Single(i => Snake[i].head);
-            int Hp = Snake[Head].hp;
-            G.KeyDown("p");                                      // the cheats' P keeps the player's health full
-            try
-            {
-                G.Until(() => { G.Press("x"); return Snake[Head].hp < Hp; }, 90, "for the snake to be hurt");
-                G.Do(() => Snake[Head].hp = 1);                  // spares the test the other hundred and more hits
-                G.Until(() => { G.Press("x"); return Snake[Head].hp <= 0; }, 90, "for the last hit");
-                G.Until(() => G.Game.currentLevelName == "pal_Z3", 30, "for pal_Z3 after the snake's death");
-            }
-            finally { G.KeyUp("p"); }
+            HitUntilDown(() => { G.Press("x"); return true; }, () => Snake[Head].hp, () => Snake[Head].hp = 1, "the snake");
+            G.Until(() => G.Game.currentLevelName == "pal_Z3", 30, "for pal_Z3 after the snake's death");
         }
 
         [Fact]
