@@ -64,17 +64,16 @@ namespace Tests
             G.Until(() => G.Game.currentLevelName == "Woe_A", 30, "for Woe_A");
         }
 
-        // Tab, PageDown and Home (held together, the game takes them in that order in one frame) turn the cheats on; then each W warps one room ahead.
+        // Tab, PageDown and Home (held together, the game takes them in that order in one frame) turn the cheats on.
         void WarpTo(int Room)
         {
             G.KeyDown("Tab"); G.KeyDown("Next");
             G.HoldUntil("Home", () => G.Game.cheats, 5, "for the cheats");
             G.KeyUp("Next"); G.KeyUp("Tab");
-            while (G.Game.roomNumber < Room)
+            while (G.Game.roomNumber != Room)                   // W a room ahead, Q (after a slow frame took W twice) back
             {
                 int From = G.Game.roomNumber;
-                G.HoldUntil("w", () => G.Game.roomNumber > From, 5, "for room " + (From + 1));
-                Assert.Equal(From + 1, G.Game.roomNumber);
+                G.HoldUntil(From < Room ? "w" : "q", () => G.Game.roomNumber != From, 5, "for the room after " + From);
                 Thread.Sleep(1000);
             }
         }
