@@ -16,7 +16,7 @@ namespace Tests
 
         public PlayTests(RunningGame Game) { G = Game; }
 
-        oDestroyerRules Rules { get { return ((cGameObjectCollection<oDestroyerRules>)Core.GameObjects.GameObjectCollections[typeof(oDestroyerRules)]).GameObjectsList[0]; } }
+        oDestroyerRules Rules { get { return Collection<oDestroyerRules>().GameObjectsList[0]; } }
 
         // From wherever the game is: past the logo, or from a room through the pause menu's Quit to Title,
         // then the title intro, until the main menu is up.
@@ -157,7 +157,7 @@ namespace Tests
         {
             NewGame();
             WarpTo(14);
-            oRoomExit[] Exits = ((cGameObjectCollection<oRoomExit>)Core.GameObjects.GameObjectCollections[typeof(oRoomExit)]).GameObjectsList;
+            oRoomExit[] Exits = Collection<oRoomExit>().GameObjectsList;
             for (int Room = 14; Room < 30; Room++)
             {
                 Assert.Equal(Room, G.Game.roomNumber);
@@ -234,13 +234,18 @@ namespace Tests
             G.Until(() => !P.dead && P.onScreen && G.Game.currentLevelName == "Woe_A2" && System.Math.Abs(P.Location.X - StartX) < 48, 20, "for the player back at the start");
         }
     
+        static cGameObjectCollection<T> Collection<T>() where T : struct, IGameObject<T>
+        {
+            return (cGameObjectCollection<T>)Core.GameObjects.GameObjectCollections[typeof(T)];
+        }
+
         // The live objects of a collection, through the engine's own per-layer lists.
         static int[] Live<T>() where T : struct, IGameObject<T>
         {
-            cGameObjectCollection<T> Collection = (cGameObjectCollection<T>)Core.GameObjects.GameObjectCollections[typeof(T)];
+            cGameObjectCollection<T> Objects = Collection<T>();
             System.Collections.Generic.List<int> Found = new System.Collections.Generic.List<int>();
-            foreach (var Layer in Collection.LastObjectOnLayer)
-                for (int i = Layer.Value; i >= 0; i = Collection.GameObjectsList[i].Internal_GetPrevObjectIndex()) Found.Add(i);
+            foreach (var Layer in Objects.LastObjectOnLayer)
+                for (int i = Layer.Value; i >= 0; i = Objects.GameObjectsList[i].Internal_GetPrevObjectIndex()) Found.Add(i);
             return Found.ToArray();
         }
 
@@ -251,7 +256,7 @@ namespace Tests
             WarpTo(2);                                           // Woe_B: cobras on the floor
             G.Press("z");
             G.Until(Standing, 10, "for the player to land");
-            oCobra[] Cobras = ((cGameObjectCollection<oCobra>)Core.GameObjects.GameObjectCollections[typeof(oCobra)]).GameObjectsList;
+            oCobra[] Cobras = Collection<oCobra>().GameObjectsList;
             int Cobra = Live<oCobra>().OrderByDescending(i => Cobras[i].Location.Y).First();
             int Hp = Cobras[Cobra].hp, PlayerHp = P.hp;
 
@@ -266,6 +271,17 @@ namespace Tests
             G.Until(() => P.hp < PlayerHp, 30, "for the player to be hurt");
         }
     
+        // Puts the player at rest, off any platform (whose ride would pull him back), at a place worked out on the game thread.
+        void PutPlayerStill(Func<Microsoft.Xna.Framework.Vector2> At)
+        {
+            G.Do(() =>
+            {
+                oTinyB T = G.Game.tinyBCollection.GameObjectsList[0];
+                T.Location = At(); T.vspeed = 0; T.platNum = -1;
+                G.Game.tinyBCollection.GameObjectsList[0] = T;
+            });
+        }
+
         [Fact]
         public void WizardFightStartsTakesHitsAndEndsOpeningTheShrine()
         {
@@ -277,12 +293,7 @@ namespace Tests
             Func<bool> Swing = () =>                             // beside him, facing him, when he is not teleporting
             {
                 if (Wizard[0].hit || Is("warp") || Is("warpOut") || Wizard[0].Location.Y >= 760) return true;
-                G.Do(() =>
-                {
-                    oTinyB T = G.Game.tinyBCollection.GameObjectsList[0];
-                    T.Location = new Microsoft.Xna.Framework.Vector2(Wizard[0].Location.X - 45, Wizard[0].Location.Y - 1); T.vspeed = 0; T.platNum = -1;
-                    G.Game.tinyBCollection.GameObjectsList[0] = T;
-                });
+                PutPlayerStill(() => new Microsoft.Xna.Framework.Vector2(Wizard[0].Location.X - 45, Wizard[0].Location.Y - 1));
                 G.Press("Right", 30);
                 G.Press("x");
                 return true;
@@ -294,7 +305,7 @@ namespace Tests
             finally { G.KeyUp("Right"); }
             HitUntilDown(Swing, () => Wizard[0].hp, () => Wizard[0].hp = 1, "the wizard");
             G.Until(() => Wizard[0].dead, 20, "for the wizard's death");
-            G.Do(() => { oTinyB T = G.Game.tinyBCollection.GameObjectsList[0]; T.Location = new Microsoft.Xna.Framework.Vector2(700, 815); T.vspeed = 0; T.platNum = -1; G.Game.tinyBCollection.GameObjectsList[0] = T; });
+            PutPlayerStill(() => new Microsoft.Xna.Framework.Vector2(700, 815));
             G.KeyDown("Right");                                  // along the walkway into the dip under the shrine
             try { G.Until(() => P.Location.X >= 1250, 20, "for the player under the shrine"); }
             finally { G.KeyUp("Right"); }
