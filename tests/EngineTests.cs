@@ -77,13 +77,15 @@ namespace Tests
             public float Volume;
             public bool Seen;
             public int[] Keys;
+            public string Name;
+            public int[][] Rows;
         }
 
         [Fact]
         public void ObjectSavedToStorageLoadsBackTheSame()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Dir, "userdata"));
-            SaveData Saved = new SaveData { Score = 1200, Volume = 0.25f, Seen = true, Keys = new[] { 3, 7 } };
+            SaveData Saved = new SaveData { Score = 1200, Volume = 0.25f, Seen = true, Keys = new[] { 3, 7 }, Name = "Tiny B", Rows = new[] { new[] { 1 }, new[] { 2, 3 } } };
 
             Assert.True(Core.SaveObjectToStorage("testSave", Saved));
             SaveData Loaded;
@@ -92,6 +94,8 @@ namespace Tests
             Assert.Equal(Saved.Volume, Loaded.Volume);
             Assert.True(Loaded.Seen);
             Assert.Equal(Saved.Keys, Loaded.Keys);
+            Assert.Equal("Tiny B", Loaded.Name);
+            Assert.Equal(Saved.Rows, Loaded.Rows);
 
             Assert.False(Core.LoadObjectFromStorage("neverSaved", out Loaded));
         }

@@ -322,7 +322,7 @@ namespace Quail2D
 
             if(ColonIndex < 0) { throw new Exception(); }
             
-            String[] Values = new String[]{ Line.Substring(0, ColonIndex), Line.Substring(ColonIndex + 1) }; // key and value
+            String[] Values = new String[]{ Line.Substring(0, ColonIndex), Line.Substring(ColonIndex + 1).StartsWith(" ") ? Line.Substring(ColonIndex + 2) : Line.Substring(ColonIndex + 1) }; // key and value
 
             // Split the key
 
@@ -436,6 +436,27 @@ namespace Quail2D
                 if(Data[1] == "(null)" && ElementType.IsClass)
                 {
                     ParentArray.SetValue(null, ElementIndex);
+
+                    return;
+                }
+                else if(Data[1].StartsWith("(array") && ElementType.IsArray)
+                {
+                    int Length = int.Parse(Data[1].Substring(7, Data[1].Length - 9));
+
+                    if(Length < 0) { throw new Exception(); }
+
+                    Array NewArray = Array.CreateInstance(ElementType.GetElementType(), Length);
+
+                    ParentStack.Push(NewArray);
+
+                    int StackCount = ParentStack.Count;
+
+                    while(ParentStack.Count == StackCount)
+                    {
+                        DeserializeObject(ParentStack, Reader);
+                    }
+
+                    ParentArray.SetValue(NewArray, ElementIndex);
 
                     return;
                 }
