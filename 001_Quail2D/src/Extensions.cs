@@ -219,7 +219,7 @@ namespace Quail2D
             if (Res == null)
             {
                 Res = Core.LoadResourceFromFile<T>(ResourceName);
-                ItemDictionary[ResourceName] = Res;
+                if (Res != null) ItemDictionary[ResourceName] = Res;
             }
             return Res;
         }
@@ -236,7 +236,7 @@ namespace Quail2D
             if (Res == null)
             {
                 Res = Core.LoadResourceFromFile<T>(Resource);
-                ItemDictionary[ResourceName] = Res;
+                if (Res != null) ItemDictionary[ResourceName] = Res;
             }
             return Res;
         }
