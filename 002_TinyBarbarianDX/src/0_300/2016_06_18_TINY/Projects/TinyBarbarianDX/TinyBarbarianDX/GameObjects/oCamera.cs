@@ -297,7 +297,7 @@ namespace TinyBarbarianDX
 
             if (forcedScroll)
             {
-                if (myPoint < maxWayPoints)
+                if (myPoint < maxWayPoints - 1)
                 {
                     if (nextPointHorz ? newCamPos.X >= wayPoints[myPoint].X : nextPointAbove ? newCamPos.Y <= wayPoints[myPoint].Y : newCamPos.Y >= wayPoints[myPoint].Y)
                     {
