@@ -188,8 +188,8 @@ namespace TinyBarbarianDX
             if (GameObject.GetType() == typeof(oDirtmasterDeathBomb))
             {
                 hp = 0;
-                Vector2 sLoc = Game1.instance.GetStarLoc(Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location, Location,
-                    Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].CollisionBox, CollisionBox);
+                Vector2 sLoc = Game1.instance.GetStarLoc(Game1.instance.dmDeathBombCollection.GameObjectsList[ObjectIndex].Location, Location,
+                    Game1.instance.dmDeathBombCollection.GameObjectsList[ObjectIndex].CollisionBox, CollisionBox);
                 oHitStar hitStar = new oHitStar() { Location = sLoc };
                 Core.GameObjects.AddGameObject(ref hitStar, Layer);
             }
