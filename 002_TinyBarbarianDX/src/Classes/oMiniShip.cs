@@ -349,6 +349,7 @@ namespace TinyBarbarianDX
 				}
 				
 			}			
+			if (hit) hitTimer += time;
 			if (hitTimer >= 0.75F && !dead)
 				{
 					hit = false;
