@@ -610,6 +610,7 @@ namespace TinyBarbarianDX
                     chargeTime = 0;
                     shotDelay = 0;               
                     myShot = -1;
+                    shotReady = false;
                     attack = false;
                 }
                 
@@ -647,11 +648,11 @@ namespace TinyBarbarianDX
                 Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].hurtful == false &&
                 dead == false)
             {
-                float set = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.X * (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[0].Location.X ? 1 : -1);
+                float set = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.X * (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location.X ? 1 : -1);
                 float poss = resistX;
 
                 int posi;
-                if (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[0].Location.X)
+                if (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location.X)
                 {
                     posi = 1;
                 }
