@@ -108,6 +108,7 @@ namespace TinyBarbarianDX
         {
             time = Core.TimeElapsed;
             handled = false;
+            hit = false;
 
             #region Player Check
 
