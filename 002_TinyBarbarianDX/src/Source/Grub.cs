@@ -342,8 +342,8 @@ namespace TinyBarbarianDX
                  !dead)
             {
                 hspeed = Game1.instance.enemyImpactCollection.GameObjectsList[(int)ObjectIndex].power.X *
-                (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[(int)0].Location.X ? 1 : -1) + resistX *
-                (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[(int)0].Location.X ? 1 : -1);
+                (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[(int)ObjectIndex].Location.X ? 1 : -1) + resistX *
+                (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[(int)ObjectIndex].Location.X ? 1 : -1);
                 vspeed = Game1.instance.enemyImpactCollection.GameObjectsList[(int)ObjectIndex].power.Y + resistY;
                 impactNum = Game1.instance.enemyImpactCollection.GameObjectsList[(int)ObjectIndex].attackNum;
 
