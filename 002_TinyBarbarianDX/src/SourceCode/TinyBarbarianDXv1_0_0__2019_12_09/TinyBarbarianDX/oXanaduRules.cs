@@ -41,6 +41,7 @@ namespace TinyBarbarianDX
         public int maxWayPoints;
         public bool beeChase;
         float beeTime;
+        bool bossSpawned;
 
         void Initialize()
         {
@@ -420,6 +421,10 @@ namespace TinyBarbarianDX
                         {
                             Game1.instance.roomNumber = Game1.instance.roomList.Length - 1;
                         }
+                        while (Game1.instance.roomNumber > 0 && Game1.instance.roomList[Game1.instance.roomNumber] == null)
+                        {
+                            Game1.instance.roomNumber--;
+                        }
                         Game1.instance.LoadLevel(Game1.instance.roomList[Game1.instance.roomNumber]);
                         return;
                     }
@@ -552,8 +557,9 @@ namespace TinyBarbarianDX
                 Game1.instance.chaseBoulderCollection.GameObjectsList[myRock].lotusAngle = 60f;
             }
 
-            if (Game1.instance.currentLevelName == "beeBoss")
+            if (Game1.instance.currentLevelName == "beeBoss" && !bossSpawned)
             {
+                bossSpawned = true;
                 oSpiderBee spiderBee = default(oSpiderBee);
                 spiderBee.Location = new Vector2(13.5f * scale * 16f, 80 * scale);
                 Core.GameObjects.AddGameObject<oSpiderBee>(ref spiderBee, Layer);
