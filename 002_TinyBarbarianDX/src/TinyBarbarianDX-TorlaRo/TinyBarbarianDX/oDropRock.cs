@@ -40,6 +40,7 @@ namespace TinyBarbarianDX
             scale = 3;
             hp = 4;
             hitNum = -1;
+            myAttack = -1;
             hitTimer = 0.01f;
             maxFall = 400 * scale;
             CollisionBox = new BoundingBox2D(-6*scale, -6*scale, 6*scale, 6*scale);
@@ -255,7 +256,7 @@ namespace TinyBarbarianDX
             if (!littleRock)
             {
                 Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].target = this.Location;
-                Game1.instance.attackCollection.GameObjectsList[myAttack].masterLoc = this.Location;
+                if (myAttack >= 0) { Game1.instance.attackCollection.GameObjectsList[myAttack].masterLoc = this.Location; }
             }
 
             if (Location.Y > Game1.instance.mainCamera.CameraPosition.Y + 640f
