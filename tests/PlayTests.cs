@@ -217,6 +217,14 @@ namespace Tests
         public void PauseMenuRestartLevelReloadsTheRoom()
         {
             NewGame();
+            Func<Microsoft.Xna.Framework.Audio.SoundState> Ambient = () => G.Game.ambient.State;
+            G.Until(() => Ambient() == Microsoft.Xna.Framework.Audio.SoundState.Playing, 10, "for the tree sounds");
+            G.HoldUntil("Escape", () => Core.Paused, 5, "for the pause menu");
+            Assert.Equal(Microsoft.Xna.Framework.Audio.SoundState.Paused, Ambient());
+            Thread.Sleep(500);
+            G.HoldUntil("Return", () => !Core.Paused, 5, "for Resume");
+            Assert.Equal(Microsoft.Xna.Framework.Audio.SoundState.Playing, Ambient());   // Resume brings back what the pause stopped
+
             WarpTo(1);
             int Deaths = G.Game.deaths;
             G.Until(Standing, 10, "for the player to stand");

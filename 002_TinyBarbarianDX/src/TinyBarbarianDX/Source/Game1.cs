@@ -253,7 +253,7 @@ namespace TinyBarbarianDX
 
         public float AimAngle(float myAngle, float targetAngle, float turnRate)
         {
-            float result = 0;
+            float result = myAngle;
             float difference = Helper.AngleDifference(targetAngle, myAngle);
             float elapsed = Core.TimeElapsed;
 
