@@ -95,6 +95,8 @@ namespace TinyBarbarianDX
 
             impactNum = -1;
 
+            myImpact = -1;
+
             accel = 60 * scale;
             power.Y = -100 * scale;
             power.X = 70 * scale;
@@ -599,11 +601,14 @@ namespace TinyBarbarianDX
                 }
             }
 
-            if (Destroy)
+            if (myImpact >= 0)
             {
-                Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].Destroy = true; 
+                if (Destroy)
+                {
+                    Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].Destroy = true; 
+                }
+                Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].target = Location;
             }
-            Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].target = Location;
 
             body.TintColor = new Color(1, 1, 1, alpha);
             body.Update();
