@@ -12,6 +12,7 @@ using MasterVolume = XNAToMonoGameSupport.MasterVolume;
 
 namespace TinyBarbarianDX {
     public partial class Game1 : Microsoft.Xna.Framework.Game {
+        private bool altEnterHeld;
         protected override void Update(GameTime gameTime) {
             GamePad.Update();
             float elapsedTime = Core.TimeElapsed;
@@ -91,7 +92,8 @@ namespace TinyBarbarianDX {
 
  
             #region Quick Keys
-            if (Keyboard.GetState().IsKeyDown(Keys.LeftAlt)||Keyboard.GetState().IsKeyDown(Keys.RightAlt)){if(Keyboard.GetState().IsKeyDown(Keys.Enter)){Display.ToggleFullScreen();}}
+            if ((Keyboard.GetState().IsKeyDown(Keys.LeftAlt)||Keyboard.GetState().IsKeyDown(Keys.RightAlt)) && Keyboard.GetState().IsKeyDown(Keys.Enter)){if(altEnterHeld == false){Display.ToggleFullScreen(); altEnterHeld = true;}}
+            else {altEnterHeld = false;}
             if (cheatSteps == 0){if (Keyboard.GetState().IsKeyDown(Keys.Tab)){cheatSteps += 1;}}
             if (cheatSteps == 1){if (Keyboard.GetState().IsKeyDown(Keys.PageDown)){cheatSteps += 1;}}
             if (cheatSteps == 2){if (Keyboard.GetState().IsKeyDown(Keys.Home)){cheats = true; cheatTimer = 2f;}}
@@ -172,7 +174,7 @@ namespace TinyBarbarianDX {
 
                     if (instance.menuPick && instance.menuPickHeld == false){
                         pauseMain = false;
-                        if (menuItem == 0){pauseMenu = false; MediaPlayer.Resume(); Core.Paused = false; jumpHeld = true; attackHeld = true; menuPick = false;}
+                        if (menuItem == 0){pauseMenu = false; if (currentLevelName != "Dest"){MediaPlayer.Resume();} if (ambient != null){ambient.Resume();} if (door != null){door.Resume();} if (chargeSFX != null){chargeSFX.Resume();} if (laserSFX != null){laserSFX.Resume();} if (rumbleSFX != null){rumbleSFX.Resume();} if (deathBallSFX != null){deathBallSFX.Resume();} if (swordSpinSFX != null){swordSpinSFX.Resume();} Core.Paused = false; jumpHeld = true; attackHeld = true; menuPick = false;}
                         if (menuItem == 1){pauseMain = false; optionMenu = true; menuAlpha = 0f; menuItem = 0;}
                         if (canRestart){if (menuItem == 3){ScoreDisplay(false, false, false, false); pauseMenu = false; Core.Paused = false; skipToTitle = true; treeOfWoe = false; xanadu=false; hall = false; LoadLevel("Dest");}}
                         else {if (menuItem == 2){ScoreDisplay(false, false, false, false); pauseMenu = false; Core.Paused = false; skipToTitle = true; treeOfWoe = false; xanadu=false; hall = false; LoadLevel("Dest");}}
