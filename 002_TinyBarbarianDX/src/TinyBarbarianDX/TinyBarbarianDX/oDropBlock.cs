@@ -60,6 +60,7 @@ namespace TinyBarbarianDX
             scale = 3;
             hp = 4;
             hitNum = -1;
+            myAttack = -1;
             hitTimer = 0.01f;
             gravity = 500 * scale;
             maxFall = 400 * scale;
@@ -100,7 +101,7 @@ namespace TinyBarbarianDX
                     Game1.SFX.Play(Game1.SFX.fanaticLaunch);
                 }
                 vspeed += gravity * time;
-                Game1.instance.attackCollection.GameObjectsList[myAttack].hurtful = true;
+                if (myAttack >= 0) { Game1.instance.attackCollection.GameObjectsList[myAttack].hurtful = true; }
                 Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].hurtful = true;
 
             }
@@ -170,7 +171,7 @@ namespace TinyBarbarianDX
             }
             Location.Y += vspeed * time;
             Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].target = Location;
-            Game1.instance.attackCollection.GameObjectsList[myAttack].masterLoc = Location;
+            if (myAttack >= 0) { Game1.instance.attackCollection.GameObjectsList[myAttack].masterLoc = Location; }
             sprite.Update();
             sprite.SetBoundingBox(ref BoundingBox);
 
