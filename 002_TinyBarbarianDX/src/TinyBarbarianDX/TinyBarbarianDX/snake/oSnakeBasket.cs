@@ -126,7 +126,7 @@ namespace TinyBarbarianDX
             }
             
             snakeTime = snakeTime + time;
-            if (snakeTime >= snakeDelay)
+            if (snakeTime >= snakeDelay && active && !hit)
             {
                 snakeTime = 0;
                 sprite.RunAnimation(1);
