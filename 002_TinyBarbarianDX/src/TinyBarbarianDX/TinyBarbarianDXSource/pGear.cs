@@ -184,6 +184,10 @@ namespace TinyBarbarianDX {
                             {
                                 EndY = TileMap.Height - 1;
                             }
+                            if( StartX > EndX || StartY > EndY )
+                            {
+                                break;
+                            }
 
                             int Size = ( EndY - StartY + 1 ) + ( EndX - StartX + 1 );
 
