@@ -96,7 +96,7 @@ namespace TinyBarbarianDX
 
             if (facing == 0)
             {
-                facing = Game1.instance.tinyBCollection.GameObjectsList[0].Location.X < Location.X ? 1 : -1;
+                facing = Game1.instance.tinyBCollection.GameObjectsList[0].Location.X < Location.X ? -1 : 1;
             }
 
             CollisionBox = new BoundingBox2D(-24 * scale, -46 * scale, 24 * scale, 48 * scale);
@@ -119,6 +119,7 @@ namespace TinyBarbarianDX
             tempa.radius = 48 * scale;
             tempa.pushBack = 40 * scale;
             tempa.hurtful = true;
+            myAttack = Core.GameObjects.AddGameObject<oAttack>(ref tempa, this.Layer);
             Game1.instance.attackCollection.GameObjectsList[myAttack].CollisionBox = bbImpact;
             Game1.instance.attackCollection.GameObjectsList[myAttack].power = power;
             Game1.instance.attackCollection.GameObjectsList[myAttack].id = myAttack;
