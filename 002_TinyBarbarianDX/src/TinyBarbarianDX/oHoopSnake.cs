@@ -681,9 +681,9 @@ namespace TinyBarbarianDX
                     if (!dead)
                     {
                         hspeed = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.X *
-                            (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[0].Location.X ? 1 : -1) +
+                            (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location.X ? 1 : -1) +
                             (resistX) *
-                            (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[0].Location.X ? 1 : -1);
+                            (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location.X ? 1 : -1);
 
                         vspeed = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.Y +
                             (resistY);
