@@ -1362,7 +1362,7 @@ namespace TinyBarbarianDX
             //Remove platform
             if (!this.invincible && this.hit)
             {
-                if (gotOnPlat)
+                if (gotOnPlat && platNum != -1)
                 {
                     Location.Y = Game1.instance.platCollection.GameObjectsList[platNum].Location.Y - (2 * scale);
                     gotOnPlat = false;
@@ -1537,7 +1537,7 @@ namespace TinyBarbarianDX
                                                 myVine = Game1.instance.chainVCollection.GameObjectsList[ObjectIndex].myMasterVine;
                                                 Vector2 vineLocation = Game1.instance.swingVineCollection.GameObjectsList[myVine].Location;
                                                 float vineAngle = Game1.instance.swingVineCollection.GameObjectsList[myVine].circleAngle;
-                                                myVineRadius = (float)Math.Sqrt(Math.Pow(vineLocation.X - Location.X, 2) + Math.Sqrt(Math.Pow(vineLocation.Y - Location.Y, 2)));
+                                                myVineRadius = (float)Math.Sqrt(Math.Pow(vineLocation.X - Location.X, 2) + Math.Pow(vineLocation.Y - Location.Y, 2));
                                                 vspeed = 0;
                                                 forceLoc.X = vineLocation.X + ((float)Math.Cos(MathHelper.ToRadians(vineAngle)) * myVineRadius);
                                                 forceLoc.Y = vineLocation.Y + ((float)Math.Sin(MathHelper.ToRadians(vineAngle)) * myVineRadius);
