@@ -280,6 +280,8 @@ namespace TinyBarbarianDX
             //Hit effect
             if (hitTime > 0f)
                 hitTime -= time;
+            else
+                hit = false;
             #endregion
 
             #region AI
