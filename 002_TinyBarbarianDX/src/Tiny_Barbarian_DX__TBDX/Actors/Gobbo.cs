@@ -320,8 +320,8 @@ namespace TinyBarbarianDX {
 				!Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].hurtful &&
 				!dead) {
 				hspeed=Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.X*
-				(Location.X >Game1.instance.enemyImpactCollection.GameObjectsList[0].Location.X ?1:-1) +
-				(resistX * (Location.X >Game1.instance.enemyImpactCollection.GameObjectsList[0].Location.X ?1:-1));
+				(Location.X >Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location.X ?1:-1) +
+				(resistX * (Location.X >Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location.X ?1:-1));
 				vspeed=Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.Y+resistY;
 				impactNum=Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].attackNum;
 				Vector2 hitloc =Game1.instance.GetStarLoc(Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location,Location,
