@@ -79,7 +79,7 @@ namespace TinyBarbarianDX
                 if (circle)
                 {
                     float angle = MathHelper.ToDegrees((float)Math.Atan2(starLoc.Y - Location.Y, starLoc.X - Location.X));
-                    Vector2 edge = new Vector2(Location.X + (float)Math.Cos(MathHelper.ToRadians(angle)) * radius, Location.Y + (float)Math.Sin(MathHelper.ToRadians(angle)) * radius * scale);
+                    Vector2 edge = new Vector2(Location.X + (float)Math.Cos(MathHelper.ToRadians(angle)) * radius, Location.Y + (float)Math.Sin(MathHelper.ToRadians(angle)) * radius);
                     //to check it hit the ring, not in the middle 
                     if (starLoc.X < Location.X && starLoc.X < edge.X) //X
                         return;
@@ -158,7 +158,7 @@ namespace TinyBarbarianDX
                 if (circle)
                 {
                     float angle = MathHelper.ToDegrees((float)Math.Atan2(starLoc.Y - Location.Y, starLoc.X - Location.X));
-                    Vector2 edge = new Vector2(Location.X + (float)Math.Cos(MathHelper.ToRadians(angle)) * radius, Location.Y + (float)Math.Sin(MathHelper.ToRadians(angle)) * radius * scale);
+                    Vector2 edge = new Vector2(Location.X + (float)Math.Cos(MathHelper.ToRadians(angle)) * radius, Location.Y + (float)Math.Sin(MathHelper.ToRadians(angle)) * radius);
                     //to check it hit the ring, not in the middle 
                     if (starLoc.X < Location.X && starLoc.X < edge.X) //X
                         return;
