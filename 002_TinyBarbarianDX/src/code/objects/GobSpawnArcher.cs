@@ -274,7 +274,7 @@ namespace TinyBarbarianDX
             if (GameObject.GetType() == typeof(oEnemyImpact) && Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].hurtful&& impactNum != Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].attackNum
                                                              && Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].id!=myImpact && !dead)
             {
-                hspeed = (Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.X * (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[0].Location.X ? 1 : -1)) + (resistX * (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[0].Location.X ? 1 : -1));
+                hspeed = (Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.X * (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location.X ? 1 : -1)) + (resistX * (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location.X ? 1 : -1));
                 vspeed = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.Y + resistY;
                 impactNum = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].attackNum;
                 Vector2 starloc = Game1.instance.GetStarLoc(Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location, Location, Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].CollisionBox, CollisionBox);
