@@ -116,10 +116,10 @@ namespace TinyBarbarianDX
             if (!dirtmasterDeathType)
             {
                 myAttack = Core.GameObjects.AddGameObject(ref attack, Layer);
+                Game1.instance.attackCollection.GameObjectsList[myAttack].CollisionBox = new BoundingBox2D(-6 * scale, -6 * scale, 6 * scale, 6 * scale);
+                Game1.instance.attackCollection.GameObjectsList[myAttack].power = new Vector2(100 * scale, -100 * scale);
+                Game1.instance.attackCollection.GameObjectsList[myAttack].id = myAttack;
             }
-            Game1.instance.attackCollection.GameObjectsList[myAttack].CollisionBox = new BoundingBox2D(-6 * scale, -6 * scale, 6 * scale, 6 * scale);
-            Game1.instance.attackCollection.GameObjectsList[myAttack].power = new Vector2(100 * scale, -100 * scale);
-            Game1.instance.attackCollection.GameObjectsList[myAttack].id = myAttack;
             myDeathBomb = -1;
         }
 
@@ -254,9 +254,12 @@ namespace TinyBarbarianDX
                 }
                 explodeTime += time;
                 Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].CollisionBox = new BoundingBox2D(-12 * scale, -12 * scale, 12 * scale, 12 * scale);
-                Game1.instance.attackCollection.GameObjectsList[myAttack].CollisionBox = new BoundingBox2D(-8 * scale, -8 * scale, 8 * scale, 8 * scale);
                 Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].hurtful = true;
-                Game1.instance.attackCollection.GameObjectsList[myAttack].hurtful = true;
+                if (!dirtmasterDeathType)
+                {
+                    Game1.instance.attackCollection.GameObjectsList[myAttack].CollisionBox = new BoundingBox2D(-8 * scale, -8 * scale, 8 * scale, 8 * scale);
+                    Game1.instance.attackCollection.GameObjectsList[myAttack].hurtful = true;
+                }
                 hspeed = 0f;
                 vspeed = 0f;
                 speed = 0f;
@@ -277,7 +280,10 @@ namespace TinyBarbarianDX
             if (Destroy)
             {
                 Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].Destroy = true;
-                Game1.instance.attackCollection.GameObjectsList[myAttack].Destroy = true;
+                if (!dirtmasterDeathType)
+                {
+                    Game1.instance.attackCollection.GameObjectsList[myAttack].Destroy = true;
+                }
                 if (dirtmasterDeathType && myDeathBomb != -1)
                 {
                     Game1.instance.dmDeathBombCollection.GameObjectsList[myDeathBomb].Destroy = true;
@@ -321,8 +327,11 @@ namespace TinyBarbarianDX
                 sprite.HorzFlip = false;
             }
             Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].target = Location;
-            Game1.instance.attackCollection.GameObjectsList[myAttack].masterLoc = Location;
-            Game1.instance.attackCollection.GameObjectsList[myAttack].target = Location;
+            if (!dirtmasterDeathType)
+            {
+                Game1.instance.attackCollection.GameObjectsList[myAttack].masterLoc = Location;
+                Game1.instance.attackCollection.GameObjectsList[myAttack].target = Location;
+            }
             sprite.Update();
             sprite.SetBoundingBox(ref BoundingBox);
         }
