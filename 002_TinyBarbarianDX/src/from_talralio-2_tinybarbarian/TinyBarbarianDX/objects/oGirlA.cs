@@ -65,6 +65,7 @@ namespace TinyBarbarianDX
             scale = 3;
             hitNum = -1;
             impactNum = -1;
+            myImpact = -1;
             power.Y = -60*scale;
             power.X = 40*scale;
             resistX = -10*scale;
@@ -285,13 +286,13 @@ namespace TinyBarbarianDX
             Location.X += hspeed * time;
             Location.Y += vspeed * time;
 
-            if (Destroy)
+            if (Destroy && myImpact >= 0)
             {
                 Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].Destroy = true;
                
             }
 
-            if (!dead)
+            if (!dead && myImpact >= 0)
             {
                 Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].target = Location;
             }
