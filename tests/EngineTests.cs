@@ -131,6 +131,8 @@ namespace Tests
             BoundingBox2D Overlapping = new BoundingBox2D(107, 57, 120, 70);
             Assert.False(Placed.WithinBounds(ref Touching));
             Assert.True(Placed.WithinBounds(ref Overlapping));
+            BoundingBox2D Swing = new BoundingBox2D(130, 50, 100, 60);     // an attack box given right to left, as oGiant's
+            Assert.True(Placed.WithinBounds(ref Swing));
 
             Rect2D View = new Rect2D(0, 0, 92, 100);
             Assert.False(Placed.WithinBounds(ref View));

@@ -51,11 +51,13 @@ namespace Quail2D
       }
 
       /// <summary>
-      /// Returns true if this box overlaps the given box.
+      /// Returns true if this box overlaps the given box. Either box may give its edges the other way round
+      /// (right before left), as the game's enemies give their attack boxes.
       /// </summary>
       public bool WithinBounds(ref BoundingBox2D Box)
       {
-         return X1 < Box.X2 && X2 > Box.X1 && Y1 < Box.Y2 && Y2 > Box.Y1;
+         return MathHelper.Min(X1, X2) < MathHelper.Max(Box.X1, Box.X2) && MathHelper.Max(X1, X2) > MathHelper.Min(Box.X1, Box.X2)
+            && MathHelper.Min(Y1, Y2) < MathHelper.Max(Box.Y1, Box.Y2) && MathHelper.Max(Y1, Y2) > MathHelper.Min(Box.Y1, Box.Y2);
       }
 
       /// <summary>
