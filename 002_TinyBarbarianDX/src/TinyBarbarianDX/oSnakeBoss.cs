@@ -1287,7 +1287,7 @@ namespace TinyBarbarianDX
                     Game1.SFX.Play(Game1.SFX.enemyHit);
 
                     Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].hitSomething = true;
-                    hspeed = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.X * (this.Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[0].Location.X ? 1 : -1) + this.resistX * (this.Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[0].Location.X ? 1 : -1);
+                    hspeed = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.X * (this.Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location.X ? 1 : -1) + this.resistX * (this.Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location.X ? 1 : -1);
                     vspeed = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.Y + resistY;
                     impactNum = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].attackNum;
 

@@ -934,8 +934,8 @@ namespace TinyBarbarianDX
                     Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].sDamage : 1;
 
                 hspeed = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.X * ((Location.X >
-                    Game1.instance.enemyImpactCollection.GameObjectsList[0].Location.X) ? 1 : -1) + resistX *
-                    ((Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[0].Location.X) ? 1 : -1);
+                    Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location.X) ? 1 : -1) + resistX *
+                    ((Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location.X) ? 1 : -1);
                 vspeed = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.Y + resistY;
                 impactNum = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].attackNum;
                 Vector2 hitLoc = Game1.instance.GetStarLoc(Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location, Location,
