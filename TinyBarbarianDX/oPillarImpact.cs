@@ -108,7 +108,7 @@ namespace TinyBarbarianDX {
 
 		public void Internal_CheckForCollisions(int ObjectIndex, int LayerIndex)
 		{
-			// Registered without tile-map collision and without object types (Scene.cs).
+			// Registered without tile-map collision and without object types (Game1.LoadContent.cs).
 			if (ParentCollection.CollideWithObjectTypes != null)
 			{
 				foreach (var ObjectType in ParentCollection.CollideWithObjectTypes)
