@@ -408,7 +408,7 @@ namespace TinyBarbarianDX
         public enum Objects16x16spriteDefinition
         {
             VwVinie01 = 76,
-            smallBlurPop = 77, // gasShot.cs names it eSprite16x16.smallBlurPop
+            smallBlurPop = 77,
         }
 
         /// <summary>
