@@ -311,7 +311,7 @@ namespace TinyBarbarianDX
                         int TileY = Core.TilesToCheck[i].Y;
 
                         // Cannot collide with air tiles. Continue to check for next potential collision.
-                        if (TileMap.Map[TileX, TileY].TileID == 65535) continue;
+                        if (TileMap.Map[TileX, TileY].TileID == cTileMap.BLANK_TILE) continue;
 
                         // Get reference to tile to determine its solidity
                         cTile Tile = TileSet.TileList[TileMap.Map[TileX, TileY].TileID];
@@ -349,7 +349,7 @@ namespace TinyBarbarianDX
                             {
                                 if (CollisionStepMovement.Y > 0)
                                 {
-                                    if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != 65535)
+                                    if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
                                     {
                                         cTile TileSticking = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID];
                                         eTileSolidity TileStickingSolidity = TileSticking.Solidity;
@@ -363,7 +363,7 @@ namespace TinyBarbarianDX
 
                                 else if (CollisionStepMovement.Y < 0)
                                 {
-                                    if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != 65535)
+                                    if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
                                     {
                                         cTile TileSticking = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID];
                                         eTileSolidity TileStickingSolidity = TileSticking.Solidity;
@@ -380,7 +380,7 @@ namespace TinyBarbarianDX
                             {
                                 if (CollisionStepMovement.X > 0)
                                 {
-                                    if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != 65535)
+                                    if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
                                     {
                                         cTile TileSticking = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID];
                                         eTileSolidity TileStickingSolidity = TileSticking.Solidity;
@@ -394,7 +394,7 @@ namespace TinyBarbarianDX
 
                                 else if (CollisionStepMovement.X < 0)
                                 {
-                                    if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != 65535)
+                                    if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE)
                                     {
                                         cTile TileSticking = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID];
                                         eTileSolidity TileStickingSolidity = TileSticking.Solidity;

@@ -643,7 +643,7 @@ namespace TinyBarbarianDX
                     {
                         int TileLocX = Core.TilesToCheck[i].X;
                         int TileLocY = Core.TilesToCheck[i].Y;
-                        if (TileMap.Map[TileLocX, TileLocY].TileID != 65535)
+                        if (TileMap.Map[TileLocX, TileLocY].TileID != cTileMap.BLANK_TILE)
                         {
                             eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[TileLocX, TileLocY].TileID].Solidity;
                             // If the tile we're checking is solid, back the object up
@@ -678,7 +678,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.Y > 0)
                                     {
-                                        if (TileLocY - 1 >= 0 && TileMap.Map[TileLocX, TileLocY - 1].TileID != 65535 && // And the tile we're checking lies within the bounds of the TileMap
+                                        if (TileLocY - 1 >= 0 && TileMap.Map[TileLocX, TileLocY - 1].TileID != cTileMap.BLANK_TILE && // And the tile we're checking lies within the bounds of the TileMap
                                     TileSet.TileList[TileMap.Map[TileLocX, TileLocY - 1].TileID].Solidity == eTileSolidity.Solid)
                                         {
                                             // Up the time it takes to back up so it won't backup in the Y
@@ -687,7 +687,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.Y < 0)
                                     {
-                                        if (TileLocY + 1 < TileMap.Height && TileMap.Map[TileLocX, TileLocY + 1].TileID != 65535 && // And the tile we're checking lies within the bounds of the TileMap
+                                        if (TileLocY + 1 < TileMap.Height && TileMap.Map[TileLocX, TileLocY + 1].TileID != cTileMap.BLANK_TILE && // And the tile we're checking lies within the bounds of the TileMap
                                     TileSet.TileList[TileMap.Map[TileLocX, TileLocY + 1].TileID].Solidity == eTileSolidity.Solid)
                                         {
                                             // Up the time it takes to back up so it won't backup in the Y
@@ -700,7 +700,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.X > 0)
                                     {
-                                        if (TileLocX - 1 >= 0 && TileMap.Map[TileLocX - 1, TileLocY].TileID != 65535 && // And the tile we're checking lies within the bounds of the TileMap
+                                        if (TileLocX - 1 >= 0 && TileMap.Map[TileLocX - 1, TileLocY].TileID != cTileMap.BLANK_TILE && // And the tile we're checking lies within the bounds of the TileMap
                                     TileSet.TileList[TileMap.Map[TileLocX - 1, TileLocY].TileID].Solidity == eTileSolidity.Solid)
                                         {
                                             // Up the time it takes to back up so it won't backup in the X
@@ -709,7 +709,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.X < 0)
                                     {
-                                        if (TileLocX + 1 < TileMap.Width && TileMap.Map[TileLocX + 1, TileLocY].TileID != 65535 && // And the tile we're checking lies within the bounds of the TileMap
+                                        if (TileLocX + 1 < TileMap.Width && TileMap.Map[TileLocX + 1, TileLocY].TileID != cTileMap.BLANK_TILE && // And the tile we're checking lies within the bounds of the TileMap
                                     TileSet.TileList[TileMap.Map[TileLocX + 1, TileLocY].TileID].Solidity == eTileSolidity.Solid)
                                         {
                                             // Up the time it takes to back up so it won't backup in the X

@@ -216,7 +216,7 @@ namespace TinyBarbarianDX
                             int squareX = Core.TilesToCheck[i].X;
                             int squareY = Core.TilesToCheck[i].Y;
 
-                            if (tileMap.Map[squareX, squareY].TileID != 65535)
+                            if (tileMap.Map[squareX, squareY].TileID != cTileMap.BLANK_TILE)
                             {
                                 eTileSolidity solidity = tileSet.TileList[tileMap.Map[squareX, squareY].TileID].Solidity;
                                 if (solidity == eTileSolidity.Solid)
@@ -242,7 +242,7 @@ namespace TinyBarbarianDX
                                         {
                                             if (squareY - 1 >= 0)
                                             {
-                                                if (tileMap.Map[squareX, squareY - 1].TileID != 65535)
+                                                if (tileMap.Map[squareX, squareY - 1].TileID != cTileMap.BLANK_TILE)
                                                 {
                                                     eTileSolidity solidityCheck = tileSet.TileList[tileMap.Map[squareX, squareY - 1].TileID].Solidity;
                                                     if (solidityCheck == eTileSolidity.Solid)
@@ -254,7 +254,7 @@ namespace TinyBarbarianDX
                                         {
                                             if (squareY + 1 < tileMap.Height)
                                             {
-                                                if (tileMap.Map[squareX, squareY + 1].TileID != 65535)
+                                                if (tileMap.Map[squareX, squareY + 1].TileID != cTileMap.BLANK_TILE)
                                                 {
                                                     eTileSolidity solidityCheck = tileSet.TileList[tileMap.Map[squareX, squareY + 1].TileID].Solidity;
                                                     if (solidityCheck == eTileSolidity.Solid)
@@ -270,7 +270,7 @@ namespace TinyBarbarianDX
                                         {
                                             if (squareX - 1 >= 0)
                                             {
-                                                if (tileMap.Map[squareX - 1, squareY].TileID != 65535)
+                                                if (tileMap.Map[squareX - 1, squareY].TileID != cTileMap.BLANK_TILE)
                                                 {
                                                     eTileSolidity solidityCheck = tileSet.TileList[tileMap.Map[squareX - 1, squareY].TileID].Solidity;
                                                     if (solidityCheck == eTileSolidity.Solid)
@@ -282,7 +282,7 @@ namespace TinyBarbarianDX
                                         {
                                             if (squareX + 1 < tileMap.Width)
                                             {
-                                                if (tileMap.Map[squareX + 1, squareY].TileID != 65535)
+                                                if (tileMap.Map[squareX + 1, squareY].TileID != cTileMap.BLANK_TILE)
                                                 {
                                                     eTileSolidity solidityCheck = tileSet.TileList[tileMap.Map[squareX + 1, squareY].TileID].Solidity;
                                                     if (solidityCheck == eTileSolidity.Solid)

@@ -286,7 +286,7 @@ namespace TinyBarbarianDX
                             int squareX = Core.TilesToCheck[i].X;
                             int squareY = Core.TilesToCheck[i].Y;
 
-                            if (tileMap.Map[squareX, squareY].TileID != 65535)
+                            if (tileMap.Map[squareX, squareY].TileID != cTileMap.BLANK_TILE)
                             {
                                 eTileSolidity solidity = tileSet.TileList[tileMap.Map[squareX, squareY].TileID].Solidity;
                                 if (solidity == eTileSolidity.Solid)
@@ -312,7 +312,7 @@ namespace TinyBarbarianDX
                                         {
                                             if (squareY - 1 >= 0)
                                             {
-                                                if (tileMap.Map[squareX, squareY - 1].TileID != 65535)
+                                                if (tileMap.Map[squareX, squareY - 1].TileID != cTileMap.BLANK_TILE)
                                                 {
                                                     eTileSolidity solidityCheck = tileSet.TileList[tileMap.Map[squareX, squareY - 1].TileID].Solidity;
                                                     if (solidityCheck == eTileSolidity.Solid)
@@ -324,7 +324,7 @@ namespace TinyBarbarianDX
                                         {
                                             if (squareY + 1 < tileMap.Height)
                                             {
-                                                if (tileMap.Map[squareX, squareY + 1].TileID != 65535)
+                                                if (tileMap.Map[squareX, squareY + 1].TileID != cTileMap.BLANK_TILE)
                                                 {
                                                     eTileSolidity solidityCheck = tileSet.TileList[tileMap.Map[squareX, squareY + 1].TileID].Solidity;
                                                     if (solidityCheck == eTileSolidity.Solid)
@@ -340,7 +340,7 @@ namespace TinyBarbarianDX
                                         {
                                             if (squareX - 1 >= 0)
                                             {
-                                                if (tileMap.Map[squareX - 1, squareY].TileID != 65535)
+                                                if (tileMap.Map[squareX - 1, squareY].TileID != cTileMap.BLANK_TILE)
                                                 {
                                                     eTileSolidity solidityCheck = tileSet.TileList[tileMap.Map[squareX - 1, squareY].TileID].Solidity;
                                                     if (solidityCheck == eTileSolidity.Solid)
@@ -352,7 +352,7 @@ namespace TinyBarbarianDX
                                         {
                                             if (squareX + 1 < tileMap.Width)
                                             {
-                                                if (tileMap.Map[squareX + 1, squareY].TileID != 65535)
+                                                if (tileMap.Map[squareX + 1, squareY].TileID != cTileMap.BLANK_TILE)
                                                 {
                                                     eTileSolidity solidityCheck = tileSet.TileList[tileMap.Map[squareX + 1, squareY].TileID].Solidity;
                                                     if (solidityCheck == eTileSolidity.Solid)

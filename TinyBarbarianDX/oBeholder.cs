@@ -482,7 +482,7 @@ namespace TinyBarbarianDX
                             int GridX = Core.TilesToCheck[i].X;
                             int GridY = Core.TilesToCheck[i].Y;
 
-                            if (TileMap.Map[GridX, GridY].TileID != 65535)
+                            if (TileMap.Map[GridX, GridY].TileID != cTileMap.BLANK_TILE)
                             {
                                 eTileSolidity WorkingSolidity = TileSet.TileList[TileMap.Map[GridX, GridY].TileID].Solidity;
 
@@ -516,7 +516,7 @@ namespace TinyBarbarianDX
                                     {
                                         if (CollisionStepMovement.Y > 0)
                                         {
-                                            if (GridY - 1 >= 0 && TileMap.Map[GridX, GridY - 1].TileID != 65535)
+                                            if (GridY - 1 >= 0 && TileMap.Map[GridX, GridY - 1].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity Check = TileSet.TileList[TileMap.Map[GridX, GridY - 1].TileID].Solidity;
                                                 if (Check == eTileSolidity.Solid) YPushTime = float.MaxValue;
@@ -524,7 +524,7 @@ namespace TinyBarbarianDX
                                         }
                                         else if (CollisionStepMovement.Y < 0)
                                         {
-                                            if (GridY + 1 < TileMap.Height && TileMap.Map[GridX, GridY + 1].TileID != 65535)
+                                            if (GridY + 1 < TileMap.Height && TileMap.Map[GridX, GridY + 1].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity Check = TileSet.TileList[TileMap.Map[GridX, GridY + 1].TileID].Solidity;
                                                 if (Check == eTileSolidity.Solid) YPushTime = float.MaxValue;
@@ -535,7 +535,7 @@ namespace TinyBarbarianDX
                                     {
                                         if (CollisionStepMovement.X > 0)
                                         {
-                                            if (GridX - 1 >= 0 && TileMap.Map[GridX - 1, GridY].TileID != 65535)
+                                            if (GridX - 1 >= 0 && TileMap.Map[GridX - 1, GridY].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity Check = TileSet.TileList[TileMap.Map[GridX - 1, GridY].TileID].Solidity;
                                                 if (Check == eTileSolidity.Solid) XPushTime = float.MaxValue;
@@ -543,7 +543,7 @@ namespace TinyBarbarianDX
                                         }
                                         else if (CollisionStepMovement.X < 0)
                                         {
-                                            if (GridX + 1 < TileMap.Width && TileMap.Map[GridX + 1, GridY].TileID != 65535)
+                                            if (GridX + 1 < TileMap.Width && TileMap.Map[GridX + 1, GridY].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity Check = TileSet.TileList[TileMap.Map[GridX + 1, GridY].TileID].Solidity;
                                                 if (Check == eTileSolidity.Solid) XPushTime = float.MaxValue;

@@ -555,7 +555,7 @@ namespace TinyBarbarianDX
                     {
                         int X = Core.TilesToCheck[i].X;
                         int Y = Core.TilesToCheck[i].Y;
-                        if (Map.Map[X, Y].TileID == 65535)
+                        if (Map.Map[X, Y].TileID == cTileMap.BLANK_TILE)
                             continue;
 
                         int TileIndex = Map.Map[X, Y].TileID;
@@ -582,7 +582,7 @@ namespace TinyBarbarianDX
                                 if (CollisionStepMovement.Y > 0)
                                 {
                                     if (Y - 1 >= 0 &&
-                                        Map.Map[X, Y - 1].TileID != 65535)
+                                        Map.Map[X, Y - 1].TileID != cTileMap.BLANK_TILE)
                                     {
                                         eTileSolidity PreviousSolidity = TileSet.TileList[Map.Map[X, Y - 1].TileID].Solidity;
                                         if (PreviousSolidity == eTileSolidity.Solid)
@@ -592,7 +592,7 @@ namespace TinyBarbarianDX
                                 else if (CollisionStepMovement.Y < 0)
                                 {
                                     if (Y + 1 < Map.Height &&
-                                        Map.Map[X, Y + 1].TileID != 65535)
+                                        Map.Map[X, Y + 1].TileID != cTileMap.BLANK_TILE)
                                     {
                                         eTileSolidity NextSolidity = TileSet.TileList[Map.Map[X, Y + 1].TileID].Solidity;
                                         if (NextSolidity == eTileSolidity.Solid)
@@ -606,7 +606,7 @@ namespace TinyBarbarianDX
                                 if (CollisionStepMovement.X > 0)
                                 {
                                     if (X - 1 >= 0 &&
-                                        Map.Map[X - 1, Y].TileID != 65535)
+                                        Map.Map[X - 1, Y].TileID != cTileMap.BLANK_TILE)
                                     {
                                         eTileSolidity PreviousSolidity = TileSet.TileList[Map.Map[X - 1, Y].TileID].Solidity;
                                         if (PreviousSolidity == eTileSolidity.Solid)
@@ -616,7 +616,7 @@ namespace TinyBarbarianDX
                                 else if (CollisionStepMovement.X < 0)
                                 {
                                     if (X + 1 < Map.Width &&
-                                        Map.Map[X + 1, Y].TileID != 65535)
+                                        Map.Map[X + 1, Y].TileID != cTileMap.BLANK_TILE)
                                     {
                                         eTileSolidity NextSolidity = TileSet.TileList[Map.Map[X + 1, Y].TileID].Solidity;
                                         if (NextSolidity == eTileSolidity.Solid)

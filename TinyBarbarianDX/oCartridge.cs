@@ -550,7 +550,7 @@ namespace TinyBarbarianDX
                         int TileY = Core.TilesToCheck[i].Y;
 
                         // This is a little shortcut
-                        if (LayerTileMap.Map[TileX, TileY].TileID != 65535)
+                        if (LayerTileMap.Map[TileX, TileY].TileID != cTileMap.BLANK_TILE)
                         {
 
                             // Check for some solidity!
@@ -594,7 +594,7 @@ namespace TinyBarbarianDX
                                     if (CollisionStepMovement.Y > 0)
                                     {
                                         // We are moving down 
-                                        if (TileY - 1 >= 0 && LayerTileMap.Map[TileX, TileY - 1].TileID != 65535)
+                                        if (TileY - 1 >= 0 && LayerTileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity OtherSideSolidity = LayerTileSet.TileList[LayerTileMap.Map[TileX, TileY - 1].TileID].Solidity;
 
@@ -608,7 +608,7 @@ namespace TinyBarbarianDX
                                     else if (CollisionStepMovement.Y < 0)
                                     {
                                         // We are moving up  
-                                        if (TileY + 1 < LayerTileMap.Height && LayerTileMap.Map[TileX, TileY + 1].TileID != 65535)
+                                        if (TileY + 1 < LayerTileMap.Height && LayerTileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity OtherSideSolidity = LayerTileSet.TileList[LayerTileMap.Map[TileX, TileY + 1].TileID].Solidity;
 
@@ -628,7 +628,7 @@ namespace TinyBarbarianDX
                                     if (CollisionStepMovement.X > 0)
                                     {
                                         // We are moving right 
-                                        if (TileX - 1 >= 0 && LayerTileMap.Map[TileX - 1, TileY].TileID != 65535)
+                                        if (TileX - 1 >= 0 && LayerTileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity OtherSideSolidity = LayerTileSet.TileList[LayerTileMap.Map[TileX - 1, TileY].TileID].Solidity;
 
@@ -642,7 +642,7 @@ namespace TinyBarbarianDX
                                     else if (CollisionStepMovement.X < 0)
                                     {
                                         // We are moving left  
-                                        if (TileX + 1 < LayerTileMap.Width && LayerTileMap.Map[TileX + 1, TileY].TileID != 65535)
+                                        if (TileX + 1 < LayerTileMap.Width && LayerTileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity OtherSideSolidity = LayerTileSet.TileList[LayerTileMap.Map[TileX + 1, TileY].TileID].Solidity;
 

@@ -7,7 +7,7 @@ namespace TinyBarbarianDX
 {
     public struct oChaseBoulder : IGameObject<oChaseBoulder>
     {
-        const int EmptyTile = 65535;
+        const int EmptyTile = cTileMap.BLANK_TILE;
 
         public cSprite sprite;
 

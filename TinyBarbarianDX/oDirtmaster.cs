@@ -282,7 +282,7 @@ namespace TinyBarbarianDX
 					{
 						int XCounter = Core.TilesToCheck[ChecksLeft].X;
 						int YCounter = Core.TilesToCheck[ChecksLeft].Y;
-						if (TileMap.Map[XCounter, YCounter].TileID != 0xFFFF)
+						if (TileMap.Map[XCounter, YCounter].TileID != cTileMap.BLANK_TILE)
 						{
 							eTileSolidity TileSolidity = TileSet.TileList[(int)TileMap.Map[XCounter, YCounter].TileID].Solidity;
 							if (TileSolidity == eTileSolidity.Solid)
@@ -317,7 +317,7 @@ namespace TinyBarbarianDX
 								{
 									if (CollisionStepMovement.Y > 0f)
 									{ // if collide with floor
-										if (YCounter - 1 >= 0 && TileMap.Map[XCounter, YCounter - 1].TileID != 0xFFFF)
+										if (YCounter - 1 >= 0 && TileMap.Map[XCounter, YCounter - 1].TileID != cTileMap.BLANK_TILE)
 										{
 											eTileSolidity BlockedSolidity = TileSet.TileList[(int)TileMap.Map[XCounter, YCounter - 1].TileID].Solidity;
 											if (BlockedSolidity == eTileSolidity.Solid)
@@ -328,7 +328,7 @@ namespace TinyBarbarianDX
 									}
 									else if (CollisionStepMovement.Y < 0f)
 									{
-										if (YCounter + 1 < TileMap.Height && TileMap.Map[XCounter, YCounter + 1].TileID != 0xFFFF)
+										if (YCounter + 1 < TileMap.Height && TileMap.Map[XCounter, YCounter + 1].TileID != cTileMap.BLANK_TILE)
 										{
 											eTileSolidity BlockedSolidity = TileSet.TileList[(int)TileMap.Map[XCounter, YCounter + 1].TileID].Solidity;
 											if (BlockedSolidity == eTileSolidity.Solid)
@@ -342,7 +342,7 @@ namespace TinyBarbarianDX
 								{
 									if (CollisionStepMovement.X > 0f)
 									{ // if collide with left
-										if (XCounter - 1 >= 0 && TileMap.Map[XCounter - 1, YCounter].TileID != 0xFFFF)
+										if (XCounter - 1 >= 0 && TileMap.Map[XCounter - 1, YCounter].TileID != cTileMap.BLANK_TILE)
 										{
 											eTileSolidity BlockedSolidity = TileSet.TileList[(int)TileMap.Map[XCounter - 1, YCounter].TileID].Solidity;
 											if (BlockedSolidity == eTileSolidity.Solid)
@@ -353,7 +353,7 @@ namespace TinyBarbarianDX
 									}
 									else if (CollisionStepMovement.X < 0f)
 									{
-										if (XCounter + 1 < TileMap.Width && TileMap.Map[XCounter + 1, YCounter].TileID != 0xFFFF)
+										if (XCounter + 1 < TileMap.Width && TileMap.Map[XCounter + 1, YCounter].TileID != cTileMap.BLANK_TILE)
 										{
 											eTileSolidity BlockedSolidity = TileSet.TileList[(int)TileMap.Map[XCounter + 1, YCounter].TileID].Solidity;
 											if (BlockedSolidity == eTileSolidity.Solid)

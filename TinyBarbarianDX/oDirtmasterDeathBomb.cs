@@ -217,7 +217,7 @@ namespace TinyBarbarianDX
                         int TileX = Core.TilesToCheck[i].X;
                         int TileY = Core.TilesToCheck[i].Y;
 
-                        if (TileMap.Map[TileX, TileY].TileID != 65535)
+                        if (TileMap.Map[TileX, TileY].TileID != cTileMap.BLANK_TILE)
                         {
 
                             eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
@@ -246,7 +246,7 @@ namespace TinyBarbarianDX
                                     if (CollisionStepMovement.Y > 0)
                                     {
 
-                                        if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != 65535)
+                                        if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
                                             if (TileAboveSolidity == eTileSolidity.Solid)
@@ -257,7 +257,7 @@ namespace TinyBarbarianDX
                                     else if (CollisionStepMovement.Y < 0)
                                     {
 
-                                        if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != 65535)
+                                        if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileBelowSolidity = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
                                             if (TileBelowSolidity == eTileSolidity.Solid)
@@ -271,7 +271,7 @@ namespace TinyBarbarianDX
                                     if (CollisionStepMovement.X > 0)
                                     {
 
-                                        if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != 65535)
+                                        if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileLeftSolidity = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
                                             if (TileLeftSolidity == eTileSolidity.Solid)
@@ -282,7 +282,7 @@ namespace TinyBarbarianDX
                                     else if (CollisionStepMovement.X < 0)
                                     {
 
-                                        if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != 65535)
+                                        if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileRightSolidity = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
                                             if (TileRightSolidity == eTileSolidity.Solid)

@@ -418,7 +418,7 @@ namespace TinyBarbarianDX
                     for (int which = 0; which < i && enoughCollisions != false; which++)
                     {
                         int tx = Core.TilesToCheck[which].X, ty = Core.TilesToCheck[which].Y;
-                        if (TileMap.Map[tx, ty].TileID != 65535)
+                        if (TileMap.Map[tx, ty].TileID != cTileMap.BLANK_TILE)
                         {
                             eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[tx, ty].TileID].Solidity;
                             if (TileSolidity == eTileSolidity.Solid)
@@ -452,7 +452,7 @@ namespace TinyBarbarianDX
                                     if (CollisionStepMovement.Y > 0.0f)
                                     {
                                         if (ty - 1 >= 0 && TileMap.Map[tx, ty - 1].TileID !=
-                                            65535)
+                                            cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileSolidityB =
                                                 TileSet.TileList[TileMap.Map[tx, ty - 1].TileID].Solidity;
@@ -465,7 +465,7 @@ namespace TinyBarbarianDX
                                     else
                                     {
                                         if (ty + 1 < TileMap.Height && TileMap.Map[tx, ty + 1].TileID
-                                            != 65535)
+                                            != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileSolidityB =
                                                 TileSet.TileList[TileMap.Map[tx, ty + 1].TileID].Solidity;
@@ -481,7 +481,7 @@ namespace TinyBarbarianDX
                                     if (CollisionStepMovement.X > 0.0f)
                                     {
                                         if (tx - 1 >= 0 && TileMap.Map[tx - 1, ty].TileID !=
-                                            65535)
+                                            cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileSolidityB =
                                                 TileSet.TileList[TileMap.Map[tx - 1, ty].TileID].Solidity;
@@ -494,7 +494,7 @@ namespace TinyBarbarianDX
                                     else
                                     {
                                         if (tx + 1 < TileMap.Width && TileMap.Map[tx + 1, ty].TileID
-                                            != 65535)
+                                            != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileSolidityB =
                                                 TileSet.TileList[TileMap.Map[tx + 1, ty].TileID].Solidity;

@@ -186,7 +186,7 @@ namespace TinyBarbarianDX {
 						int TileY = Core.TilesToCheck[TileIndex].Y;
 						var TileID = Map.Map[TileX, TileY].TileID;
 
-						if (TileID == 65535)
+						if (TileID == cTileMap.BLANK_TILE)
 							continue;
 
 						var Solidity = TileSet.TileList[(int)TileID].Solidity;
@@ -208,13 +208,13 @@ namespace TinyBarbarianDX {
 
 							if (CollisionStepMovement.X != 0)
 							{
-								if (CollisionStepMovement.Y > 0 && TileY - 1 >= 0 && Map.Map[TileX, TileY - 1].TileID != 65535)
+								if (CollisionStepMovement.Y > 0 && TileY - 1 >= 0 && Map.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
 								{
 									var otherSolidity = TileSet.TileList[(int)Map.Map[TileX, TileY - 1].TileID].Solidity;
 									if (otherSolidity == eTileSolidity.Solid)
 										YSteps = float.MaxValue;
 								}
-								else if (CollisionStepMovement.Y < 0 && TileY + 1 < Map.Height && Map.Map[TileX, TileY + 1].TileID != 65535)
+								else if (CollisionStepMovement.Y < 0 && TileY + 1 < Map.Height && Map.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
 								{
 									var otherSolidity = TileSet.TileList[(int)Map.Map[TileX, TileY + 1].TileID].Solidity;
 									if (otherSolidity == eTileSolidity.Solid)
@@ -224,13 +224,13 @@ namespace TinyBarbarianDX {
 
 							if (CollisionStepMovement.Y != 0)
 							{
-								if (CollisionStepMovement.X > 0 && TileX - 1 >= 0 && Map.Map[TileX - 1, TileY].TileID != 65535)
+								if (CollisionStepMovement.X > 0 && TileX - 1 >= 0 && Map.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
 								{
 									var otherSolidity = TileSet.TileList[(int)Map.Map[TileX - 1, TileY].TileID].Solidity;
 									if (otherSolidity == eTileSolidity.Solid)
 										XSteps = float.MaxValue;
 								}
-								else if (CollisionStepMovement.X < 0 && TileX + 1 < Map.Width && Map.Map[TileX + 1, TileY].TileID != 65535)
+								else if (CollisionStepMovement.X < 0 && TileX + 1 < Map.Width && Map.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE)
 								{
 									var otherSolidity = TileSet.TileList[(int)Map.Map[TileX + 1, TileY].TileID].Solidity;
 									if (otherSolidity == eTileSolidity.Solid)

@@ -869,7 +869,7 @@ namespace TinyBarbarianDX
                         int Row = Core.TilesToCheck[TilesToCheckCount].Y;
 
                         // Get tile solidity
-                        if (TileMap.Map[Col, Row].TileID != 0xFFFF)
+                        if (TileMap.Map[Col, Row].TileID != cTileMap.BLANK_TILE)
                         {
                             eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[Col, Row].TileID].Solidity;
                             // Solid. Collide
@@ -904,7 +904,7 @@ namespace TinyBarbarianDX
                                     if (CollisionStepMovement.Y > 0)
                                     {
                                         // Previously trace hit already X boundary or Y boundary
-                                        if ((Row - 1) >= 0 && TileMap.Map[Col, Row - 1].TileID != 0xFFFF)
+                                        if ((Row - 1) >= 0 && TileMap.Map[Col, Row - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity PreviousTileSolidity = TileSet.TileList[TileMap.Map[Col, Row - 1].TileID].Solidity;
                                             if (PreviousTileSolidity == eTileSolidity.Solid)
@@ -916,7 +916,7 @@ namespace TinyBarbarianDX
                                     else if (CollisionStepMovement.Y < 0)
                                     {
                                         // Previously trace hit already X boundary or Y boundary
-                                        if ((Row + 1) < TileMap.Height && TileMap.Map[Col, Row + 1].TileID != 0xFFFF)
+                                        if ((Row + 1) < TileMap.Height && TileMap.Map[Col, Row + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity PreviousTileSolidity = TileSet.TileList[TileMap.Map[Col, Row + 1].TileID].Solidity;
                                             if (PreviousTileSolidity == eTileSolidity.Solid)
@@ -931,7 +931,7 @@ namespace TinyBarbarianDX
                                     if (CollisionStepMovement.X > 0)
                                     {
                                         // Previously trace hit already X boundary or Y boundary
-                                        if ((Col - 1) >= 0 && TileMap.Map[Col - 1, Row].TileID != 0xFFFF)
+                                        if ((Col - 1) >= 0 && TileMap.Map[Col - 1, Row].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity PreviousTileSolidity = TileSet.TileList[TileMap.Map[Col - 1, Row].TileID].Solidity;
                                             if (PreviousTileSolidity == eTileSolidity.Solid)
@@ -943,7 +943,7 @@ namespace TinyBarbarianDX
                                     else if (CollisionStepMovement.X < 0)
                                     {
                                         // Previously trace hit already X boundary or Y boundary
-                                        if ((Col + 1) < TileMap.Width && TileMap.Map[Col + 1, Row].TileID != 0xFFFF)
+                                        if ((Col + 1) < TileMap.Width && TileMap.Map[Col + 1, Row].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity PreviousTileSolidity = TileSet.TileList[TileMap.Map[Col + 1, Row].TileID].Solidity;
                                             if (PreviousTileSolidity == eTileSolidity.Solid)

@@ -693,7 +693,7 @@ namespace TinyBarbarianDX
                     {
                         var TileIndex = Q.TilesToCheck[i];
                         int x = TileIndex.X, y = TileIndex.Y;
-                        if (Map.Map[x, y].TileID != 65535)
+                        if (Map.Map[x, y].TileID != cTileMap.BLANK_TILE)
                         {
                             var Solidity = TileSet.TileList[Map.Map[x, y].TileID].Solidity;
                             if (Solidity == eTileSolidity.Solid)
@@ -723,7 +723,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.Y > 0f)
                                     {
-                                        if (y - 1 >= 0 && Map.Map[x, y - 1].TileID != 65535)
+                                        if (y - 1 >= 0 && Map.Map[x, y - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             var NewUpSolidity = TileSet.TileList[Map.Map[x, y - 1].TileID].Solidity;
                                             if (NewUpSolidity == eTileSolidity.Solid) { yTime = float.MaxValue; }
@@ -731,7 +731,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.Y < 0f)
                                     {
-                                        if (y + 1 < Map.Height && Map.Map[x, y + 1].TileID != 65535)
+                                        if (y + 1 < Map.Height && Map.Map[x, y + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             var NewDownSolidity = TileSet.TileList[Map.Map[x, y + 1].TileID].Solidity;
                                             if (NewDownSolidity == eTileSolidity.Solid) { yTime = float.MaxValue; }
@@ -742,7 +742,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.X > 0)
                                     {
-                                        if (x - 1 >= 0 && Map.Map[x - 1, y].TileID != 65535)
+                                        if (x - 1 >= 0 && Map.Map[x - 1, y].TileID != cTileMap.BLANK_TILE)
                                         {
                                             var NewLeftSolidity = TileSet.TileList[Map.Map[x - 1, y].TileID].Solidity;
                                             if (NewLeftSolidity == eTileSolidity.Solid) { xTime = float.MaxValue; }
@@ -750,7 +750,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.X < 0)
                                     {
-                                        if (x + 1 < Map.Width && Map.Map[x + 1, y].TileID != 65535)
+                                        if (x + 1 < Map.Width && Map.Map[x + 1, y].TileID != cTileMap.BLANK_TILE)
                                         {
                                             var NewRightSolidity = TileSet.TileList[Map.Map[x + 1, y].TileID].Solidity;
                                             if (NewRightSolidity == eTileSolidity.Solid) { xTime = float.MaxValue; }

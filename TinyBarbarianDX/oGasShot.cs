@@ -229,7 +229,7 @@ namespace TinyBarbarianDX
                     {
                         int CellX = Core.TilesToCheck[j].X;
                         int CellY = Core.TilesToCheck[j].Y;
-                        if (TileMap.Map[CellX, CellY].TileID != 65535)
+                        if (TileMap.Map[CellX, CellY].TileID != cTileMap.BLANK_TILE)
                         {
                             eTileSolidity Solidity = TileSet.TileList[TileMap.Map[CellX, CellY].TileID].Solidity;
                             if (Solidity == eTileSolidity.Solid)
@@ -250,7 +250,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.Y > 0) //down
                                     {
-                                        if (CellY - 1 >= 0 && TileMap.Map[CellX, CellY - 1].TileID != 65535)
+                                        if (CellY - 1 >= 0 && TileMap.Map[CellX, CellY - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TopSolidity = TileSet.TileList[TileMap.Map[CellX, CellY - 1].TileID].Solidity;
                                             if (TopSolidity == eTileSolidity.Solid)
@@ -259,7 +259,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.Y < 0) //up
                                     {
-                                        if (CellY + 1 < TileMap.Height && TileMap.Map[CellX, CellY + 1].TileID != 65535)
+                                        if (CellY + 1 < TileMap.Height && TileMap.Map[CellX, CellY + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity BottomSolidity = TileSet.TileList[TileMap.Map[CellX, CellY + 1].TileID].Solidity;
                                             if (BottomSolidity == eTileSolidity.Solid)
@@ -271,7 +271,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.X > 0) //right
                                     {
-                                        if (CellX - 1 >= 0 && TileMap.Map[CellX - 1, CellY].TileID != 65535)
+                                        if (CellX - 1 >= 0 && TileMap.Map[CellX - 1, CellY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity LeftSolidity = TileSet.TileList[TileMap.Map[CellX - 1, CellY].TileID].Solidity;
                                             if (LeftSolidity == eTileSolidity.Solid)
@@ -280,7 +280,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.X < 0) //left
                                     {
-                                        if (CellX + 1 < TileMap.Width && TileMap.Map[CellX + 1, CellY].TileID != 65535)
+                                        if (CellX + 1 < TileMap.Width && TileMap.Map[CellX + 1, CellY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity RightSolidity = TileSet.TileList[TileMap.Map[CellX + 1, CellY].TileID].Solidity;
                                             if (RightSolidity == eTileSolidity.Solid)

@@ -487,7 +487,7 @@ namespace TinyBarbarianDX
                             int TileY = Core.TilesToCheck[TileToCheckIndex].Y;
 
                             // Check for this tile id, and continue on to the next tile if we find nothing here
-                            if (TileMap.Map[TileX, TileY].TileID != 65535)
+                            if (TileMap.Map[TileX, TileY].TileID != cTileMap.BLANK_TILE)
                             {
                                 // Since we have the tile here, find out how it's solid
                                 eTileSolidity Solidity = TileSet.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
@@ -523,7 +523,7 @@ namespace TinyBarbarianDX
                                     {
                                         if (CollisionStepMovement.Y > 0)
                                         {
-                                            if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != 65535)
+                                            if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity BorrowerTileMapSolidity = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
                                                 if (BorrowerTileMapSolidity == eTileSolidity.Solid)
@@ -532,7 +532,7 @@ namespace TinyBarbarianDX
                                         }
                                         else if (CollisionStepMovement.Y < 0)
                                         {
-                                            if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != 65535)
+                                            if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity Tile2Solidity = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
                                                 if (Tile2Solidity == eTileSolidity.Solid)
@@ -544,7 +544,7 @@ namespace TinyBarbarianDX
                                     {
                                         if (CollisionStepMovement.X > 0)
                                         {
-                                            if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != 65535)
+                                            if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity BorrowerTileMapSolidity = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
                                                 if (BorrowerTileMapSolidity == eTileSolidity.Solid)
@@ -553,7 +553,7 @@ namespace TinyBarbarianDX
                                         }
                                         else if (CollisionStepMovement.X < 0)
                                         {
-                                            if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != 65535)
+                                            if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity Tile2Solidity = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
                                                 if (Tile2Solidity == eTileSolidity.Solid)

@@ -635,7 +635,7 @@ namespace TinyBarbarianDX
                             int ix = Core.TilesToCheck[i].X;
                             int iy = Core.TilesToCheck[i].Y;
 
-                            if (TileMap.Map[ix, iy].TileID != 65535)
+                            if (TileMap.Map[ix, iy].TileID != cTileMap.BLANK_TILE)
                             {
                                 eTileSolidity Solidity = TileSet.TileList[TileMap.Map[ix, iy].TileID].Solidity;
                                 if (Solidity == eTileSolidity.Solid)
@@ -661,7 +661,7 @@ namespace TinyBarbarianDX
                                         {
                                             if (iy - 1 >= 0)
                                             {
-                                                if (TileMap.Map[ix, iy - 1].TileID != 65535)
+                                                if (TileMap.Map[ix, iy - 1].TileID != cTileMap.BLANK_TILE)
                                                 {
                                                     eTileSolidity sol = TileSet.TileList[TileMap.Map[ix, iy - 1].TileID].Solidity;
                                                     if (sol == eTileSolidity.Solid)
@@ -673,7 +673,7 @@ namespace TinyBarbarianDX
                                         {
                                             if (iy + 1 < TileMap.Height)
                                             {
-                                                if (TileMap.Map[ix, iy + 1].TileID != 65535)
+                                                if (TileMap.Map[ix, iy + 1].TileID != cTileMap.BLANK_TILE)
                                                 {
                                                     eTileSolidity sol = TileSet.TileList[TileMap.Map[ix, iy + 1].TileID].Solidity;
                                                     if (sol == eTileSolidity.Solid)
@@ -689,7 +689,7 @@ namespace TinyBarbarianDX
                                         {
                                             if (ix - 1 >= 0)
                                             {
-                                                if (TileMap.Map[ix - 1, iy].TileID != 65535)
+                                                if (TileMap.Map[ix - 1, iy].TileID != cTileMap.BLANK_TILE)
                                                 {
                                                     eTileSolidity sol = TileSet.TileList[TileMap.Map[ix - 1, iy].TileID].Solidity;
                                                     if (sol == eTileSolidity.Solid)
@@ -699,7 +699,7 @@ namespace TinyBarbarianDX
                                         }
                                         else if (CollisionStepMovement.X < 0)
                                         {
-                                            if (ix + 1 < TileMap.Width && TileMap.Map[ix + 1, iy].TileID != 65535)
+                                            if (ix + 1 < TileMap.Width && TileMap.Map[ix + 1, iy].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity sol = TileSet.TileList[TileMap.Map[ix + 1, iy].TileID].Solidity;
                                                 if (sol == eTileSolidity.Solid)

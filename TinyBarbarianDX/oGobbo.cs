@@ -435,7 +435,7 @@ namespace TinyBarbarianDX {
 					for (int n = 0; n < count && settled; n++) {
 						int tileX = Core.TilesToCheck[n].X;
 						int tileY = Core.TilesToCheck[n].Y;
-						if (map.Map[tileX, tileY].TileID == 65535)
+						if (map.Map[tileX, tileY].TileID == cTileMap.BLANK_TILE)
 							continue;
 						eTileSolidity solidity = tileSet.TileList[map.Map[tileX, tileY].TileID].Solidity;
 						if (solidity == eTileSolidity.Solid) {
@@ -491,7 +491,7 @@ namespace TinyBarbarianDX {
 		static bool IsSolidTile(cTileMap map, cTileSet tileSet, int x, int y) {
 			if (x < 0 || y < 0 || x >= map.Width || y >= map.Height)
 				return false;
-			if (map.Map[x, y].TileID == 65535)
+			if (map.Map[x, y].TileID == cTileMap.BLANK_TILE)
 				return false;
 			return tileSet.TileList[map.Map[x, y].TileID].Solidity == eTileSolidity.Solid;
 		}

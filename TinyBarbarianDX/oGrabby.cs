@@ -471,7 +471,7 @@ namespace TinyBarbarianDX
                     for (int i = 0; i < NumTilesToCheckIndex && DoneColliding != false; i++)
                     {
                         int x = Core.TilesToCheck[i].X, y = Core.TilesToCheck[i].Y;
-                        if (TileMap.Map[x, y].TileID != 65535)
+                        if (TileMap.Map[x, y].TileID != cTileMap.BLANK_TILE)
                         {
                             eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[x, y].TileID].Solidity;
 
@@ -496,7 +496,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.Y > 0)
                                     {
-                                        if (y - 1 >= 0 && TileMap.Map[x, y - 1].TileID != 65535)
+                                        if (y - 1 >= 0 && TileMap.Map[x, y - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileUpSolidity = TileSet.TileList[TileMap.Map[x, y - 1].TileID].Solidity;
 
@@ -508,7 +508,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.Y < 0)
                                     {
-                                        if (y + 1 < TileMap.Height && TileMap.Map[x, y + 1].TileID != 65535)
+                                        if (y + 1 < TileMap.Height && TileMap.Map[x, y + 1].TileID != cTileMap.BLANK_TILE)
 
                                         {
                                             eTileSolidity TileDownSolidity = TileSet.TileList[TileMap.Map[x, y + 1].TileID].Solidity;
@@ -525,7 +525,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.X > 0)
                                     {
-                                        if (x - 1 >= 0 && TileMap.Map[x - 1, y].TileID != 65535)
+                                        if (x - 1 >= 0 && TileMap.Map[x - 1, y].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity TileLeftSolidity = TileSet.TileList[TileMap.Map[x - 1, y].TileID].Solidity;
 
@@ -537,7 +537,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.X < 0)
                                     {
-                                        if (x + 1 < TileMap.Width && TileMap.Map[x + 1, y].TileID != 65535)
+                                        if (x + 1 < TileMap.Width && TileMap.Map[x + 1, y].TileID != cTileMap.BLANK_TILE)
 
                                         {
                                             eTileSolidity TileRightSolidity = TileSet.TileList[TileMap.Map[x + 1, y].TileID].Solidity;

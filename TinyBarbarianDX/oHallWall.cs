@@ -261,7 +261,7 @@ namespace TinyBarbarianDX
                         int TileY = (int)Core.TilesToCheck[i].Y;
 
                         // Make sure we're not checking open space.
-                        if (TileMap.Map[TileX, TileY].TileID == 65535)
+                        if (TileMap.Map[TileX, TileY].TileID == cTileMap.BLANK_TILE)
                         {
                             continue;
                         }
@@ -306,7 +306,7 @@ namespace TinyBarbarianDX
                                 // These ifs check whether the cells we're about to move into are also solid.
                                 if (CollisionStepMovement.Y > 0)
                                 {
-                                    if ((TileY - 1 >= 0) && (TileMap.Map[TileX, TileY - 1].TileID != 65535))
+                                    if ((TileY - 1 >= 0) && (TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE))
                                     {
                                         eTileSolidity CheckingType = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
                                         if (CheckingType == eTileSolidity.Solid)
@@ -317,7 +317,7 @@ namespace TinyBarbarianDX
                                 }
                                 else if (CollisionStepMovement.Y < 0)
                                 {
-                                    if ((TileY + 1 < TileMap.Height) && (TileMap.Map[TileX, TileY + 1].TileID != 65535))
+                                    if ((TileY + 1 < TileMap.Height) && (TileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE))
                                     {
                                         eTileSolidity CheckingType = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
                                         if (CheckingType == eTileSolidity.Solid)
@@ -331,7 +331,7 @@ namespace TinyBarbarianDX
                             {
                                 if (CollisionStepMovement.X > 0)
                                 {
-                                    if ((TileX - 1 >= 0) && (TileMap.Map[TileX - 1, TileY].TileID != 65535))
+                                    if ((TileX - 1 >= 0) && (TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE))
                                     {
                                         eTileSolidity CheckingType = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
                                         if (CheckingType == eTileSolidity.Solid)
@@ -342,7 +342,7 @@ namespace TinyBarbarianDX
                                 }
                                 else if (CollisionStepMovement.X < 0)
                                 {
-                                    if ((TileX + 1 < TileMap.Width) && (TileMap.Map[TileX + 1, TileY].TileID != 65535))
+                                    if ((TileX + 1 < TileMap.Width) && (TileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE))
                                     {
                                         eTileSolidity CheckingType = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
                                         if (CheckingType == eTileSolidity.Solid)

@@ -1998,7 +1998,7 @@ heroNum = 0;
      for(int i = 0;i < j && Collided != false;++i){
       int TileX = Core.TilesToCheck[i].X;
       int TileY = Core.TilesToCheck[i].Y;
-      if(TileMap.Map[TileX,TileY].TileID != 65535){
+      if(TileMap.Map[TileX,TileY].TileID != cTileMap.BLANK_TILE){
        eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[TileX,TileY].TileID].Solidity;
        if(TileSolidity == eTileSolidity.Solid){
         float xCollide;
@@ -2019,7 +2019,7 @@ heroNum = 0;
         float yTime = CollisionStepMovement.Y == 0 ? float.MaxValue : Math.Abs(yCollide / CollisionStepMovement.Y);
         if(CollisionStepMovement.X != 0){
          if(CollisionStepMovement.Y > 0){
-          if(TileY - 1 >= 0 && TileMap.Map[TileX,TileY - 1].TileID != 65535){
+          if(TileY - 1 >= 0 && TileMap.Map[TileX,TileY - 1].TileID != cTileMap.BLANK_TILE){
            eTileSolidity UpTileSolidity = TileSet.TileList[TileMap.Map[TileX,TileY - 1].TileID].Solidity;
            if(UpTileSolidity == eTileSolidity.Solid){
             yTime = float.MaxValue;
@@ -2027,7 +2027,7 @@ heroNum = 0;
           }
          }
          else if(CollisionStepMovement.Y < 0){
-          if(TileY + 1 < TileMap.Height && TileMap.Map[TileX,TileY + 1].TileID != 65535){
+          if(TileY + 1 < TileMap.Height && TileMap.Map[TileX,TileY + 1].TileID != cTileMap.BLANK_TILE){
            eTileSolidity DownTileSolidity = TileSet.TileList[TileMap.Map[TileX,TileY + 1].TileID].Solidity;
            if(DownTileSolidity == eTileSolidity.Solid){
             yTime = float.MaxValue;
@@ -2037,7 +2037,7 @@ heroNum = 0;
         }
         if(CollisionStepMovement.Y != 0){
          if(CollisionStepMovement.X > 0){
-          if(TileX - 1 >= 0 && TileMap.Map[TileX - 1,TileY].TileID != 65535){
+          if(TileX - 1 >= 0 && TileMap.Map[TileX - 1,TileY].TileID != cTileMap.BLANK_TILE){
            eTileSolidity LeftTileSolidity = TileSet.TileList[TileMap.Map[TileX - 1,TileY].TileID].Solidity;
            if(LeftTileSolidity == eTileSolidity.Solid){
             xTime = float.MaxValue;
@@ -2045,7 +2045,7 @@ heroNum = 0;
           }
          }
          else if(CollisionStepMovement.X < 0){
-          if(TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1,TileY].TileID != 65535){
+          if(TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1,TileY].TileID != cTileMap.BLANK_TILE){
            eTileSolidity RightTileSolidity = TileSet.TileList[TileMap.Map[TileX + 1,TileY].TileID].Solidity;
            if(RightTileSolidity == eTileSolidity.Solid){
             xTime = float.MaxValue;

@@ -839,7 +839,7 @@ namespace TinyBarbarianDX
                     {
                         int Xt = Core.TilesToCheck[i].X;
                         int Yt = Core.TilesToCheck[i].Y;
-                        if (T.Map[Xt, Yt].TileID != 65535)
+                        if (T.Map[Xt, Yt].TileID != cTileMap.BLANK_TILE)
                         {
                             eTileSolidity ts = TS.TileList[T.Map[Xt, Yt].TileID].Solidity;
 
@@ -873,7 +873,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (this.CollisionStepMovement.Y > 0)
                                     {
-                                        if (Yt - 1 >= 0 && T.Map[Xt, Yt - 1].TileID != 65535)
+                                        if (Yt - 1 >= 0 && T.Map[Xt, Yt - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity tsX = TS.TileList[T.Map[Xt, Yt - 1].TileID].Solidity;
 
@@ -885,7 +885,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (this.CollisionStepMovement.Y < 0)
                                     {
-                                        if (Yt + 1 < T.Height && T.Map[Xt, Yt + 1].TileID != 65535)
+                                        if (Yt + 1 < T.Height && T.Map[Xt, Yt + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity tsX = TS.TileList[T.Map[Xt, Yt + 1].TileID].Solidity;
 
@@ -901,7 +901,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (this.CollisionStepMovement.X > 0)
                                     {
-                                        if (Xt - 1 >= 0 && T.Map[Xt - 1, Yt].TileID != 65535)
+                                        if (Xt - 1 >= 0 && T.Map[Xt - 1, Yt].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity tsY = TS.TileList[T.Map[Xt - 1, Yt].TileID].Solidity;
 
@@ -913,7 +913,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (this.CollisionStepMovement.X < 0)
                                     {
-                                        if (Xt + 1 < T.Width && T.Map[Xt + 1, Yt].TileID != 65535)
+                                        if (Xt + 1 < T.Width && T.Map[Xt + 1, Yt].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity tsY = TS.TileList[T.Map[Xt + 1, Yt].TileID].Solidity;
 

@@ -554,7 +554,7 @@ namespace TinyBarbarianDX
                         int tileX = Core.TilesToCheck[t].X;
                         int tileY = Core.TilesToCheck[t].Y;
 
-                        if (map.Map[tileX, tileY].TileID == 65535)
+                        if (map.Map[tileX, tileY].TileID == cTileMap.BLANK_TILE)
                             continue;
 
                         eTileSolidity solidity = tileSet.TileList[(int)map.Map[tileX, tileY].TileID].Solidity;
@@ -572,13 +572,13 @@ namespace TinyBarbarianDX
                             {
                                 if (CollisionStepMovement.Y > 0)
                                 {
-                                    if (tileY - 1 >= 0 && map.Map[tileX, tileY - 1].TileID != 65535
+                                    if (tileY - 1 >= 0 && map.Map[tileX, tileY - 1].TileID != cTileMap.BLANK_TILE
                                         && tileSet.TileList[(int)map.Map[tileX, tileY - 1].TileID].Solidity == eTileSolidity.Solid)
                                         timeY = float.MaxValue;
                                 }
                                 else if (CollisionStepMovement.Y < 0)
                                 {
-                                    if (tileY + 1 < map.Height && map.Map[tileX, tileY + 1].TileID != 65535
+                                    if (tileY + 1 < map.Height && map.Map[tileX, tileY + 1].TileID != cTileMap.BLANK_TILE
                                         && tileSet.TileList[(int)map.Map[tileX, tileY + 1].TileID].Solidity == eTileSolidity.Solid)
                                         timeY = float.MaxValue;
                                 }
@@ -587,13 +587,13 @@ namespace TinyBarbarianDX
                             {
                                 if (CollisionStepMovement.X > 0)
                                 {
-                                    if (tileX - 1 >= 0 && map.Map[tileX - 1, tileY].TileID != 65535
+                                    if (tileX - 1 >= 0 && map.Map[tileX - 1, tileY].TileID != cTileMap.BLANK_TILE
                                         && tileSet.TileList[(int)map.Map[tileX - 1, tileY].TileID].Solidity == eTileSolidity.Solid)
                                         timeX = float.MaxValue;
                                 }
                                 else if (CollisionStepMovement.X < 0)
                                 {
-                                    if (tileX + 1 < map.Width && map.Map[tileX + 1, tileY].TileID != 65535
+                                    if (tileX + 1 < map.Width && map.Map[tileX + 1, tileY].TileID != cTileMap.BLANK_TILE
                                         && tileSet.TileList[(int)map.Map[tileX + 1, tileY].TileID].Solidity == eTileSolidity.Solid)
                                         timeX = float.MaxValue;
                                 }

@@ -801,7 +801,7 @@ namespace TinyBarbarianDX
 								int TileX = Core.TilesToCheck[C].X;
 								int TileY = Core.TilesToCheck[C].Y;
 
-								if (TileMap.Map[TileX, TileY].TileID != 65535)
+								if (TileMap.Map[TileX, TileY].TileID != cTileMap.BLANK_TILE)
 								{
 									eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
 
@@ -834,7 +834,7 @@ namespace TinyBarbarianDX
 										{
 											if (CollisionStepMovement.Y > 0)
 											{
-												if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != 65535)
+												if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
 												{
 													eTileSolidity TileSolidity2 = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
 													if (TileSolidity2 == eTileSolidity.Solid)
@@ -847,7 +847,7 @@ namespace TinyBarbarianDX
 											{
 												if (TileY + 1 < TileMap.Height)
 												{
-													if (TileMap.Map[TileX, TileY + 1].TileID != 65535)
+													if (TileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
 													{
 														eTileSolidity TileSolidity2 = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
 														if (TileSolidity2 == eTileSolidity.Solid)
@@ -863,7 +863,7 @@ namespace TinyBarbarianDX
 										{
 											if (CollisionStepMovement.X > 0)
 											{
-												if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != 65535)
+												if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
 												{
 													eTileSolidity TileSolidity2 = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
 													if (TileSolidity2 == eTileSolidity.Solid)
@@ -876,7 +876,7 @@ namespace TinyBarbarianDX
 											{
 												if (TileX + 1 < TileMap.Width)
 												{
-													if (TileMap.Map[TileX + 1, TileY].TileID != 65535)
+													if (TileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE)
 													{
 														eTileSolidity TileSolidity2 = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
 														if (TileSolidity2 == eTileSolidity.Solid)

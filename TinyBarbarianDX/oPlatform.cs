@@ -644,7 +644,7 @@ namespace TinyBarbarianDX
                                 int x = Core.TilesToCheck[i].X;
                                 int y = Core.TilesToCheck[i].Y;
 
-                                if (map.Map[x, y].TileID != 65535)
+                                if (map.Map[x, y].TileID != cTileMap.BLANK_TILE)
                                 {
                                     eTileSolidity tileSolidity =
                                         set.TileList[map.Map[x, y].TileID].Solidity;
@@ -682,7 +682,7 @@ namespace TinyBarbarianDX
                                             {
                                                 if (y - 1 >= 0)
                                                 {
-                                                    if (map.Map[x, y - 1].TileID != 65535)
+                                                    if (map.Map[x, y - 1].TileID != cTileMap.BLANK_TILE)
                                                     {
                                                         eTileSolidity blockingTileSolidity =
                                                             set.TileList[map.Map[x, y - 1].TileID].Solidity;
@@ -698,7 +698,7 @@ namespace TinyBarbarianDX
                                             {
                                                 if (y + 1 < map.Height)
                                                 {
-                                                    if (map.Map[x, y + 1].TileID != 65535)
+                                                    if (map.Map[x, y + 1].TileID != cTileMap.BLANK_TILE)
                                                     {
                                                         eTileSolidity blockingTileSolidity =
                                                             set.TileList[map.Map[x, y + 1].TileID].Solidity;
@@ -718,7 +718,7 @@ namespace TinyBarbarianDX
                                             {
                                                 if (x - 1 >= 0)
                                                 {
-                                                    if (map.Map[x - 1, y].TileID != 65535)
+                                                    if (map.Map[x - 1, y].TileID != cTileMap.BLANK_TILE)
                                                     {
                                                         eTileSolidity blockingTileSolidity =
                                                             set.TileList[map.Map[x - 1, y].TileID].Solidity;
@@ -734,7 +734,7 @@ namespace TinyBarbarianDX
                                             {
                                                 if (x + 1 < map.Width)
                                                 {
-                                                    if (map.Map[x + 1, y].TileID != 65535)
+                                                    if (map.Map[x + 1, y].TileID != cTileMap.BLANK_TILE)
                                                     {
                                                         eTileSolidity blockingTileSolidity =
                                                             set.TileList[map.Map[x + 1, y].TileID].Solidity;

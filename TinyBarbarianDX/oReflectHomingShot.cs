@@ -425,7 +425,7 @@ namespace TinyBarbarianDX {
         }
 
         public void Internal_CheckForCollisions(int ObjectIndex, int LayerIndex) {
-            const int emptyTile = 65535;
+            const int emptyTile = cTileMap.BLANK_TILE;
             BoundingBox2D box = new BoundingBox2D(ref CollisionBox, ref Location);
 
             if (ParentCollection.CollideWithTileMap && Layer.TileMap != null && Location != OldLocation) {

@@ -297,7 +297,7 @@ namespace TinyBarbarianDX
 
         static bool IsSolidTile(cTileMap tileMap, cTileSet tileSet, int tileX, int tileY)
         {
-            if (tileMap.Map[tileX, tileY].TileID == 65535)
+            if (tileMap.Map[tileX, tileY].TileID == cTileMap.BLANK_TILE)
             {
                 return false;
             }
@@ -381,7 +381,7 @@ namespace TinyBarbarianDX
                         int tileX = Core.TilesToCheck[index].X;
                         int tileY = Core.TilesToCheck[index].Y;
 
-                        if (tileMap.Map[tileX, tileY].TileID == 65535)
+                        if (tileMap.Map[tileX, tileY].TileID == cTileMap.BLANK_TILE)
                         {
                             continue;
                         }

@@ -276,8 +276,8 @@ namespace TinyBarbarianDX
 
                 for (int i = 0; i < 8; i++)
                     for (int k = 0; k < 8; k++)
-                        if (Layer.TileMap.Map[(int)(Location.X / 48) - 5 + i, (int)(Location.Y / 48) - 4 + k].TileID != 65535)
-                            Layer.TileMap.Map[(int)(Location.X / 48) - 5 + i, (int)(Location.Y / 48) - 4 + k].TileID = 65535;
+                        if (Layer.TileMap.Map[(int)(Location.X / 48) - 5 + i, (int)(Location.Y / 48) - 4 + k].TileID != cTileMap.BLANK_TILE)
+                            Layer.TileMap.Map[(int)(Location.X / 48) - 5 + i, (int)(Location.Y / 48) - 4 + k].TileID = cTileMap.BLANK_TILE;
 
                 dead = true;
                 Destroy = true;
@@ -482,7 +482,7 @@ namespace TinyBarbarianDX
                     {
                         int x = Core.TilesToCheck[i].X;
                         int y = Core.TilesToCheck[i].Y;
-                        if (TileMap.Map[x, y].TileID == 65535)
+                        if (TileMap.Map[x, y].TileID == cTileMap.BLANK_TILE)
                             continue;
                         eTileSolidity Solidity = TileSet.TileList[TileMap.Map[x, y].TileID].Solidity;
                         if (Solidity == eTileSolidity.Solid)
@@ -504,7 +504,7 @@ namespace TinyBarbarianDX
                             {
                                 if (CollisionStepMovement.Y > 0)
                                 {
-                                    if (y - 1 >= 0 && TileMap.Map[x, y - 1].TileID != 65535)
+                                    if (y - 1 >= 0 && TileMap.Map[x, y - 1].TileID != cTileMap.BLANK_TILE)
                                     {
                                         eTileSolidity otherSolid = TileSet.TileList[TileMap.Map[x, y - 1].TileID].Solidity;
                                         if (otherSolid == eTileSolidity.Solid)
@@ -513,7 +513,7 @@ namespace TinyBarbarianDX
                                 }
                                 else if (CollisionStepMovement.Y < 0)
                                 {
-                                    if (y + 1 < TileMap.Height && TileMap.Map[x, y + 1].TileID != 65535)
+                                    if (y + 1 < TileMap.Height && TileMap.Map[x, y + 1].TileID != cTileMap.BLANK_TILE)
                                     {
                                         eTileSolidity otherSolid = TileSet.TileList[TileMap.Map[x, y + 1].TileID].Solidity;
                                         if (otherSolid == eTileSolidity.Solid)
@@ -525,7 +525,7 @@ namespace TinyBarbarianDX
                             {
                                 if (CollisionStepMovement.X > 0)
                                 {
-                                    if (x - 1 >= 0 && TileMap.Map[x - 1, y].TileID != 65535)
+                                    if (x - 1 >= 0 && TileMap.Map[x - 1, y].TileID != cTileMap.BLANK_TILE)
                                     {
                                         eTileSolidity otherSolid = TileSet.TileList[TileMap.Map[x - 1, y].TileID].Solidity;
                                         if (otherSolid == eTileSolidity.Solid)
@@ -534,7 +534,7 @@ namespace TinyBarbarianDX
                                 }
                                 else if (CollisionStepMovement.X < 0)
                                 {
-                                    if (x + 1 < TileMap.Width && TileMap.Map[x + 1, y].TileID != 65535)
+                                    if (x + 1 < TileMap.Width && TileMap.Map[x + 1, y].TileID != cTileMap.BLANK_TILE)
                                     {
                                         eTileSolidity otherSolid = TileSet.TileList[TileMap.Map[x + 1, y].TileID].Solidity;
                                         if (otherSolid == eTileSolidity.Solid)

@@ -329,7 +329,7 @@ namespace TinyBarbarianDX
           {
             int tileX = Core.TilesToCheck[t].X;
             int tileY = Core.TilesToCheck[t].Y;
-            if (tileMap.Map[tileX, tileY].TileID == 65535)
+            if (tileMap.Map[tileX, tileY].TileID == cTileMap.BLANK_TILE)
             {
               continue;
             }
@@ -345,7 +345,7 @@ namespace TinyBarbarianDX
               {
                 if (CollisionStepMovement.Y > 0)
                 {
-                  if (tileY - 1 >= 0 && tileMap.Map[tileX, tileY - 1].TileID != 65535
+                  if (tileY - 1 >= 0 && tileMap.Map[tileX, tileY - 1].TileID != cTileMap.BLANK_TILE
                     && tileSet.TileList[tileMap.Map[tileX, tileY - 1].TileID].Solidity == eTileSolidity.Solid)
                   {
                     stepsY = float.MaxValue;
@@ -353,7 +353,7 @@ namespace TinyBarbarianDX
                 }
                 else if (CollisionStepMovement.Y < 0)
                 {
-                  if (tileY + 1 < tileMap.Height && tileMap.Map[tileX, tileY + 1].TileID != 65535
+                  if (tileY + 1 < tileMap.Height && tileMap.Map[tileX, tileY + 1].TileID != cTileMap.BLANK_TILE
                     && tileSet.TileList[tileMap.Map[tileX, tileY + 1].TileID].Solidity == eTileSolidity.Solid)
                   {
                     stepsY = float.MaxValue;
@@ -364,7 +364,7 @@ namespace TinyBarbarianDX
               {
                 if (CollisionStepMovement.X > 0)
                 {
-                  if (tileX - 1 >= 0 && tileMap.Map[tileX - 1, tileY].TileID != 65535
+                  if (tileX - 1 >= 0 && tileMap.Map[tileX - 1, tileY].TileID != cTileMap.BLANK_TILE
                     && tileSet.TileList[tileMap.Map[tileX - 1, tileY].TileID].Solidity == eTileSolidity.Solid)
                   {
                     stepsX = float.MaxValue;
@@ -372,7 +372,7 @@ namespace TinyBarbarianDX
                 }
                 else if (CollisionStepMovement.X < 0)
                 {
-                  if (tileX + 1 < tileMap.Width && tileMap.Map[tileX + 1, tileY].TileID != 65535
+                  if (tileX + 1 < tileMap.Width && tileMap.Map[tileX + 1, tileY].TileID != cTileMap.BLANK_TILE
                     && tileSet.TileList[tileMap.Map[tileX + 1, tileY].TileID].Solidity == eTileSolidity.Solid)
                   {
                     stepsX = float.MaxValue;

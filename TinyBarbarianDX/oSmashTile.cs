@@ -123,7 +123,7 @@ namespace TinyBarbarianDX
             if (hp <= 0)
             {
                 Destroy = true;
-                this.Layer.TileMap.Map[(int)((this.Location.X) / 48), (int)((this.Location.Y) / 48)].TileID = (ushort)65535;
+                this.Layer.TileMap.Map[(int)((this.Location.X) / 48), (int)((this.Location.Y) / 48)].TileID = cTileMap.BLANK_TILE;
 
                 if (coins == true)
                 {
@@ -458,7 +458,7 @@ namespace TinyBarbarianDX
                     {
                         int x = Core.TilesToCheck[i].X;
                         int y = Core.TilesToCheck[i].Y;
-                        if (TileMap.Map[x, y].TileID != (ushort)65535)
+                        if (TileMap.Map[x, y].TileID != cTileMap.BLANK_TILE)
                         {
                             eTileSolidity Solidity = TileSet.TileList[TileMap.Map[x, y].TileID].Solidity;
                             if (Solidity == eTileSolidity.Solid)
@@ -487,7 +487,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.Y > 0)
                                     {
-                                        if ((y - 1) >= 0 && TileMap.Map[x, y - 1].TileID != (ushort)65535)
+                                        if ((y - 1) >= 0 && TileMap.Map[x, y - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity AboveSolidity = TileSet.TileList[TileMap.Map[x, y - 1].TileID].Solidity;
                                             if (AboveSolidity == eTileSolidity.Solid) YStepAfter = float.MaxValue;
@@ -495,7 +495,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.Y < 0)
                                     {
-                                        if ((y + 1) < TileMap.Height && TileMap.Map[x, y + 1].TileID != (ushort)65535)
+                                        if ((y + 1) < TileMap.Height && TileMap.Map[x, y + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity BelowSolidity = TileSet.TileList[TileMap.Map[x, y + 1].TileID].Solidity;
                                             if (BelowSolidity == eTileSolidity.Solid) YStepAfter = float.MaxValue;
@@ -506,7 +506,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.X > 0)
                                     {
-                                        if ((x - 1) >= 0 && TileMap.Map[x - 1, y].TileID != (ushort)65535)
+                                        if ((x - 1) >= 0 && TileMap.Map[x - 1, y].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity LeftSolidity = TileSet.TileList[TileMap.Map[x - 1, y].TileID].Solidity;
                                             if (LeftSolidity == eTileSolidity.Solid) XStepAfter = float.MaxValue;
@@ -514,7 +514,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.X < 0)
                                     {
-                                        if ((x + 1) < TileMap.Width && TileMap.Map[x + 1, y].TileID != (ushort)65535)
+                                        if ((x + 1) < TileMap.Width && TileMap.Map[x + 1, y].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity RightSolidity = TileSet.TileList[TileMap.Map[x + 1, y].TileID].Solidity;
                                             if (RightSolidity == eTileSolidity.Solid) XStepAfter = float.MaxValue;

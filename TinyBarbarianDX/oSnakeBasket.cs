@@ -285,7 +285,7 @@ namespace TinyBarbarianDX
                     {
                         int TileX = Core.TilesToCheck[i].X;
                         int TileY = Core.TilesToCheck[i].Y;
-                        if (TileMap.Map[TileX, TileY].TileID == 65535) { continue; }
+                        if (TileMap.Map[TileX, TileY].TileID == cTileMap.BLANK_TILE) { continue; }
                         eTileSolidity Solidity = Set.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
                         if (Solidity == eTileSolidity.Solid)
                         {
@@ -305,7 +305,7 @@ namespace TinyBarbarianDX
                             {
                                 if (CollisionStepMovement.Y > 0)
                                 {
-                                    if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != 65535)
+                                    if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
                                     {
                                         eTileSolidity BlockingTile = Set.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
                                         if (BlockingTile == eTileSolidity.Solid)
@@ -314,7 +314,7 @@ namespace TinyBarbarianDX
                                 }
                                 else if (CollisionStepMovement.Y < 0)
                                 {
-                                    if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != 65535)
+                                    if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
                                     {
                                         eTileSolidity BlockingTile = Set.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
                                         if (BlockingTile == eTileSolidity.Solid)
@@ -326,7 +326,7 @@ namespace TinyBarbarianDX
                             {
                                 if (CollisionStepMovement.X > 0)
                                 {
-                                    if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != 65535)
+                                    if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
                                     {
                                         eTileSolidity BlockingTile = Set.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
                                         if (BlockingTile == eTileSolidity.Solid)
@@ -335,7 +335,7 @@ namespace TinyBarbarianDX
                                 }
                                 else if (CollisionStepMovement.X < 0)
                                 {
-                                    if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != 65535)
+                                    if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE)
                                     {
                                         eTileSolidity BlockingTile = Set.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
                                         if (BlockingTile == eTileSolidity.Solid)

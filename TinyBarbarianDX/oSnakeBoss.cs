@@ -1475,7 +1475,7 @@ namespace TinyBarbarianDX
      
 
                             // Check For Collision.                            
-                            if (TileMap.Map[TileX, TileY].TileID != 65535)
+                            if (TileMap.Map[TileX, TileY].TileID != cTileMap.BLANK_TILE)
                             {
                                 // Get the tile info
                                 eTileSolidity Solidity = TileSet.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
@@ -1517,7 +1517,7 @@ namespace TinyBarbarianDX
                                         if (CollisionStepMovement.Y > 0)
                                         {
                                             // I'm Moving Down?
-                                            if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != 65535)
+                                            if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity BlockingTileSolidity = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
 
@@ -1531,7 +1531,7 @@ namespace TinyBarbarianDX
                                         else if (CollisionStepMovement.Y < 0)
                                         {
                                             // I'm Moving Up?
-                                            if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != 65535)
+                                            if (TileY + 1 < TileMap.Height && TileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity BlockingTileSolidity = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
 
@@ -1550,7 +1550,7 @@ namespace TinyBarbarianDX
                                         if (CollisionStepMovement.X > 0)
                                         {
                                             // I'm Moving Right?
-                                            if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != 65535)
+                                            if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity BlockingTileSolidity = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
 
@@ -1564,7 +1564,7 @@ namespace TinyBarbarianDX
                                         else if (CollisionStepMovement.X < 0)
                                         {
                                             // I'm Moving Left?
-                                            if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != 65535)
+                                            if (TileX + 1 < TileMap.Width && TileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity BlockingTileSolidity = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
 

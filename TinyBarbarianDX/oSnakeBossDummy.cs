@@ -891,7 +891,7 @@ namespace TinyBarbarianDX
                     {
                         int tileX = Core.TilesToCheck[index].X;
                         int tileY = Core.TilesToCheck[index].Y;
-                        if (tileMap.Map[tileX, tileY].TileID == 65535)
+                        if (tileMap.Map[tileX, tileY].TileID == cTileMap.BLANK_TILE)
                         {
                             continue;
                         }
@@ -908,13 +908,13 @@ namespace TinyBarbarianDX
                             {
                                 if (CollisionStepMovement.Y > 0)
                                 {
-                                    if (tileY - 1 >= 0 && tileMap.Map[tileX, tileY - 1].TileID != 65535
+                                    if (tileY - 1 >= 0 && tileMap.Map[tileX, tileY - 1].TileID != cTileMap.BLANK_TILE
                                         && tileSet.TileList[tileMap.Map[tileX, tileY - 1].TileID].Solidity == eTileSolidity.Solid)
                                     {
                                         stepsY = float.MaxValue;
                                     }
                                 }
-                                else if (CollisionStepMovement.Y < 0 && tileY + 1 < tileMap.Height && tileMap.Map[tileX, tileY + 1].TileID != 65535
+                                else if (CollisionStepMovement.Y < 0 && tileY + 1 < tileMap.Height && tileMap.Map[tileX, tileY + 1].TileID != cTileMap.BLANK_TILE
                                     && tileSet.TileList[tileMap.Map[tileX, tileY + 1].TileID].Solidity == eTileSolidity.Solid)
                                 {
                                     stepsY = float.MaxValue;
@@ -925,13 +925,13 @@ namespace TinyBarbarianDX
                             {
                                 if (CollisionStepMovement.X > 0)
                                 {
-                                    if (tileX - 1 >= 0 && tileMap.Map[tileX - 1, tileY].TileID != 65535
+                                    if (tileX - 1 >= 0 && tileMap.Map[tileX - 1, tileY].TileID != cTileMap.BLANK_TILE
                                         && tileSet.TileList[tileMap.Map[tileX - 1, tileY].TileID].Solidity == eTileSolidity.Solid)
                                     {
                                         stepsX = float.MaxValue;
                                     }
                                 }
-                                else if (CollisionStepMovement.X < 0 && tileX + 1 < tileMap.Width && tileMap.Map[tileX + 1, tileY].TileID != 65535
+                                else if (CollisionStepMovement.X < 0 && tileX + 1 < tileMap.Width && tileMap.Map[tileX + 1, tileY].TileID != cTileMap.BLANK_TILE
                                     && tileSet.TileList[tileMap.Map[tileX + 1, tileY].TileID].Solidity == eTileSolidity.Solid)
                                 {
                                     stepsX = float.MaxValue;

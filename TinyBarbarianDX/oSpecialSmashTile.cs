@@ -77,7 +77,7 @@ namespace TinyBarbarianDX
                 if ((Game1.instance.currentLevelName == "Court_2" && Game1.instance.treeOfWoeRulesCollection.GameObjectsList[0].handyTimer >= 4) || (Game1.instance.currentLevelName == "palace_A" && Game1.instance.bombCollection.GameObjectsList[Game1.instance.treeOfWoeRulesCollection.GameObjectsList[0].myBomb].Destroy))
                 {
                     Destroy = true;
-                    Layer.TileMap.Map[(int)(Location.X / 48), (int)(Location.Y / 48)].TileID = 0xffff;
+                    Layer.TileMap.Map[(int)(Location.X / 48), (int)(Location.Y / 48)].TileID = cTileMap.BLANK_TILE;
                     Game1.SFX.Play(Game1.SFX.smashBlock);
                     Vector2 loc = Location;
                     oHitStar hitStar = new oHitStar() { Location = loc };
@@ -134,7 +134,7 @@ namespace TinyBarbarianDX
                 if (handyTimer > 1)
                 {
                     Destroy = true;
-                    Layer.TileMap.Map[(int)(Location.X / 48), (int)(Location.Y / 48)].TileID = 0xffff;
+                    Layer.TileMap.Map[(int)(Location.X / 48), (int)(Location.Y / 48)].TileID = cTileMap.BLANK_TILE;
                     Game1.SFX.Play(Game1.SFX.smashBlock);
                     Vector2 loc = Location;
                     oHitStar hitStar = new oHitStar() { Location = loc };
@@ -161,7 +161,7 @@ namespace TinyBarbarianDX
             if (hp <= 0)
             {
                 Destroy = true;
-                Layer.TileMap.Map[(int)(Location.X / 48), (int)(Location.Y / 48)].TileID = 0xffff;
+                Layer.TileMap.Map[(int)(Location.X / 48), (int)(Location.Y / 48)].TileID = cTileMap.BLANK_TILE;
                 Game1.SFX.Play(Game1.SFX.smashBlock);
                 Vector2 loc = Location;
                 oHitStar hitStar = new oHitStar() { Location = loc };

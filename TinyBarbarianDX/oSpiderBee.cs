@@ -1071,7 +1071,7 @@ namespace TinyBarbarianDX
                     {
                         int XIndex = Core.TilesToCheck[i].X;
                         int YIndex = Core.TilesToCheck[i].Y;
-                        if (TileMap.Map[XIndex, YIndex].TileID == 65535)
+                        if (TileMap.Map[XIndex, YIndex].TileID == cTileMap.BLANK_TILE)
                             continue;
                         eTileSolidity TileSolidity = TileSet.TileList[(int)TileMap.Map[XIndex, YIndex].TileID].Solidity;
                         if (TileSolidity == eTileSolidity.Solid)
@@ -1092,7 +1092,7 @@ namespace TinyBarbarianDX
                                     // check up
                                     if (YIndex - 1 >= 0)
                                     {
-                                        if (TileMap.Map[XIndex, YIndex - 1].TileID != 65535)
+                                        if (TileMap.Map[XIndex, YIndex - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             TileIdentifier = TileSet.TileList[(int)TileMap.Map[XIndex, YIndex - 1].TileID].Solidity;
                                             if (TileIdentifier == eTileSolidity.Solid)
@@ -1105,7 +1105,7 @@ namespace TinyBarbarianDX
                                     // check bottom
                                     if (YIndex + 1 < TileMap.Height)
                                     {
-                                        if (TileMap.Map[XIndex, YIndex + 1].TileID != 65535)
+                                        if (TileMap.Map[XIndex, YIndex + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             TileIdentifier = TileSet.TileList[(int)TileMap.Map[XIndex, YIndex + 1].TileID].Solidity;
                                             if (TileIdentifier == eTileSolidity.Solid)
@@ -1121,7 +1121,7 @@ namespace TinyBarbarianDX
                                     // check left
                                     if (XIndex - 1 >= 0)
                                     {
-                                        if (TileMap.Map[XIndex - 1, YIndex].TileID != 65535)
+                                        if (TileMap.Map[XIndex - 1, YIndex].TileID != cTileMap.BLANK_TILE)
                                         {
                                             TileIdentifier = TileSet.TileList[(int)TileMap.Map[XIndex - 1, YIndex].TileID].Solidity;
                                             if (TileIdentifier == eTileSolidity.Solid)
@@ -1134,7 +1134,7 @@ namespace TinyBarbarianDX
                                     // check right
                                     if (XIndex + 1 < TileMap.Width)
                                     {
-                                        if (TileMap.Map[XIndex + 1, YIndex].TileID != 65535)
+                                        if (TileMap.Map[XIndex + 1, YIndex].TileID != cTileMap.BLANK_TILE)
                                         {
                                             TileIdentifier = TileSet.TileList[(int)TileMap.Map[XIndex + 1, YIndex].TileID].Solidity;
                                             if (TileIdentifier == eTileSolidity.Solid)

@@ -383,7 +383,7 @@ namespace TinyBarbarianDX
                         //Check collisions with tiles
                         int TileX = Core.TilesToCheck[i].X;
                         int TileY = Core.TilesToCheck[i].Y;
-                        if (TileMap.Map[TileX, TileY].TileID != 65535)
+                        if (TileMap.Map[TileX, TileY].TileID != cTileMap.BLANK_TILE)
                         {
                             //Tile isn't empty; Does it have collision?
                             eTileSolidity cTileSolidity = TileSet.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
@@ -422,7 +422,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.Y > 0)
                                     {
-                                        if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != 65535)
+                                        if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity cTileAboveSolidity = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
                                             if (cTileAboveSolidity == eTileSolidity.Solid)
@@ -435,7 +435,7 @@ namespace TinyBarbarianDX
                                     {
                                         if (TileY + 1 < TileMap.Height)
                                         {
-                                            if (TileMap.Map[TileX, TileY + 1].TileID != 65535)
+                                            if (TileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity cTileAboveSolidity = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
                                                 if (cTileAboveSolidity == eTileSolidity.Solid)
@@ -451,7 +451,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.X > 0)
                                     {
-                                        if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != 65535)
+                                        if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity cTileAboveSolidity = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
                                             if (cTileAboveSolidity == eTileSolidity.Solid)
@@ -464,7 +464,7 @@ namespace TinyBarbarianDX
                                     {
                                         if (TileX + 1 < TileMap.Width)
                                         {
-                                            if (TileMap.Map[TileX + 1, TileY].TileID != 65535)
+                                            if (TileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity cTileAboveSolidity = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
                                                 if (cTileAboveSolidity == eTileSolidity.Solid)

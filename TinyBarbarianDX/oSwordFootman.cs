@@ -595,7 +595,7 @@ namespace TinyBarbarianDX
                         int x = Quail2D.Core.TilesToCheck[i].X;
                         int y = Quail2D.Core.TilesToCheck[i].Y;
 
-                        if (TileMap.Map[x, y].TileID != 65535)
+                        if (TileMap.Map[x, y].TileID != Quail2D.cTileMap.BLANK_TILE)
                         {
                             Quail2D.eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[x, y].TileID].Solidity;
                             if (TileSolidity == Quail2D.eTileSolidity.Solid)
@@ -628,7 +628,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.Y > 0)
                                     {
-                                        if (y - 1 >= 0 && TileMap.Map[x, y - 1].TileID != 65535)
+                                        if (y - 1 >= 0 && TileMap.Map[x, y - 1].TileID != Quail2D.cTileMap.BLANK_TILE)
                                         {
                                             Quail2D.eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[x, y - 1].TileID].Solidity;
                                             if (TileAboveSolidity == Quail2D.eTileSolidity.Solid)
@@ -637,7 +637,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.Y < 0)
                                     {
-                                        if (y + 1 >= 0 && y + 1 < TileMap.Height && TileMap.Map[x, y + 1].TileID != 65535)
+                                        if (y + 1 >= 0 && y + 1 < TileMap.Height && TileMap.Map[x, y + 1].TileID != Quail2D.cTileMap.BLANK_TILE)
                                         {
                                             Quail2D.eTileSolidity TileBelowSolidity = TileSet.TileList[TileMap.Map[x, y + 1].TileID].Solidity;
                                             if (TileBelowSolidity == Quail2D.eTileSolidity.Solid)
@@ -649,7 +649,7 @@ namespace TinyBarbarianDX
                                 {
                                     if (CollisionStepMovement.X > 0)
                                     {
-                                        if (x - 1 >= 0 && TileMap.Map[x - 1, y].TileID != 65535)
+                                        if (x - 1 >= 0 && TileMap.Map[x - 1, y].TileID != Quail2D.cTileMap.BLANK_TILE)
                                         {
                                             Quail2D.eTileSolidity TileLeftSolidity = TileSet.TileList[TileMap.Map[x - 1, y].TileID].Solidity;
                                             if (TileLeftSolidity == Quail2D.eTileSolidity.Solid)
@@ -658,7 +658,7 @@ namespace TinyBarbarianDX
                                     }
                                     else if (CollisionStepMovement.X < 0)
                                     {
-                                        if (x + 1 >= 0 && x + 1 < TileMap.Width && TileMap.Map[x + 1, y].TileID != 65535)
+                                        if (x + 1 >= 0 && x + 1 < TileMap.Width && TileMap.Map[x + 1, y].TileID != Quail2D.cTileMap.BLANK_TILE)
                                         {
                                             Quail2D.eTileSolidity TileRightSolidity = TileSet.TileList[TileMap.Map[x + 1, y].TileID].Solidity;
                                             if (TileRightSolidity == Quail2D.eTileSolidity.Solid)

@@ -2162,7 +2162,7 @@ i <= (CollisionStepMovement.X <= 0 ? rightTile : rightTile - 1); i++)
                     for (int i = 0; i < n && exitLoop != false; i++)
                     {
                         int myX = Core.TilesToCheck[i].X; int myY = Core.TilesToCheck[i].Y;
-                        if (myTileMap.Map[myX, myY].TileID != 65535)
+                        if (myTileMap.Map[myX, myY].TileID != cTileMap.BLANK_TILE)
                         {
                             eTileSolidity mySolidity = myTileSet.TileList[(int)myTileMap.Map[myX, myY].TileID].Solidity;
                             if (mySolidity == eTileSolidity.Solid)
@@ -2175,7 +2175,7 @@ i <= (CollisionStepMovement.X <= 0 ? rightTile : rightTile - 1); i++)
                                 {
                                     if (CollisionStepMovement.Y > 0)
                                     {
-                                        if (myY - 1 >= 0 && myTileMap.Map[myX, myY - 1].TileID != 65535)
+                                        if (myY - 1 >= 0 && myTileMap.Map[myX, myY - 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity newMySolidity = myTileSet.TileList[(int)myTileMap.Map[myX, myY - 1].TileID].Solidity;
                                             if (newMySolidity == eTileSolidity.Solid)
@@ -2184,7 +2184,7 @@ i <= (CollisionStepMovement.X <= 0 ? rightTile : rightTile - 1); i++)
                                     }
                                     else if (CollisionStepMovement.Y < 0)
                                     {
-                                        if (myY + 1 < myTileMap.Height && myTileMap.Map[myX, myY + 1].TileID != 65535)
+                                        if (myY + 1 < myTileMap.Height && myTileMap.Map[myX, myY + 1].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity newMySolidity = myTileSet.TileList[(int)myTileMap.Map[myX, myY + 1].TileID].Solidity;
                                             if (newMySolidity == eTileSolidity.Solid)
@@ -2197,7 +2197,7 @@ i <= (CollisionStepMovement.X <= 0 ? rightTile : rightTile - 1); i++)
                                 {
                                     if (CollisionStepMovement.X > 0)
                                     {
-                                        if (myX - 1 >= 0 && myTileMap.Map[myX - 1, myY].TileID != 65535)
+                                        if (myX - 1 >= 0 && myTileMap.Map[myX - 1, myY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity newMySolidity = myTileSet.TileList[(int)myTileMap.Map[myX - 1, myY].TileID].Solidity;
                                             if (newMySolidity == eTileSolidity.Solid)
@@ -2206,7 +2206,7 @@ i <= (CollisionStepMovement.X <= 0 ? rightTile : rightTile - 1); i++)
                                     }
                                     else if (CollisionStepMovement.X < 0)
                                     {
-                                        if (myX + 1 < myTileMap.Width && myTileMap.Map[myX + 1, myY].TileID != 65535)
+                                        if (myX + 1 < myTileMap.Width && myTileMap.Map[myX + 1, myY].TileID != cTileMap.BLANK_TILE)
                                         {
                                             eTileSolidity newMySolidity = myTileSet.TileList[(int)myTileMap.Map[myX + 1, myY].TileID].Solidity;
                                             if (newMySolidity == eTileSolidity.Solid)

@@ -245,7 +245,7 @@ namespace TinyBarbarianDX
                             int x = Core.TilesToCheck[c].X;
                             int y = Core.TilesToCheck[c].Y;
 
-                            if (TileMap.Map[x, y].TileID != 65535)
+                            if (TileMap.Map[x, y].TileID != cTileMap.BLANK_TILE)
                             {
                                 eTileSolidity Solidity = TileSet.TileList[TileMap.Map[x, y].TileID].Solidity;
                                 if (Solidity == eTileSolidity.Solid)
@@ -274,7 +274,7 @@ namespace TinyBarbarianDX
                                     {
                                         if (this.CollisionStepMovement.Y > 0) //moving down
                                         {
-                                            if (y - 1 >= 0 && TileMap.Map[x, y - 1].TileID != 65535)
+                                            if (y - 1 >= 0 && TileMap.Map[x, y - 1].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity Solidity2 = TileSet.TileList[TileMap.Map[x, y - 1].TileID].Solidity;
                                                 if (Solidity2 == eTileSolidity.Solid) ytime = float.MaxValue; //wont move in this dirction
@@ -282,7 +282,7 @@ namespace TinyBarbarianDX
                                         }
                                         else if (this.CollisionStepMovement.Y < 0) //moving up
                                         {
-                                            if (y + 1 < TileMap.Height && TileMap.Map[x, y + 1].TileID != 65535)
+                                            if (y + 1 < TileMap.Height && TileMap.Map[x, y + 1].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity Solidity2 = TileSet.TileList[TileMap.Map[x, y + 1].TileID].Solidity;
                                                 if (Solidity2 == eTileSolidity.Solid) ytime = float.MaxValue; //wont move in this dirction
@@ -293,7 +293,7 @@ namespace TinyBarbarianDX
                                     {
                                         if (this.CollisionStepMovement.X > 0) //moving right
                                         {
-                                            if (x - 1 >= 0 && TileMap.Map[x - 1, y].TileID != 65535)
+                                            if (x - 1 >= 0 && TileMap.Map[x - 1, y].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity Solidity2 = TileSet.TileList[TileMap.Map[x - 1, y].TileID].Solidity;
                                                 if (Solidity2 == eTileSolidity.Solid) xtime = float.MaxValue; //wont move in this dirction
@@ -301,7 +301,7 @@ namespace TinyBarbarianDX
                                         }
                                         else if (this.CollisionStepMovement.X < 0) //moving left
                                         {
-                                            if (x + 1 < TileMap.Width && TileMap.Map[x + 1, y].TileID != 65535)
+                                            if (x + 1 < TileMap.Width && TileMap.Map[x + 1, y].TileID != cTileMap.BLANK_TILE)
                                             {
                                                 eTileSolidity Solidity2 = TileSet.TileList[TileMap.Map[x + 1, y].TileID].Solidity;
                                                 if (Solidity2 == eTileSolidity.Solid) xtime = float.MaxValue; //wont move in this dirction

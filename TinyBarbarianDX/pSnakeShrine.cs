@@ -424,7 +424,7 @@ namespace TinyBarbarianDX
 						int x = Quail2D.Core.TilesToCheck[i].X;
 						int y = Quail2D.Core.TilesToCheck[i].Y;
 						
-						if (tileMap.Map[x, y].TileID != 65535)
+						if (tileMap.Map[x, y].TileID != Quail2D.cTileMap.BLANK_TILE)
 						{
 							var solidity = tileSet.TileList[tileMap.Map[x, y].TileID].Solidity;
 
@@ -455,7 +455,7 @@ namespace TinyBarbarianDX
 								
 								if (CollisionStepMovement.X != 0 && CollisionStepMovement.Y > 0)
 								{
-									if (y-1 >= 0 && tileMap.Map[x, y-1].TileID != 65535)
+									if (y-1 >= 0 && tileMap.Map[x, y-1].TileID != Quail2D.cTileMap.BLANK_TILE)
 									{
 										var solidityAbove = tileSet.TileList[tileMap.Map[x, y-1].TileID].Solidity;
 										if (solidityAbove == Quail2D.eTileSolidity.Solid)
@@ -466,7 +466,7 @@ namespace TinyBarbarianDX
 								}
 								else if (CollisionStepMovement.X != 0 && CollisionStepMovement.Y < 0)
 								{
-									if (y+1 < tileMap.Height && tileMap.Map[x, y+1].TileID != 65535)
+									if (y+1 < tileMap.Height && tileMap.Map[x, y+1].TileID != Quail2D.cTileMap.BLANK_TILE)
 									{
 										var solidityBelow = tileSet.TileList[tileMap.Map[x, y+1].TileID].Solidity;
 										if (solidityBelow == Quail2D.eTileSolidity.Solid)
@@ -478,7 +478,7 @@ namespace TinyBarbarianDX
 								
 								if (CollisionStepMovement.Y != 0 && CollisionStepMovement.X > 0)
 								{
-									if (x-1 >= 0 && tileMap.Map[x-1, y].TileID != 65535)
+									if (x-1 >= 0 && tileMap.Map[x-1, y].TileID != Quail2D.cTileMap.BLANK_TILE)
 									{
 										var solidityLeft = tileSet.TileList[tileMap.Map[x-1, y].TileID].Solidity;
 										if (solidityLeft == Quail2D.eTileSolidity.Solid)
@@ -489,7 +489,7 @@ namespace TinyBarbarianDX
 								}
 								else if (CollisionStepMovement.Y != 0 && CollisionStepMovement.X < 0)
 								{
-									if (x+1 < tileMap.Width && tileMap.Map[x+1, y].TileID != 65535)
+									if (x+1 < tileMap.Width && tileMap.Map[x+1, y].TileID != Quail2D.cTileMap.BLANK_TILE)
 									{
 										var solidityRight = tileSet.TileList[tileMap.Map[x+1, y].TileID].Solidity;
 										if (solidityRight == Quail2D.eTileSolidity.Solid)
