@@ -410,11 +410,11 @@ namespace TinyBarbarianDX
                             // Move object by smallest value to correct collision.
                             if (XMag < YMag)
                             {
-                                Location.X += DeltaX + ((CollisionStepMovement.X > 0) ? -.1f : .1f);
+                                Location.X += DeltaX + ((CollisionStepMovement.X > 0) ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             }
                             else
                             {
-                                Location.Y += DeltaY + ((CollisionStepMovement.Y > 0) ? -.1f : .1f);
+                                Location.Y += DeltaY + ((CollisionStepMovement.Y > 0) ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             }
 
                             FoundCollision = false;
@@ -434,7 +434,7 @@ namespace TinyBarbarianDX
 
                             if ((EstimatedX + CollisionBox.X1 < ((TileX + 1) * TileW)) && (EstimatedX + CollisionBox.X2) > TileX * TileW)
                             {
-                                Location.Y = TileY * TileH - CollisionBox.Y2 - .1f;
+                                Location.Y = TileY * TileH - CollisionBox.Y2 - Core.CollisionResponseBias;
                                 FoundCollision = false;
                             }
                         }

@@ -997,9 +997,9 @@ namespace TinyBarbarianDX
                                 }
 
                                 if (TimeX < TimeY)
-                                    Location.X += OffsetX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                    Location.X += OffsetX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 else
-                                    Location.Y += OffsetY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                    Location.Y += OffsetY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 doneCollision = false;
                                 break;
                             }
@@ -1011,7 +1011,7 @@ namespace TinyBarbarianDX
                                     float LineX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (CollisionRectangle.Y2 - Y * tileHeight);
                                     if (LineX + CollisionBox.X1 < (X + 1) * tileWidth && LineX + CollisionBox.X2 > X * tileWidth)
                                     {
-                                        Location.Y = Y * tileHeight - CollisionBox.Y2 - 0.1f;
+                                        Location.Y = Y * tileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                         doneCollision = false;
                                     }
                                 }

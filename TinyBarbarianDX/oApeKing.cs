@@ -721,11 +721,11 @@ namespace TinyBarbarianDX
                                 if (ResultingBackUpTimeX < ResultingBackUpTimeY)
                                 {
                                     // After backing up by this amount the object should not be touching anything anymore
-                                    Location.X += PixelsBackedUpToNotBeCollidingX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                    Location.X += PixelsBackedUpToNotBeCollidingX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 else
                                 {
-                                    Location.Y += PixelsBackedUpToNotBeCollidingY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                    Location.Y += PixelsBackedUpToNotBeCollidingY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
 
                                 NoTileCollisions = false;
@@ -743,7 +743,7 @@ namespace TinyBarbarianDX
                                     if (X + CollisionBox.X1 < (TileLocX + 1) * TileWidth &&
                                         X + CollisionBox.X2 > TileLocX * TileWidth)
                                     {
-                                        Location.Y = TileLocY * TileHeight - CollisionBox.Y2 - 0.1f;
+                                        Location.Y = TileLocY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                         NoTileCollisions = false;
                                         break;
                                     }

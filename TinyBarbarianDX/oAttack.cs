@@ -363,9 +363,9 @@ namespace TinyBarbarianDX
                                     }
 
                                     if (percentOfXMovement < percentOfYMovement)
-                                        Location.X += collisionMovementX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                        Location.X += collisionMovementX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     else
-                                        Location.Y += collisionMovementY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                        Location.Y += collisionMovementY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 
                                     collisionChecked = false;
 
@@ -378,7 +378,7 @@ namespace TinyBarbarianDX
                                         float collisionX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (tempCollisionBox.Y2 - squareY * squareHeight);
                                         if (collisionX + CollisionBox.X1 < (squareX + 1) * squareWidth && collisionX + CollisionBox.X2 > squareX * squareWidth)
                                         {
-                                            Location.Y = (squareY * squareHeight) - CollisionBox.Y2 - 0.1f;
+                                            Location.Y = (squareY * squareHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
                                             collisionChecked = false;
                                         }
                                     }

@@ -297,9 +297,9 @@ namespace TinyBarbarianDX
 									}
 								}
 								if (HorizTime < VertTime)
-									Location.X += DistanceToOtherXSide + (CollisionStepMovement.X > 0 ? -.1f : .1f);
+									Location.X += DistanceToOtherXSide + (CollisionStepMovement.X > 0 ? -Quail2D.Core.CollisionResponseBias : Quail2D.Core.CollisionResponseBias);
 								else
-									Location.Y += DistanceToOtherYSide + (CollisionStepMovement.Y > 0 ? -.1f : .1f);
+									Location.Y += DistanceToOtherYSide + (CollisionStepMovement.Y > 0 ? -Quail2D.Core.CollisionResponseBias : Quail2D.Core.CollisionResponseBias);
 								NoTilesCollided = false;
 								break;
 							}
@@ -310,7 +310,7 @@ namespace TinyBarbarianDX
 								float Offset = (Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y * (CollisionBox2D.Y2 - (tileIndexY * tileHeight))));
 								if (Offset + CollisionBox.X1 < (tileIndexX + 1) * tileWidth && Offset + CollisionBox.X2 > tileIndexX * tileWidth)
 								{
-									Location.Y = (tileIndexY * tileHeight) - CollisionBox.Y2 - .1f;
+									Location.Y = (tileIndexY * tileHeight) - CollisionBox.Y2 - Quail2D.Core.CollisionResponseBias;
 									NoTilesCollided = false;
 								}
 							}

@@ -484,11 +484,11 @@ namespace TinyBarbarianDX
                                     }
                                     if (XTime < YTime)
                                     {
-                                        Location.X += SX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                        Location.X += SX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     }
                                     else
                                     {
-                                        Location.Y += SY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                        Location.Y += SY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     }
 
                                     Test = false;
@@ -502,7 +502,7 @@ namespace TinyBarbarianDX
                                             if (LocX + CollisionBox.X1 < (X + 1) * TileWidth && LocX + CollisionBox.X2 > X * TileWidth)
                                             {
 
-                                                Location.Y = Y * TileHeight - CollisionBox.Y2 - 0.1f;
+                                                Location.Y = Y * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
 
                                                 Test = false;
                                                 break;

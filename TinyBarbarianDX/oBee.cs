@@ -688,9 +688,9 @@ namespace TinyBarbarianDX
                                     }
 
                                     if (XCollisionScale < YCollisionScale)
-                                        Location.X = Location.X + XDelta + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                        Location.X = Location.X + XDelta + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     else
-                                        Location.Y = Location.Y + YDelta + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                        Location.Y = Location.Y + YDelta + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 
                                     CheckTilesAgain = true;
                                     break;
@@ -707,7 +707,7 @@ namespace TinyBarbarianDX
                                             if (((FeetX + CollisionBox.X1) < ((TileX + 1) * TileWidth)) &&
                                                 ((FeetX + CollisionBox.X2) > (TileX * TileWidth)))
                                             {
-                                                Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - 0.1f;
+                                                Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
                                                 CheckTilesAgain = true;
                                             }
                                         }

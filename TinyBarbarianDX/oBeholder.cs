@@ -553,11 +553,11 @@ namespace TinyBarbarianDX
 
                                     if (XPushTime < YPushTime)
                                     {
-                                        Location.X += XPush + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                        Location.X += XPush + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     }
                                     else
                                     {
-                                        Location.Y += YPush + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                        Location.Y += YPush + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     }
 
                                     ContinueCollision = false;
@@ -570,7 +570,7 @@ namespace TinyBarbarianDX
 
                                     if (XIntersect + CollisionBox.X1 < (GridX + 1) * TileWidth && XIntersect + CollisionBox.X2 > GridX * TileWidth)
                                     {
-                                        Location.Y = GridY * TileHeight - CollisionBox.Y2 - 0.1f;
+                                        Location.Y = GridY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                         ContinueCollision = false;
                                     }
                                 }

@@ -566,11 +566,11 @@ namespace TinyBarbarianDX
                             }
                             if (timeX < timeY)
                             {
-                                Location.X += pushX + ((!(CollisionStepMovement.X > 0f)) ? 0.1f : (-0.1f));
+                                Location.X += pushX + ((!(CollisionStepMovement.X > 0f)) ? Core.CollisionResponseBias : (-Core.CollisionResponseBias));
                             }
                             else
                             {
-                                Location.Y += pushY + ((!(CollisionStepMovement.Y > 0f)) ? 0.1f : (-0.1f));
+                                Location.Y += pushY + ((!(CollisionStepMovement.Y > 0f)) ? Core.CollisionResponseBias : (-Core.CollisionResponseBias));
                             }
                             resolved = false;
                             break;
@@ -580,7 +580,7 @@ namespace TinyBarbarianDX
                             float crossX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (boxA.Y2 - (float)(y * tileHeight));
                             if (crossX + CollisionBox.X1 < (float)((x + 1) * tileWidth) && crossX + CollisionBox.X2 > (float)(x * tileWidth))
                             {
-                                Location.Y = y * tileHeight - CollisionBox.Y2 - 0.1f;
+                                Location.Y = y * tileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                 resolved = false;
                             }
                         }

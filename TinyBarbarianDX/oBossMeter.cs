@@ -306,11 +306,11 @@ namespace TinyBarbarianDX
 
                                 if (XDepthPercent < YDepthPercent)
                                 {
-                                    Location.X += X1Depth + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                    Location.X += X1Depth + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 else
                                 {
-                                    Location.Y += Y1Depth + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                    Location.Y += Y1Depth + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
 
                                 CollisionFixed = false;
@@ -321,7 +321,7 @@ namespace TinyBarbarianDX
                                 float XLocationAtY = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) * (CollisionRegion.Y2 - y * TileHeight);
                                 if (XLocationAtY + CollisionBox.X1 < ((x + 1) * TileWidth) && XLocationAtY + CollisionBox.X2 > x * TileWidth)
                                 {
-                                    Location.Y = y * TileHeight - CollisionBox.Y2 - 0.1f;
+                                    Location.Y = y * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                     CollisionFixed = false;
                                 }
                             }

@@ -626,10 +626,10 @@ namespace TinyBarbarianDX
                             }
 
                             if (timeX < timeY)
-                                Location.X += (DistX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f));
+                                Location.X += (DistX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
 
                             else
-                                Location.Y += (DistY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f));
+                                Location.Y += (DistY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
 
                             Collided = false;
                             break;
@@ -648,7 +648,7 @@ namespace TinyBarbarianDX
                                 CollidedX + CollisionBox.X2 <= X * TileWidth)
                                 continue;
 
-                            Location.Y = Y * TileHeight - CollisionBox.Y2 - 0.1f;
+                            Location.Y = Y * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                             Collided = false;
                         }
                     }

@@ -960,11 +960,11 @@ namespace TinyBarbarianDX
 
                                     if (XCollisionTime < YCollisionTime)
                                     {
-                                        Location.X += XOverlap + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                        Location.X += XOverlap + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     }
                                     else
                                     {
-                                        Location.Y += YOverlap + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                        Location.Y += YOverlap + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     }
                                     NoCollision = false;
                                     break; //We stop here, we will recheck all tiles for collision again next step.
@@ -980,7 +980,7 @@ namespace TinyBarbarianDX
                                                 float CollisionCenter = Location.X - ((CollisionStepMovement.X / CollisionStepMovement.Y) * (TempBox.Y2 - y * TileHeight));
                                                 if (CollisionCenter + CollisionBox.X1 < (x + 1) * TileWidth && CollisionCenter + CollisionBox.X2 > x * TileWidth)
                                                 {
-                                                    Location.Y = y * TileHeight - CollisionBox.Y2 - 0.1f;
+                                                    Location.Y = y * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                                     NoCollision = false;
                                                 }
                                             }

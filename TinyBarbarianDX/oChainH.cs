@@ -237,9 +237,9 @@ namespace TinyBarbarianDX
 
 
                                 if (RatioX < RatioY)
-                                { Location.X += (MTV_X + (CollisionStepMovement.X > 0f ? -0.1f : 0.1f)); }
+                                { Location.X += (MTV_X + (CollisionStepMovement.X > 0f ? -Core.CollisionResponseBias : Core.CollisionResponseBias)); }
                                 else
-                                { Location.Y += (MTV_Y + (CollisionStepMovement.Y > 0f ? -0.1f : 0.1f)); }
+                                { Location.Y += (MTV_Y + (CollisionStepMovement.Y > 0f ? -Core.CollisionResponseBias : Core.CollisionResponseBias)); }
 
                                 DoMovePosition = false;
                                 break;
@@ -256,7 +256,7 @@ namespace TinyBarbarianDX
 
                                             if ((X_AtIntersect + this.CollisionBox.X1 < (TilesX + 1) * TileWidth) && (X_AtIntersect + this.CollisionBox.X2 > TilesX * TileWidth))
                                             {
-                                                Location.Y = (TilesY * TileHeight) - this.CollisionBox.Y2 - 0.1f;
+                                                Location.Y = (TilesY * TileHeight) - this.CollisionBox.Y2 - Core.CollisionResponseBias;
 
                                                 DoMovePosition = false;
                                                 break;
@@ -560,9 +560,9 @@ namespace TinyBarbarianDX
 
 
                                 if (RatioX < RatioY)
-                                { Location.X += (MTV_X + (CollisionStepMovement.X > 0f ? -0.1f : 0.1f)); }
+                                { Location.X += (MTV_X + (CollisionStepMovement.X > 0f ? -Core.CollisionResponseBias : Core.CollisionResponseBias)); }
                                 else
-                                { Location.Y += (MTV_Y + (CollisionStepMovement.Y > 0f ? -0.1f : 0.1f)); }
+                                { Location.Y += (MTV_Y + (CollisionStepMovement.Y > 0f ? -Core.CollisionResponseBias : Core.CollisionResponseBias)); }
 
                                 DoMovePosition = false;
                                 break;
@@ -579,7 +579,7 @@ namespace TinyBarbarianDX
 
                                             if ((X_AtIntersect + this.CollisionBox.X1 < (TilesX + 1) * TileWidth) && (X_AtIntersect + this.CollisionBox.X2 > TilesX * TileWidth))
                                             {
-                                                Location.Y = (TilesY * TileHeight) - this.CollisionBox.Y2 - 0.1f;
+                                                Location.Y = (TilesY * TileHeight) - this.CollisionBox.Y2 - Core.CollisionResponseBias;
 
                                                 DoMovePosition = false;
                                                 break;

@@ -594,9 +594,9 @@ namespace TinyBarbarianDX
                             }
 
                             if (stepsX < stepsY)
-                                Location.X += pushX + (CollisionStepMovement.X > 0f ? -0.1f : 0.1f);
+                                Location.X += pushX + (CollisionStepMovement.X > 0f ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             else
-                                Location.Y += pushY + (CollisionStepMovement.Y > 0f ? -0.1f : 0.1f);
+                                Location.Y += pushY + (CollisionStepMovement.Y > 0f ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 
                             settled = false;
                             break;
@@ -608,7 +608,7 @@ namespace TinyBarbarianDX
                             float previousX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (worldBox.Y2 - tileY * tileHeight);
                             if (previousX + CollisionBox.X1 < (tileX + 1) * tileWidth && previousX + CollisionBox.X2 > tileX * tileWidth)
                             {
-                                Location.Y = tileY * tileHeight - CollisionBox.Y2 - 0.1f;
+                                Location.Y = tileY * tileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                 settled = false;
                             }
                         }

@@ -670,11 +670,11 @@ namespace TinyBarbarianDX
 
                                     //If it makes more sense to move horizontally, do that
                                     if (TimeToX < TimeToY)
-                                        Location.X += DistX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                        Location.X += DistX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 
                                     //Else move vertically
                                     else
-                                        Location.Y += DistY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                        Location.Y += DistY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 
                                     FinishedChecks = false;
                                     break;
@@ -695,7 +695,7 @@ namespace TinyBarbarianDX
                                         continue;
 
                                     //Fix the character
-                                    Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - 0.1f;
+                                    Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
 
                                     FinishedChecks = false;
                                     break;

@@ -500,9 +500,9 @@ namespace TinyBarbarianDX
                                     }
                                 }
                                 if (XScale < YScale)
-                                    Location.X += DeltaX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                    Location.X += DeltaX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 else
-                                    Location.Y += DeltaY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                    Location.Y += DeltaY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 TileCollisionGood = false;
                                 break;
                             }
@@ -513,7 +513,7 @@ namespace TinyBarbarianDX
                                     float TestX = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) * (TempCollisionBox.Y2 - (y * TileHeight));
                                     if (TestX + CollisionBox.X1 < (x + 1) * TileWidth && TestX + CollisionBox.X2 > x * TileWidth)
                                     {
-                                        Location.Y = (y * TileHeight) - CollisionBox.Y2 - 0.1f;
+                                        Location.Y = (y * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
                                         TileCollisionGood = false;
                                     }
                                 }

@@ -999,11 +999,11 @@ namespace TinyBarbarianDX
 								}
 								if (num9 < num10)
 								{
-									this.Location.X = this.Location.X + (num7 + ((this.CollisionStepMovement.X > 0f) ? (-0.1f) : 0.1f));
+									this.Location.X = this.Location.X + (num7 + ((this.CollisionStepMovement.X > 0f) ? (-Core.CollisionResponseBias) : Core.CollisionResponseBias));
 								}
 								else
 								{
-									this.Location.Y = this.Location.Y + (num8 + ((this.CollisionStepMovement.Y > 0f) ? (-0.1f) : 0.1f));
+									this.Location.Y = this.Location.Y + (num8 + ((this.CollisionStepMovement.Y > 0f) ? (-Core.CollisionResponseBias) : Core.CollisionResponseBias));
 								}
 								flag = false;
 								break;
@@ -1013,7 +1013,7 @@ namespace TinyBarbarianDX
 								float num11 = this.Location.X - this.CollisionStepMovement.X / this.CollisionStepMovement.Y * (boundingBox2D.Y2 - (float)(y * tileHeight));
 								if (num11 + this.CollisionBox.X1 < (float)((x + 1) * tileWidth) && num11 + this.CollisionBox.X2 > (float)(x * tileWidth))
 								{
-									this.Location.Y = (float)(y * tileHeight) - this.CollisionBox.Y2 - 0.1f;
+									this.Location.Y = (float)(y * tileHeight) - this.CollisionBox.Y2 - Core.CollisionResponseBias;
 									flag = false;
 								}
 							}

@@ -366,12 +366,12 @@ namespace TinyBarbarianDX
 								if (TimeX < TimeY)
 								{
 									// collide on X
-									Location.X += (DistanceX + (CollisionStepMovement.X > 0f ? -0.1f : +0.1f));
+									Location.X += (DistanceX + (CollisionStepMovement.X > 0f ? -Core.CollisionResponseBias : +Core.CollisionResponseBias));
 								}
 								else
 								{
 									// collide on Y
-									Location.Y += (DistanceY + (CollisionStepMovement.Y > 0f ? -0.1f : +0.1f));
+									Location.Y += (DistanceY + (CollisionStepMovement.Y > 0f ? -Core.CollisionResponseBias : +Core.CollisionResponseBias));
 								}
 								Finished = false;
 								break;
@@ -389,7 +389,7 @@ namespace TinyBarbarianDX
 								if (CollideX + CollisionBox.X1 < (XCounter + 1) * TileWidth && CollideX + CollisionBox.X2 > XCounter * TileWidth)
 								{
 									// the platform never moves vertically so the above formula will calculate where the object's X needs to be to be on top of the platform
-									Location.Y = YCounter * TileHeight - CollisionBox.Y2 - 0.1f;
+									Location.Y = YCounter * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
 
 									Finished = false;
 								}

@@ -294,11 +294,11 @@ namespace TinyBarbarianDX
 
                                 if (ScaledDistanceX < ScaledDistanceY)
                                 {
-                                    Location.X += BestDistanceX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                    Location.X += BestDistanceX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 else
                                 {
-                                    Location.Y += BestDistanceY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                    Location.Y += BestDistanceY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 NoMoreCollisions = false;
                                 break;
@@ -314,7 +314,7 @@ namespace TinyBarbarianDX
                                     if (((CollisionX + CollisionBox.X1) < ((TileX + 1) * TileWidth)) && ((CollisionX + CollisionBox.X2) > (TileX * TileWidth)))
                                     {
 
-                                        Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - 0.1f;
+                                        Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
                                         NoMoreCollisions = false;
 
                                     }

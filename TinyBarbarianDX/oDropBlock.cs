@@ -508,12 +508,12 @@ namespace TinyBarbarianDX
                                 if (xOverlapRatio < yOverlapRatio)
                                 {
                                     this.Location.X += xOverlap + ((CollisionStepMovement.X > 0.0f) ?
-                                        -0.1f : 0.1f);
+                                        -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 else
                                 {
                                     this.Location.Y += yOverlap + ((CollisionStepMovement.Y > 0.0f) ?
-                                        -0.1f : 0.1f);
+                                        -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 enoughCollisions = false;
                                 break;
@@ -532,7 +532,7 @@ namespace TinyBarbarianDX
                                     if (OldX + CollisionBox.X1 < (tx + 1) * TileWidth &&
                                         OldX + CollisionBox.X2 > (tx) * TileWidth)
                                     {
-                                        Location.Y = ty * TileHeight - CollisionBox.Y2 - 0.1f;
+                                        Location.Y = ty * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                         enoughCollisions = false;
                                         break;
                                     }

@@ -594,11 +594,11 @@ namespace TinyBarbarianDX
                                         }
                                         if (xTime < yTime)
                                         {
-                                            this.Location.X += xResult + (this.CollisionStepMovement.X > 0 ? -.1f : .1f);
+                                            this.Location.X += xResult + (this.CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                         }
                                         else
                                         {
-                                            this.Location.Y += yResult + (this.CollisionStepMovement.Y > 0 ? -.1f : .1f);
+                                            this.Location.Y += yResult + (this.CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                         }
 
                                         Internal_Break = false;
@@ -617,7 +617,7 @@ namespace TinyBarbarianDX
                                                     float CrossBoundaryLocation = this.Location.X - this.CollisionStepMovement.X / this.CollisionStepMovement.Y * (ThisBox.Y2 - tileY * TileHeight);
                                                     if (CrossBoundaryLocation + this.CollisionBox.X1 < (tileX + 1) * TileWidth && CrossBoundaryLocation + this.CollisionBox.X2 > tileX * TileWidth)
                                                     {
-                                                        this.Location.Y = tileY * TileHeight - this.CollisionBox.Y2 - .1f;
+                                                        this.Location.Y = tileY * TileHeight - this.CollisionBox.Y2 - Core.CollisionResponseBias;
                                                         Internal_Break = false;
                                                     }
                                                 }

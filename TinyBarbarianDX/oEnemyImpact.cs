@@ -241,11 +241,11 @@ namespace TinyBarbarianDX {
 
 							if (XSteps < YSteps)
 							{
-								Location.X += XCheck + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+								Location.X += XCheck + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 							}
 							else
 							{
-								Location.Y += YCheck + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+								Location.Y += YCheck + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 							}
 
 							Done = false; 
@@ -258,7 +258,7 @@ namespace TinyBarbarianDX {
 							float X = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) * (CombBox.Y2 - TileY * TileHeight);
 							if (X + CollisionBox.X1 < (TileX + 1) * TileWidth && X + CollisionBox.X2 > TileX * TileWidth)
 							{
-								Location.Y = TileY * TileHeight - CollisionBox.Y2 - 0.1f;
+								Location.Y = TileY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
 								Done = false;
 								break;
 							}

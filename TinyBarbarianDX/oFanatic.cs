@@ -957,11 +957,11 @@ namespace TinyBarbarianDX
                                 // Adjust map absolute location
                                 if (DistToHitPointX < DistToHitPointY)
                                 {
-                                    Location.X += CollisionPointX + ((CollisionStepMovement.X > 0) ? -0.1f : 0.1f);
+                                    Location.X += CollisionPointX + ((CollisionStepMovement.X > 0) ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 else
                                 {
-                                    Location.Y += CollisionPointY + ((CollisionStepMovement.Y > 0) ? -0.1f : 0.1f);
+                                    Location.Y += CollisionPointY + ((CollisionStepMovement.Y > 0) ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
 
                                 // Attempt another collision
@@ -975,7 +975,7 @@ namespace TinyBarbarianDX
                                 float CrossXPosition = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * ((CurrentCollisionBox.Y2) - (Row * TileHeight));
                                 if (CrossXPosition + CollisionBox.X1 < (Col + 1) * TileWidth && CrossXPosition + CollisionBox.X2 > Col * TileWidth)
                                 {
-                                    Location.Y = Row * TileHeight - CollisionBox.Y2 - 0.1f;
+                                    Location.Y = Row * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                     NoMoreCollisions = false;
                                 }
                             }

@@ -373,11 +373,11 @@ namespace TinyBarbarianDX
                                 //Make the least movement correction - if we're moving at all on x axis, do x axis as a special case
                                 if (XOverlapTime < YOverlapTime)
                                 {
-                                    Location.X += cX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                    Location.X += cX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 else
                                 {
-                                    Location.Y += cY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                    Location.Y += cY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
 
                                 //Say this has been handled - this will cause us to break
@@ -398,7 +398,7 @@ namespace TinyBarbarianDX
                                     if (Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) * ((Box.Y2) - (TileY * TileHeight)) + CollisionBox.X2 > (TileX * TileWidth))
                                     {
                                         //Make the correct change to the object
-                                        Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - 0.1f;
+                                        Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
 
                                         //Say this has been handled - this will cause us to break
                                         keepColliding = false;

@@ -759,11 +759,11 @@ namespace TinyBarbarianDX
                                 }
                                 if (xTime < yTime)
                                 {
-                                    Location.X += (xAmount + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f));
+                                    Location.X += (xAmount + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
                                 }
                                 else
                                 {
-                                    Location.Y += (yAmount + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f));
+                                    Location.Y += (yAmount + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
                                 }
                                 Looper = false;
                                 break;
@@ -773,7 +773,7 @@ namespace TinyBarbarianDX
                                 float xPos = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (BB2.Y2 - (y * h));
                                 if (xPos + CollisionBox.X1 < (x + 1) * w && xPos + CollisionBox.X2 > x * w)
                                 {
-                                    Location.Y = (y * h) - CollisionBox.Y2 - 0.1f;
+                                    Location.Y = (y * h) - CollisionBox.Y2 - Core.CollisionResponseBias;
                                     Looper = false;
                                 } 
                             }

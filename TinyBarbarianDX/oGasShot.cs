@@ -291,11 +291,11 @@ namespace TinyBarbarianDX
 
                                 if (XMovementX < YMovementY)
                                 {
-                                    Location.X += HorzMove + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                    Location.X += HorzMove + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 else
                                 {
-                                    Location.Y += VertMove + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                    Location.Y += VertMove + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 Continue = false;
                                 break;
@@ -307,7 +307,7 @@ namespace TinyBarbarianDX
                                     float Offset = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y * (CollBox.Y2 - (CellY * TileHeight)));
                                     if (Offset + CollisionBox.X1 < ((CellX + 1) * TileWidth) && Offset + CollisionBox.X2 > (CellX * TileWidth))
                                     {
-                                        Location.Y = (CellY * TileHeight) - CollisionBox.Y2 - 0.1f;
+                                        Location.Y = (CellY * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
                                         Continue = false;
                                     }
                                 }

@@ -564,9 +564,9 @@ namespace TinyBarbarianDX
 
                                     // Move in the most appropriate direction), and continue with the loops
                                     if (XMoveNeeded < YMoveNeeded)
-                                        Location.X += XDist + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                        Location.X += XDist + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     else
-                                        Location.Y += YDist + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                        Location.Y += YDist + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     Ready = false;
 
                                     // Escape these loops so that we recalculate from the start
@@ -594,7 +594,7 @@ namespace TinyBarbarianDX
                                                 float EstX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (CollisionBoundingBox.Y2 - TileY * TileHeight);
                                                 if (EstX + CollisionBox.X1 < (TileX + 1) * TileWidth && EstX + CollisionBox.X2 > TileX * TileWidth)
                                                 {
-                                                    Location.Y = TileY * TileHeight - CollisionBox.Y2 - .1f;
+                                                    Location.Y = TileY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
 
                                                     // Escape these loops so that we recalculate from the start
                                                     // (just the tile loop, not all, to allow for object

@@ -800,12 +800,12 @@ public struct oGnome : IGameObject<oGnome>
 									if (xCollTime < yCollTime)
 									{
 										// x side
-										this.Location.X += xDist + (CollisionStepMovement.X > 0 ? -.1f : .1f);
+										this.Location.X += xDist + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 									}
 									else
 									{
 										// y side
-										this.Location.Y += yDist + (CollisionStepMovement.Y > 0 ? -.1f : .1f);
+										this.Location.Y += yDist + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 									}
 
 									finished = false;
@@ -824,7 +824,7 @@ public struct oGnome : IGameObject<oGnome>
 											(xRateOfMovement + CollisionBox.X2) > ((x) * TileWidth))
 										{
 
-											this.Location.Y = (y * TileHeight) - CollisionBox.Y2 - .1f;
+											this.Location.Y = (y * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
 
 											finished = false;
 										}

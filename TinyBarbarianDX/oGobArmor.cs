@@ -709,9 +709,9 @@ namespace TinyBarbarianDX
                                     }
 
                                     if (multX < multY)
-                                        Location.X += x + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                        Location.X += x + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     else
-                                        Location.Y += y + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                        Location.Y += y + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 
                                     Collided = false;
                                     break;
@@ -725,7 +725,7 @@ namespace TinyBarbarianDX
                                         if (xx + CollisionBox.X1 < (ix + 1) * TileWidth &&
                                             xx + CollisionBox.X2 > ix * TileWidth)
                                         {
-                                            Location.Y = (iy * TileHeight) - CollisionBox.Y2 - 0.1f;
+                                            Location.Y = (iy * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
                                             Collided = false;
                                         }
                                     }

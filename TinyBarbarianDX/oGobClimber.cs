@@ -394,12 +394,12 @@ public struct oGobClimber : IGameObject<oGobClimber>
                         //X-axis needs to be moved first.
                         if(TimeX < TimeY)
                         {
-                            Location.X += xdist + ((CollisionStepMovement.X > 0) ? -.1f : .1f);
+                            Location.X += xdist + ((CollisionStepMovement.X > 0) ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                         }
                         //y-axis needs to be moved first.
                         else
                         {
-                            Location.Y += ydist + ((CollisionStepMovement.Y > 0) ? -.1f : .1f);
+                            Location.Y += ydist + ((CollisionStepMovement.Y > 0) ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                         }
                         //Movement has been completed.
                         ContinueCollisionChecking = false;
@@ -417,7 +417,7 @@ public struct oGobClimber : IGameObject<oGobClimber>
                             
                             if(Invasion + CollisionBox.X1 < (TileX + 1) * TileWidth && Invasion + CollisionBox.X2 > TileX * TileWidth)
                             {
-                                Location.Y = TileY * TileHeight - CollisionBox.Y2 - .1f;
+                                Location.Y = TileY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                 ContinueCollisionChecking = false;
                             }
                         }

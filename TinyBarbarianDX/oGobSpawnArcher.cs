@@ -502,11 +502,11 @@ namespace TinyBarbarianDX
                                 }
                                 if (xStepCount < yStepCount)
                                 {
-                                    Location.X += xStepDist + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                    Location.X += xStepDist + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 else
                                 {
-                                    Location.Y += yStepDist + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                    Location.Y += yStepDist + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 loop = false;
                                 break;
@@ -521,7 +521,7 @@ namespace TinyBarbarianDX
                                     if (CollisionX + CollisionBox.X1 < (TileLocationX + 1) * TileWidth &&
                                         CollisionX + CollisionBox.X2 > TileLocationX * TileWidth)
                                     {
-                                        Location.Y = TileLocationY * TileHeight - CollisionBox.Y2 - 0.1f;
+                                        Location.Y = TileLocationY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                         loop = false;
                                     }
                                 }

@@ -464,9 +464,9 @@ namespace TinyBarbarianDX {
 							}
 
 							if (stepsX < stepsY)
-								Location.X += pushX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+								Location.X += pushX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 							else
-								Location.Y += pushY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+								Location.Y += pushY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 							settled = false;
 							break;
 						}
@@ -474,7 +474,7 @@ namespace TinyBarbarianDX {
 							box.Y2 - CollisionStepMovement.Y <= tileY * tileHeight) {
 							float crossX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (box.Y2 - tileY * tileHeight);
 							if (crossX + CollisionBox.X1 < (tileX + 1) * tileWidth && crossX + CollisionBox.X2 > tileX * tileWidth) {
-								Location.Y = tileY * tileHeight - CollisionBox.Y2 - 0.1f;
+								Location.Y = tileY * tileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
 								settled = false;
 							}
 						}

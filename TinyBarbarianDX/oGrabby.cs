@@ -552,11 +552,11 @@ namespace TinyBarbarianDX
 
                                 if (MostX < MostY)
                                 {
-                                    Location.X += CollisionX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                    Location.X += CollisionX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 else
                                 {
-                                    Location.Y += CollisionY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                    Location.Y += CollisionY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
 
                                 DoneColliding = false;
@@ -572,7 +572,7 @@ namespace TinyBarbarianDX
                                     if (CollisionX + CollisionBox.X1 < (x + 1) * TileWidth &&
                                         CollisionX + CollisionBox.X2 > x * TileWidth)
                                     {
-                                        Location.Y = y * TileHeight - CollisionBox.Y2 - 0.1f;
+                                        Location.Y = y * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
 
                                         DoneColliding = false;
                                     }

@@ -538,9 +538,9 @@ namespace TinyBarbarianDX
                             }
 
                             if (timeX < timeY)
-                                Location.X += pushX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                Location.X += pushX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             else
-                                Location.Y += pushY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                Location.Y += pushY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 
                             resolved = false;
                         }
@@ -550,7 +550,7 @@ namespace TinyBarbarianDX
                             float entryX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (box.Y2 - tileY * tileHeight);
                             if (entryX + CollisionBox.X1 < (tileX + 1) * tileWidth && entryX + CollisionBox.X2 > tileX * tileWidth)
                             {
-                                Location.Y = tileY * tileHeight - CollisionBox.Y2 - 0.1f;
+                                Location.Y = tileY * tileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                 resolved = false;
                             }
                         }

@@ -355,11 +355,11 @@ namespace TinyBarbarianDX
 
                             if (TimeX < TimeY)
                             {
-                                Location.X += DistanceX + (CollisionStepMovement.X > 0 ? -.1f : .1f);
+                                Location.X += DistanceX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             }
                             else
                             {
-                                Location.Y += DistanceY + (CollisionStepMovement.Y > 0 ? -.1f : .1f);
+                                Location.Y += DistanceY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             }
 
                             ContinueCollisionCheck = false;
@@ -377,7 +377,7 @@ namespace TinyBarbarianDX
                                 if ((HitLocation + CollisionBox.X1 < (TileX + 1) * TileWidth) &&
                                     (HitLocation + CollisionBox.X2 > TileX * TileWidth))
                                 {
-                                    Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - .1f;
+                                    Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
                                     ContinueCollisionCheck = false;
                                 }
                             }

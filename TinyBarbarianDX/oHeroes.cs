@@ -2054,10 +2054,10 @@ heroNum = 0;
          }
         }
         if(xTime < yTime){
-         Location.X += (xCollide + (CollisionStepMovement.X > 0 ? -.1f : .1f));
+         Location.X += (xCollide + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
         }
         else{
-         Location.Y += (yCollide + (CollisionStepMovement.Y > 0 ? -.1f : .1f));
+         Location.Y += (yCollide + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
         }
         Collided = false;
         break;
@@ -2066,7 +2066,7 @@ heroNum = 0;
         if(CollisionStepMovement.Y > 0 && TileY == Y2Tiles && CollisionBoxLocation.Y2 - CollisionStepMovement.Y <= TileY * TileHeight){
          float Yintercept = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (CollisionBoxLocation.Y2 - TileY * TileHeight);
          if(Yintercept + CollisionBox.X1 < (TileX + 1) * TileWidth && Yintercept + CollisionBox.X2 > TileX * TileWidth){
-          Location.Y = TileY * TileHeight - CollisionBox.Y2 - .1f;
+          Location.Y = TileY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
           Collided = false;
          }
         }

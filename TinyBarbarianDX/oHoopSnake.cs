@@ -927,11 +927,11 @@ namespace TinyBarbarianDX
 
                                 if (TimeToReachX < TimeToReachY)
                                 {
-                                    this.Location.X += (Xmin + (this.CollisionStepMovement.X > 0 ? -.1f : .1f));
+                                    this.Location.X += (Xmin + (this.CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
                                 }
                                 else
                                 {
-                                    this.Location.Y += (Ymin + (this.CollisionStepMovement.Y > 0 ? -.1f : .1f));
+                                    this.Location.Y += (Ymin + (this.CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
                                 }
 
                                 FoundCorrectCollision = false;
@@ -950,7 +950,7 @@ namespace TinyBarbarianDX
 
                                     if (newx + this.CollisionBox.X1 < (Xt + 1) * TileWidth && newx + this.CollisionBox.X2 > Xt * TileWidth)
                                     {
-                                        this.Location.Y = Yt * TileHeight - this.CollisionBox.Y2 - .1f;
+                                        this.Location.Y = Yt * TileHeight - this.CollisionBox.Y2 - Core.CollisionResponseBias;
 
                                         FoundCorrectCollision = false;
                                     }

@@ -890,11 +890,11 @@ namespace TinyBarbarianDX
 
 										if (dtX < dtY)
 										{
-											Location.X += diffX + (CollisionStepMovement.X > 0 ? -0.1F : 0.1F);
+											Location.X += diffX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 										}
 										else
 										{
-											Location.Y += diffY + (CollisionStepMovement.Y > 0 ? -0.1F : 0.1F);
+											Location.Y += diffY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 										}
 
 										OnGround = false;
@@ -907,7 +907,7 @@ namespace TinyBarbarianDX
 											float x = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) * ((CollisionBoxWorld.Y2 - (TileY * TileHeight)));
 											if (x + CollisionBox.X1 < (TileX + 1) * (TileWidth) && x + CollisionBox.X2 > TileX * TileWidth)
 											{
-												Location.Y = TileY * TileHeight - CollisionBox.Y2 - 0.1F;
+												Location.Y = TileY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
 												OnGround = false;
 											}
 										}

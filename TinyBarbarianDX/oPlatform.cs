@@ -750,11 +750,11 @@ namespace TinyBarbarianDX
 
                                         if (xCollisionStepMovement < yCollisionStepMovement)
                                         {
-                                            Location.X += xOverlap + ((CollisionStepMovement.X > 0) ? (-0.1f) : (0.1f));
+                                            Location.X += xOverlap + ((CollisionStepMovement.X > 0) ? (-Core.CollisionResponseBias) : (Core.CollisionResponseBias));
                                         }
                                         else
                                         {
-                                            Location.Y += yOverlap + ((CollisionStepMovement.Y > 0) ? (-0.1f) : (0.1f));
+                                            Location.Y += yOverlap + ((CollisionStepMovement.Y > 0) ? (-Core.CollisionResponseBias) : (Core.CollisionResponseBias));
                                         }
 
                                         checkForTileCollisions = true;
@@ -773,7 +773,7 @@ namespace TinyBarbarianDX
                                                 if ((t + CollisionBox.X1 < (x + 1) * tileWidth) &&
                                                     (t + CollisionBox.X2 > x * tileWidth))
                                                 {
-                                                    Location.Y = (y * tileHeight) - (CollisionBox.Y2 + .1f);
+                                                    Location.Y = (y * tileHeight) - (CollisionBox.Y2 + Core.CollisionResponseBias);
                                                     checkForTileCollisions = true;
                                                 }
                                             }

@@ -512,10 +512,10 @@ namespace TinyBarbarianDX {
                             }
 
                             if (stepsX < stepsY) {
-                                Location.X += pushX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                Location.X += pushX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             }
                             else {
-                                Location.Y += pushY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                Location.Y += pushY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             }
                             resolved = false;
                             break;
@@ -524,7 +524,7 @@ namespace TinyBarbarianDX {
                         if (solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && ty == bottom && box.Y2 - CollisionStepMovement.Y <= ty * tileH) {
                             float crossX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (box.Y2 - ty * tileH);
                             if (crossX + CollisionBox.X1 < (tx + 1) * tileW && crossX + CollisionBox.X2 > tx * tileW) {
-                                Location.Y = ty * tileH - CollisionBox.Y2 - 0.1f;
+                                Location.Y = ty * tileH - CollisionBox.Y2 - Core.CollisionResponseBias;
                                 resolved = false;
                             }
                         }

@@ -544,9 +544,9 @@ namespace TinyBarbarianDX
                             }
 
                             if (xDepth < yDepth)
-                                Location.X += offX + ((CollisionStepMovement.X > 0) ? -0.1f : 0.1f);
+                                Location.X += offX + ((CollisionStepMovement.X > 0) ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             else
-                                Location.Y += offY + ((CollisionStepMovement.Y > 0) ? -0.1f : 0.1f);
+                                Location.Y += offY + ((CollisionStepMovement.Y > 0) ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             NoCollFound = false;
                             break;
                         }
@@ -557,7 +557,7 @@ namespace TinyBarbarianDX
                                 float xAtCollision = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) * ((CollisionBox_Abs.Y2) - y * TileHeight);
                                 if (xAtCollision + CollisionBox.X1 < (x + 1) * TileWidth && xAtCollision + CollisionBox.X2 > x * TileWidth)
                                 {
-                                    Location.Y = y * TileHeight - CollisionBox.Y2 - 0.1f;
+                                    Location.Y = y * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                     NoCollFound = false;
                                 }
                             }

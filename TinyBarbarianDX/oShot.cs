@@ -337,9 +337,9 @@ namespace TinyBarbarianDX
                                     }
                                 }
                                 if (xDifMag < yDifMag) Location.X += xDif +
-                                    (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                    (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 else Location.Y += yDif +
-                                    (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                    (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 Success = false;
                                 break;
                             }
@@ -350,7 +350,7 @@ namespace TinyBarbarianDX
                                     float StepX = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (CollisionBox.Y2 - y * Height);
                                     if ((StepX + this.CollisionBox.X1) < (x + 1) * Width && (StepX + this.CollisionBox.X2) > x * Width)
                                     {
-                                        Location.Y = y * Height - this.CollisionBox.Y2 - 0.1f;
+                                        Location.Y = y * Height - this.CollisionBox.Y2 - Core.CollisionResponseBias;
                                         Success = false;
                                     }
                                 }

@@ -543,11 +543,11 @@ namespace TinyBarbarianDX
                             }
                             if (timeX < timeY)
                             {
-                                this.Location.X += pushX + ((this.CollisionStepMovement.X > 0f) ? -0.1f : 0.1f);
+                                this.Location.X += pushX + ((this.CollisionStepMovement.X > 0f) ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             }
                             else
                             {
-                                this.Location.Y += pushY + ((this.CollisionStepMovement.Y > 0f) ? -0.1f : 0.1f);
+                                this.Location.Y += pushY + ((this.CollisionStepMovement.Y > 0f) ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             }
                             settled = false;
                             break;
@@ -557,7 +557,7 @@ namespace TinyBarbarianDX
                             float landingX = this.Location.X - ((this.CollisionStepMovement.X / this.CollisionStepMovement.Y) * (box.Y2 - (tileY * tileHeight)));
                             if (((landingX + this.CollisionBox.X1) < ((tileX + 1) * tileWidth)) && ((landingX + this.CollisionBox.X2) > (tileX * tileWidth)))
                             {
-                                this.Location.Y = (tileY * tileHeight) - this.CollisionBox.Y2 - 0.1f;
+                                this.Location.Y = (tileY * tileHeight) - this.CollisionBox.Y2 - Core.CollisionResponseBias;
                                 settled = false;
                             }
                         }

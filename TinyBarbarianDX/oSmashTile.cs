@@ -524,9 +524,9 @@ namespace TinyBarbarianDX
 
 
                                 if (XStepAfter < YStepAfter)
-                                    Location.X += XMoveToStep + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                    Location.X += XMoveToStep + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 else
-                                    Location.Y += YMoveToStep + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                    Location.Y += YMoveToStep + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 DoneChecking = false;
                                 break;
                             }
@@ -541,7 +541,7 @@ namespace TinyBarbarianDX
                                 float XValue = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (TempCollisionBox.Y2 - y * TileHeight);
                                 if (XValue + CollisionBox.X1 < (x + 1) * TileWidth && XValue + CollisionBox.X2 > x * TileWidth)
                                 {
-                                    Location.Y = y * TileHeight - CollisionBox.Y2 - 0.1f;
+                                    Location.Y = y * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                     DoneChecking = false;
                                     break; //Stop checking collisions for this step, since I found the answer (weird with while set to false)
                                 }

@@ -344,9 +344,9 @@ namespace TinyBarbarianDX
                                 }
                             }
                             if (XSteps < YSteps)
-                                Location.X = Location.X + (XClip + (CollisionStepMovement.X > 0 ? -.1f : .1f));
+                                Location.X = Location.X + (XClip + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
                             else
-                                Location.Y = Location.Y + (YClip + (CollisionStepMovement.Y > 0 ? -.1f : .1f));
+                                Location.Y = Location.Y + (YClip + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
                             TileMapCollided = false;
                             break;
                         }
@@ -355,7 +355,7 @@ namespace TinyBarbarianDX
                             float XCollideLoc = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) * (Box.Y2 - TileY * TileHeight);
                             if (XCollideLoc + CollisionBox.X1 < (TileX + 1) * TileWidth && XCollideLoc + CollisionBox.X2 > TileX * TileWidth)
                             {
-                                Location.Y = TileY * TileHeight - CollisionBox.Y2 - .1f;
+                                Location.Y = TileY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                 TileMapCollided = false;
                             }
                         }

@@ -1580,12 +1580,12 @@ namespace TinyBarbarianDX
                                     if (NeedToMoveX < NeedToMoveY)
                                     {                                        
                                         // Resolve horizontal collision
-                                        Location.X += IntersectionX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                        Location.X += IntersectionX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     }
                                     else
                                     {                                       
                                         //Resolve vertical collision
-                                        Location.Y += IntersectionY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                        Location.Y += IntersectionY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     }
 
                                     RestartCollisionLoop = true;
@@ -1602,7 +1602,7 @@ namespace TinyBarbarianDX
                                         if (EndXLocation + CollisionBox.X1 < (TileX + 1) * TileWidth && EndXLocation + CollisionBox.X2 > TileX * TileWidth)
                                         {
                                             // Resolve stop on top of tile.
-                                            Location.Y = TileY * TileHeight - CollisionBox.Y2 - 0.1f;
+                                            Location.Y = TileY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                             RestartCollisionLoop = true;
                                         }
                                     }

@@ -403,11 +403,11 @@ namespace TinyBarbarianDX
                                 }
                                 if (Left < Right)
                                 {
-                                    Location.X += TileOffsetX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                    Location.X += TileOffsetX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 else
                                 {
-                                    Location.Y += TileOffsetY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                    Location.Y += TileOffsetY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 Done = false;
                                 break;
@@ -419,7 +419,7 @@ namespace TinyBarbarianDX
                                     float Y = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (BoundingBox.Y2 - TileY * TileHeight);
                                     if (Y + CollisionBox.X1 < (TileX + 1) * TileWidth && Y + CollisionBox.X2 > TileX * TileWidth)
                                     {
-                                        Location.Y = TileY * TileHeight - CollisionBox.Y2 - 0.1f;
+                                        Location.Y = TileY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                         Done = false;
                                     }
                                 }

@@ -1145,9 +1145,9 @@ namespace TinyBarbarianDX
                             }
 
                             if (XTime < YTime)
-                                this.Location.X += XSubtract + (CollisionStepMovement.X > 0.0f ? -0.1f : 0.1f);
+                                this.Location.X += XSubtract + (CollisionStepMovement.X > 0.0f ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             else
-                                this.Location.Y += YSubtract + (CollisionStepMovement.Y > 0.0f ? -0.1f : 0.1f);
+                                this.Location.Y += YSubtract + (CollisionStepMovement.Y > 0.0f ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             TileCollided = true;
                             break;
                         }
@@ -1160,7 +1160,7 @@ namespace TinyBarbarianDX
                                 float XSidePos = this.Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y * (LocalCollisionBoundingBox.Y2 - (YIndex * TileHeight)));
                                 if (XSidePos + CollisionBox.X1 < (XIndex + 1) * TileWidth && XSidePos + CollisionBox.X2 > XIndex * TileWidth)
                                 {
-                                    Location.Y = (YIndex * TileHeight) - CollisionBox.Y2 - 0.1f;
+                                    Location.Y = (YIndex * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
                                     TileCollided = true;
                                 }
                             }

@@ -426,12 +426,12 @@ namespace TinyBarbarianDX
                                 if (XStepsToTile < YStepsToTile)    //X collision occurs first
                                 {
                                     //Adjust so it's right on the X edge
-                                    Location.X += XDistToTile + ((CollisionStepMovement.X > 0) ? -0.1f : (0.1f));
+                                    Location.X += XDistToTile + ((CollisionStepMovement.X > 0) ? -Core.CollisionResponseBias : (Core.CollisionResponseBias));
                                 }
                                 else    //Y collision occurs first
                                 {
                                     //Adjust so it's right on the Y edge
-                                    Location.Y += YDistToTile + ((CollisionStepMovement.Y > 0) ? -0.1f : (0.1f));
+                                    Location.Y += YDistToTile + ((CollisionStepMovement.Y > 0) ? -Core.CollisionResponseBias : (Core.CollisionResponseBias));
                                 }
                                 TileCollisionFound = false;
                                 break;
@@ -446,7 +446,7 @@ namespace TinyBarbarianDX
                                     if (CollisionBoxX + CollisionBox.X1 < (TileX + 1) * TileWidth && CollisionBoxX + CollisionBox.X2 > TileX * TileWidth)
                                     {
                                         //Process collision
-                                        Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - 0.1f;
+                                        Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
                                         TileCollisionFound = false;
                                     }
                                 }

@@ -270,9 +270,9 @@ namespace TinyBarbarianDX
                                     }
                                 }
                                 if (distanceX < distanceY)
-                                    this.Location.X += diffX + (this.CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                    this.Location.X += diffX + (this.CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 else
-                                    this.Location.Y += diffY + (this.CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                    this.Location.Y += diffY + (this.CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 
                                 TileFound = false;
                                 break;
@@ -283,7 +283,7 @@ namespace TinyBarbarianDX
                                 float Xat = this.Location.X - (this.CollisionStepMovement.X / this.CollisionStepMovement.Y) * (BoundingBox.Y2 - yCheck * cTileMap_Height);
                                 if (Xat + this.CollisionBox.X1 < cTileMap_Width * (xCheck + 1) && Xat + this.CollisionBox.X2 > cTileMap_Width * xCheck)
                                 {
-                                    this.Location.Y = yCheck * cTileMap_Height - this.CollisionBox.Y2 - 0.1f;
+                                    this.Location.Y = yCheck * cTileMap_Height - this.CollisionBox.Y2 - Core.CollisionResponseBias;
                                     TileFound = false;
                                 }
                             }

@@ -667,9 +667,9 @@ namespace TinyBarbarianDX
                                     }
                                 }
                                 if (XCollideTime < YCollideTime)
-                                    Location.X += ( XCorrect + ( CollisionStepMovement.X > 0 ? -0.1f : 0.1f ) );
+                                    Location.X += ( XCorrect + ( CollisionStepMovement.X > 0 ? -Quail2D.Core.CollisionResponseBias : Quail2D.Core.CollisionResponseBias ) );
                                 else
-                                    Location.Y += ( YCorrect + ( CollisionStepMovement.Y > 0 ? -0.1f : 0.1f ) );
+                                    Location.Y += ( YCorrect + ( CollisionStepMovement.Y > 0 ? -Quail2D.Core.CollisionResponseBias : Quail2D.Core.CollisionResponseBias ) );
 
                                 Done = false;
                                 break;
@@ -681,7 +681,7 @@ namespace TinyBarbarianDX
                                     float SlopedX = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) * ( BoundingBox.Y2 - ( y * TileHeight ) );
                                     if( SlopedX + CollisionBox.X1 < ( x + 1 ) * TileWidth && SlopedX + CollisionBox.X2 > x * TileWidth )
                                     {                                    
-                                        Location.Y = y * TileHeight - CollisionBox.Y2 - 0.1f;
+                                        Location.Y = y * TileHeight - CollisionBox.Y2 - Quail2D.Core.CollisionResponseBias;
                                         Done = false;
                                     }
                                 }

@@ -1812,9 +1812,9 @@ namespace TinyBarbarianDX
 
                             // choose the collision out the X and the Y that happens first
                             if (XCollisionTime < YCollisionTime)
-                                Location.X += (OPX + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f));
+                                Location.X += (OPX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
                             else
-                                Location.Y += (OPY + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f));
+                                Location.Y += (OPY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
 
                             Solved = false;
 
@@ -1829,7 +1829,7 @@ namespace TinyBarbarianDX
 
                             if (CollisionX + CollisionBox.X1 < (Col + 1) * TileWidth && CollisionX + CollisionBox.X2 > Col * TileWidth)
                             {
-                                Location.Y = Row * TileHeight + -CollisionBox.Y1 + 0.1f;
+                                Location.Y = Row * TileHeight + -CollisionBox.Y1 + Core.CollisionResponseBias;
                                 Solved = false;
                             }
                         }

@@ -2214,8 +2214,8 @@ i <= (CollisionStepMovement.X <= 0 ? rightTile : rightTile - 1); i++)
                                         }
                                     }
                                 }
-                                if (xTime < yTime) { Location.X += xMove + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f); }
-                                else { Location.Y += yMove + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f); }
+                                if (xTime < yTime) { Location.X += xMove + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias); }
+                                else { Location.Y += yMove + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias); }
                                 exitLoop = false;
                                 break;
                             }
@@ -2227,7 +2227,7 @@ i <= (CollisionStepMovement.X <= 0 ? rightTile : rightTile - 1); i++)
                                     float x = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) *
                                     (myColBox.Y2 - (myY * h));
                                     if (x + CollisionBox.X1 < (myX + 1) * w && x + CollisionBox.X2 > myX * w)
-                                    { Location.Y = (myY * h) - CollisionBox.Y2 - 0.1f; exitLoop = false; }
+                                    { Location.Y = (myY * h) - CollisionBox.Y2 - Core.CollisionResponseBias; exitLoop = false; }
                                 }
                             }
                         }

@@ -673,8 +673,8 @@ namespace TinyBarbarianDX
                                             }
                                         }
                                     }
-                                    if (t1 < t2) { Location.X += Ov1 + (CollisionStepMovement.X > 0 ? -.1f : .1f); }
-                                    else { Location.Y += Ov2 + (CollisionStepMovement.Y > 0 ? -.1f : .1f); }
+                                    if (t1 < t2) { Location.X += Ov1 + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias); }
+                                    else { Location.Y += Ov2 + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias); }
 
                                     Done = false; break;
                                 }
@@ -683,7 +683,7 @@ namespace TinyBarbarianDX
                                     if (ty == y2 && b.Y2 - CollisionStepMovement.Y <= ty * th)
                                     {
                                         float PredictedX = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) * (b.Y2 - ty * th);
-                                        if (PredictedX + CollisionBox.X1 < (tx + 1) * tw && PredictedX + CollisionBox.X2 > tx * tw) { Location.Y = ty * th - CollisionBox.Y2 - .1f; Done = false; }
+                                        if (PredictedX + CollisionBox.X1 < (tx + 1) * tw && PredictedX + CollisionBox.X2 > tx * tw) { Location.Y = ty * th - CollisionBox.Y2 - Core.CollisionResponseBias; Done = false; }
                                     }
                                 }
                             }

@@ -549,9 +549,9 @@ namespace TinyBarbarianDX
                                 }
 
                                 if (Time1 < Time2)
-                                    Location.X += (DepthX1 + (CollisionStepMovement.X > 0 ? -.1f : .1f));
+                                    Location.X += (DepthX1 + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
                                 else
-                                    Location.Y += (DepthX2 + (CollisionStepMovement.Y > 0 ? -.1f : .1f));
+                                    Location.Y += (DepthX2 + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
 
                                 Done = false;
 
@@ -566,7 +566,7 @@ namespace TinyBarbarianDX
 
                                             if (CollisionX + CollisionBox.X1 < (X + 1) * TW && CollisionX + CollisionBox.X2 > X * TW)
                                             {
-                                                Location.Y = Y * TH - CollisionBox.Y2 - .1f;
+                                                Location.Y = Y * TH - CollisionBox.Y2 - Core.CollisionResponseBias;
                                                 Done = false;
                                             }
                                         }

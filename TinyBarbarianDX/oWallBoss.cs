@@ -675,9 +675,9 @@ namespace TinyBarbarianDX
                       }
 
                       if (AdjustmentX < AdjustmentY)
-                        Location.X += Ox + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                        Location.X += Ox + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                       else
-                        Location.Y += Oy + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                        Location.Y += Oy + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 
                       done = false;
                       break;
@@ -702,7 +702,7 @@ namespace TinyBarbarianDX
                             if (IntersectX + CollisionBox.X1 < ((TileX + 1) * TileWidth) &&
                                 IntersectX + CollisionBox.X2 > (TileX * TileWidth))
                             {
-                              Location.Y = ((TileY * TileHeight) - CollisionBox.Y2) - 0.1f;
+                              Location.Y = ((TileY * TileHeight) - CollisionBox.Y2) - Core.CollisionResponseBias;
                               done = false;
                             }
                           }

@@ -1158,11 +1158,11 @@ namespace TinyBarbarianDX
 
                                 if (timeToHittingX < timeToHittingY)
                                 {
-                                    Location.X += diffX + ((CollisionStepMovement.X > 0) ? -0.1f : 0.1f);
+                                    Location.X += diffX + ((CollisionStepMovement.X > 0) ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
                                 else
                                 {
-                                    Location.Y += diffY + ((CollisionStepMovement.Y > 0) ? -0.1f : 0.1f);
+                                    Location.Y += diffY + ((CollisionStepMovement.Y > 0) ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
 
                                 GoAgain = false;
@@ -1176,7 +1176,7 @@ namespace TinyBarbarianDX
                                         (ObjBoundingBox.Y2 - TileY * TileHeight);
                                     if (X + CollisionBox.X1 < (TileX + 1) * TileWidth && X + CollisionBox.X2 > TileX * TileWidth)
                                     {
-                                        Location.Y = TileY * TileHeight - CollisionBox.Y2 - 0.1f;
+                                        Location.Y = TileY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
                                         GoAgain = false;
                                     }
                                 }

@@ -959,11 +959,11 @@ namespace TinyBarbarianDX
                                     }
                                     if (XStepsRequired < YStepsRequired)
                                     {
-                                        Location.X += DistanceXToMove + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+                                        Location.X += DistanceXToMove + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     }
                                     else
                                     {
-                                        Location.Y += DistanceYToMove + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+                                        Location.Y += DistanceYToMove + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     }
                                     FinishedCollisionStep = false;
                                     break;
@@ -978,7 +978,7 @@ namespace TinyBarbarianDX
                                             float NewX = Location.X - ((CollisionStepMovement.X / CollisionStepMovement.Y) * (NewCollisionBox.Y2 - (tiley * TileHeight)));
                                             if ((NewX + CollisionBox.X1 < (tilex + 1) * TileWidth) && (NewX + CollisionBox.X2 > tilex * TileWidth))
                                             {
-                                                Location.Y = (tiley * TileHeight) - CollisionBox.Y2 - 0.1f;
+                                                Location.Y = (tiley * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
                                                 FinishedCollisionStep = false;
                                                 break;
                                             }

@@ -422,11 +422,11 @@ namespace TinyBarbarianDX
 								// just collided with.
 								if( CollisionDistanceXTime < CollisionDistanceYTime )
 								{
-									Location.X += CollisionDistanceX + ( ( CollisionStepMovement.X > 0 ) ? -0.1f : 0.1f );
+									Location.X += CollisionDistanceX + ( ( CollisionStepMovement.X > 0 ) ? -Core.CollisionResponseBias : Core.CollisionResponseBias );
 								}
 								else
 								{
-									Location.Y += CollisionDistanceY + ( ( CollisionStepMovement.Y > 0 ) ? -0.1f : 0.1f );
+									Location.Y += CollisionDistanceY + ( ( CollisionStepMovement.Y > 0 ) ? -Core.CollisionResponseBias : Core.CollisionResponseBias );
 								}
 
 								// Tell our terminating condition to stop this loop and check
@@ -468,7 +468,7 @@ namespace TinyBarbarianDX
 								}									
 								
 								// We've passed the cap! Move the object up, and that's our resolution...
-								Location.Y = ( TheTileY * TileHeight ) - CollisionBox.Y2 - 0.1f;
+								Location.Y = ( TheTileY * TileHeight ) - CollisionBox.Y2 - Core.CollisionResponseBias;
 
 								// Now we're done, so set the termination condition
 								NoMoreCollision = false;

@@ -343,11 +343,11 @@ namespace TinyBarbarianDX {
                                             }
                                             if( IterationsX < IterationsY )
                                             {
-                                                Location.X += XOverlap + ( CollisionStepMovement.X > 0.0f ? -0.1f : 0.1f );
+                                                Location.X += XOverlap + ( CollisionStepMovement.X > 0.0f ? -Core.CollisionResponseBias : Core.CollisionResponseBias );
                                             }
                                             else
                                             {
-                                                Location.Y += YOverlap + ( CollisionStepMovement.Y > 0.0f ? -0.1f : 0.1f );
+                                                Location.Y += YOverlap + ( CollisionStepMovement.Y > 0.0f ? -Core.CollisionResponseBias : Core.CollisionResponseBias );
                                             }
 
                                             Done = false;
@@ -364,7 +364,7 @@ namespace TinyBarbarianDX {
 
                                                     if( ( CollisionX + this.CollisionBox.X1 ) < ( ( X + 1 ) * TileWidth ) && ( CollisionX + this.CollisionBox.X2 ) > ( X * TileWidth ) )
                                                     {
-                                                        Location.Y = ( Y * TileHeight ) - this.CollisionBox.Y2 - 0.1f;
+                                                        Location.Y = ( Y * TileHeight ) - this.CollisionBox.Y2 - Core.CollisionResponseBias;
                                                         Done = false;
                                                     }
                                                 }

@@ -312,9 +312,9 @@ namespace TinyBarbarianDX
 
 
                                     if (xtime < ytime)
-                                        this.Location.X += (px) + (this.CollisionStepMovement.X > 0 ? -0.1f : 0.1f); //move it back legally
+                                        this.Location.X += (px) + (this.CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias); //move it back legally
                                     else
-                                        this.Location.Y += (py) + (this.CollisionStepMovement.Y > 0 ? -0.1f : 0.1f); //move it back legally
+                                        this.Location.Y += (py) + (this.CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias); //move it back legally
 
                                     Done = false;
                                     break;
@@ -334,7 +334,7 @@ namespace TinyBarbarianDX
                                                     (x0 + CollisionBox.X2 > x * TileWidth))
                                                 {
                                                     //we have crossed the 'plane' of the jumpthrough object, and where we crossed it makes it so that we are currently colliding
-                                                    this.Location.Y = y * TileHeight - CollisionBox.Y2 - 0.1f;
+                                                    this.Location.Y = y * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
 
                                                     Done = false;
                                                     break;

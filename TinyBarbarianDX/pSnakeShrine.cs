@@ -501,11 +501,11 @@ namespace TinyBarbarianDX
 								
 								if (xTime < yTime)
 								{
-									Location.X += hDepth + (CollisionStepMovement.X > 0 ? -0.1f : 0.1f);
+									Location.X += hDepth + (CollisionStepMovement.X > 0 ? -Quail2D.Core.CollisionResponseBias : Quail2D.Core.CollisionResponseBias);
 								}
 								else
 								{
-									Location.Y += vDepth + (CollisionStepMovement.Y > 0 ? -0.1f : 0.1f);
+									Location.Y += vDepth + (CollisionStepMovement.Y > 0 ? -Quail2D.Core.CollisionResponseBias : Quail2D.Core.CollisionResponseBias);
 								}
 								
 								done = false;
@@ -523,7 +523,7 @@ namespace TinyBarbarianDX
 
 											if (((xAtPlatTop + CollisionBox.X1 < (x+1)*tileWidth && xAtPlatTop + CollisionBox.X2 > x*tileWidth)))
 											{
-												Location.Y = y*tileHeight - CollisionBox.Y2 - 0.1f;
+												Location.Y = y*tileHeight - CollisionBox.Y2 - Quail2D.Core.CollisionResponseBias;
 												done = false;
 												break;
 											}
