@@ -645,13 +645,13 @@ namespace Quail2D
         public static void DrawHorizontalLine(float Y, float X1, float X2, Color LineColor)
         {
             HandleEffectChanges(null);
-            SB.Draw(LineTexture, new Vector2(X1, Y), null, LineColor, 0, Vector2.Zero, new Vector2((float)System.Math.Abs(X1 - X2) + 1, 1), SpriteEffects.None, 0);
+            SB.Draw(LineTexture, new Vector2(X1, Y), null, LineColor, 0, Vector2.Zero, new Vector2(System.Math.Abs(X1 - X2) + 1, 1), SpriteEffects.None, 0);
         }
 
         public static void DrawVerticalLine(float X, float Y1, float Y2, Color LineColor)
         {
             HandleEffectChanges(null);
-            SB.Draw(LineTexture, new Vector2(X, Y1), null, LineColor, 0, Vector2.Zero, new Vector2(1, (float)System.Math.Abs(Y1 - Y2) + 1), SpriteEffects.None, 0);
+            SB.Draw(LineTexture, new Vector2(X, Y1), null, LineColor, 0, Vector2.Zero, new Vector2(1, System.Math.Abs(Y1 - Y2) + 1), SpriteEffects.None, 0);
         }
 
         public static void DrawRectangle(float X, float Y, float W, float H, Color LineColor)

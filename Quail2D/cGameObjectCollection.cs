@@ -244,9 +244,9 @@ namespace Quail2D
          this.LastObjectOnLayer[LayerInsertionIndex] = new System.Collections.Generic.KeyValuePair<cLayer, int>(Layer, NewObjectIndex);
 
          //finally update the empty index for the next new insert job.
-         this.fEmptyObjectIndex = (int)NewEmptyIndex;
+         this.fEmptyObjectIndex = NewEmptyIndex;
          this.fNumberOfObjects++;
-         return (int)NewObjectIndex;
+         return NewObjectIndex;
       }
       /// <summary>
       /// Removes an object from the collection; actually this function just files away the unneeded object for future insert calls. This function is also guarenteed not to return anything if the object has already been deleted.

@@ -253,7 +253,7 @@ namespace TinyBarbarianDX
 
             if (MasterVolume.SongVolume > 0)
             {
-                MasterVolume.SongVolume -= fadeSpeed * (float)Core.TimeElapsed;
+                MasterVolume.SongVolume -= fadeSpeed * Core.TimeElapsed;
                 return;
             }
             else
@@ -274,7 +274,7 @@ namespace TinyBarbarianDX
 
             if (MasterVolume.SongVolume > 0)
             {
-                MasterVolume.SongVolume -= fadeSpeed * (float)Core.TimeElapsed;
+                MasterVolume.SongVolume -= fadeSpeed * Core.TimeElapsed;
                 return;
             }
             else
@@ -373,82 +373,82 @@ namespace TinyBarbarianDX
 
         public void Load(ContentManager Content)
         {
-            tinySword1 = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/3 sword swing overhead"); 
-            tinySword2 = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/4 sword swing baseball"); 
-            tinySword3 = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/6 sword swing overhead slam"); 
-            forwardSlash = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/5 sword swing forward charge"); 
-            spinningSlash = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/7 sword swing aerial spin"); 
-            tinyImpact = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/8 elbow drop impact v2"); 
-            tinyHit = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/9 player hit"); 
-            tinyDead = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/dead1"); 
-            tinyJump = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/1 jump 1"); 
-            tinyLand = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/2 jump landing 2 v2");
-            food = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/food");
-            coin = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/52 coin");
-            diamond = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/54 diamond pickup");
+            tinySword1 = Content.Load<SoundEffect>("ad/SFX/3 sword swing overhead"); 
+            tinySword2 = Content.Load<SoundEffect>("ad/SFX/4 sword swing baseball"); 
+            tinySword3 = Content.Load<SoundEffect>("ad/SFX/6 sword swing overhead slam"); 
+            forwardSlash = Content.Load<SoundEffect>("ad/SFX/5 sword swing forward charge"); 
+            spinningSlash = Content.Load<SoundEffect>("ad/SFX/7 sword swing aerial spin"); 
+            tinyImpact = Content.Load<SoundEffect>("ad/SFX/8 elbow drop impact v2"); 
+            tinyHit = Content.Load<SoundEffect>("ad/SFX/9 player hit"); 
+            tinyDead = Content.Load<SoundEffect>("ad/SFX/dead1"); 
+            tinyJump = Content.Load<SoundEffect>("ad/SFX/1 jump 1"); 
+            tinyLand = Content.Load<SoundEffect>("ad/SFX/2 jump landing 2 v2");
+            food = Content.Load<SoundEffect>("ad/SFX/food");
+            coin = Content.Load<SoundEffect>("ad/SFX/52 coin");
+            diamond = Content.Load<SoundEffect>("ad/SFX/54 diamond pickup");
 
-            titleSwordStab = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/69 sword stabs title v2"); 
-            titleSwordLock = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/58 title screen sword lock"); 
+            titleSwordStab = Content.Load<SoundEffect>("ad/SFX/69 sword stabs title v2"); 
+            titleSwordLock = Content.Load<SoundEffect>("ad/SFX/58 title screen sword lock"); 
 
-            menuSound = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/61 menu move selector");
-            menuPick = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/62 menu make selection v2");
-            pauseSound = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/60 pause");
-            titleBattleSounds = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/63 title screen battle ambience");
-            treeSounds = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/64 tied to tree ambience v2");
-            haremSounds = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/65 bath harem ambience"); 
-            preWizSounds = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/67 pre-wizard boss ambience");
+            menuSound = Content.Load<SoundEffect>("ad/SFX/61 menu move selector");
+            menuPick = Content.Load<SoundEffect>("ad/SFX/62 menu make selection v2");
+            pauseSound = Content.Load<SoundEffect>("ad/SFX/60 pause");
+            titleBattleSounds = Content.Load<SoundEffect>("ad/SFX/63 title screen battle ambience");
+            treeSounds = Content.Load<SoundEffect>("ad/SFX/64 tied to tree ambience v2");
+            haremSounds = Content.Load<SoundEffect>("ad/SFX/65 bath harem ambience"); 
+            preWizSounds = Content.Load<SoundEffect>("ad/SFX/67 pre-wizard boss ambience");
 
-            elevatorGear = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/59 elevator gears rumbling"); 
-            elevatorStart = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/57 elevator start stop");
-            runningWater = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/56 running water faucet"); 
-            drip = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/55 water drip 2"); 
+            elevatorGear = Content.Load<SoundEffect>("ad/SFX/59 elevator gears rumbling"); 
+            elevatorStart = Content.Load<SoundEffect>("ad/SFX/57 elevator start stop");
+            runningWater = Content.Load<SoundEffect>("ad/SFX/56 running water faucet"); 
+            drip = Content.Load<SoundEffect>("ad/SFX/55 water drip 2"); 
 
-            fallDownHole = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/32 falling down hole"); 
-            palaceExplode = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/58 palace being destroyed"); 
-            enemyHit = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/11 enemy hit 2 louder");
-            attackDeflected = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/12 attack deflected");
-            magicDeflected = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/12 attack deflect (magic)");
+            fallDownHole = Content.Load<SoundEffect>("ad/SFX/32 falling down hole"); 
+            palaceExplode = Content.Load<SoundEffect>("ad/SFX/58 palace being destroyed"); 
+            enemyHit = Content.Load<SoundEffect>("ad/SFX/11 enemy hit 2 louder");
+            attackDeflected = Content.Load<SoundEffect>("ad/SFX/12 attack deflected");
+            magicDeflected = Content.Load<SoundEffect>("ad/SFX/12 attack deflect (magic)");
 
-            smashBlock = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/51 smashing wall block");
-            bombSplode = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/48 bomb explosion"); 
-            dropBlockFall = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/49 drop block falling"); 
-            dropBlockBreak = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/50 drop block breaking"); 
+            smashBlock = Content.Load<SoundEffect>("ad/SFX/51 smashing wall block");
+            bombSplode = Content.Load<SoundEffect>("ad/SFX/48 bomb explosion"); 
+            dropBlockFall = Content.Load<SoundEffect>("ad/SFX/49 drop block falling"); 
+            dropBlockBreak = Content.Load<SoundEffect>("ad/SFX/50 drop block breaking"); 
 
-            vulturePeck = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/13 vulture peck v2");
-            vultureFlail = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/72 vulture cutscene v5"); 
-            vultureCall = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/15 vulture call"); 
-            vultureExplode = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/16 vulture explodes to turkey");
-            chainStruggle = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/14 chains struggle"); 
-            chainBreak = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/17 chain break");
-            cobraSpit = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/19 cobra spit");
-            blowGun = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/20 blowgun"); 
-            dirtWhip = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/21 dirtboss whip attack v2");
-            dirtLaugh = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/22 dirtboss laugh");
-            dirtWhistle = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/24 dirtboss whistle");
-            dirtBomb = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/23 dirtboss throw bomb");
-            eyeLaser = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/18 firing eye laser"); 
-            fanaticCharge = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/25 fanatic magic charge v2");
-            fanaticLaunch = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/26 fanatic launch magic"); 
-            grabbyHand = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/29 skeleton hand grab 4");
-            redSnakeHiss = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/19 cobra spit");
+            vulturePeck = Content.Load<SoundEffect>("ad/SFX/13 vulture peck v2");
+            vultureFlail = Content.Load<SoundEffect>("ad/SFX/72 vulture cutscene v5"); 
+            vultureCall = Content.Load<SoundEffect>("ad/SFX/15 vulture call"); 
+            vultureExplode = Content.Load<SoundEffect>("ad/SFX/16 vulture explodes to turkey");
+            chainStruggle = Content.Load<SoundEffect>("ad/SFX/14 chains struggle"); 
+            chainBreak = Content.Load<SoundEffect>("ad/SFX/17 chain break");
+            cobraSpit = Content.Load<SoundEffect>("ad/SFX/19 cobra spit");
+            blowGun = Content.Load<SoundEffect>("ad/SFX/20 blowgun"); 
+            dirtWhip = Content.Load<SoundEffect>("ad/SFX/21 dirtboss whip attack v2");
+            dirtLaugh = Content.Load<SoundEffect>("ad/SFX/22 dirtboss laugh");
+            dirtWhistle = Content.Load<SoundEffect>("ad/SFX/24 dirtboss whistle");
+            dirtBomb = Content.Load<SoundEffect>("ad/SFX/23 dirtboss throw bomb");
+            eyeLaser = Content.Load<SoundEffect>("ad/SFX/18 firing eye laser"); 
+            fanaticCharge = Content.Load<SoundEffect>("ad/SFX/25 fanatic magic charge v2");
+            fanaticLaunch = Content.Load<SoundEffect>("ad/SFX/26 fanatic launch magic"); 
+            grabbyHand = Content.Load<SoundEffect>("ad/SFX/29 skeleton hand grab 4");
+            redSnakeHiss = Content.Load<SoundEffect>("ad/SFX/19 cobra spit");
 
-            snakeBossCharge = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/33 snake boss charge laser v3"); 
-            snakeBossFireLaser = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/34 snake laser v2"); 
-            snakeBossEggSpit = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/35 snake boss spit egg"); 
-            snakeBossDie = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/36 snake boss dies");
+            snakeBossCharge = Content.Load<SoundEffect>("ad/SFX/33 snake boss charge laser v3"); 
+            snakeBossFireLaser = Content.Load<SoundEffect>("ad/SFX/34 snake laser v2"); 
+            snakeBossEggSpit = Content.Load<SoundEffect>("ad/SFX/35 snake boss spit egg"); 
+            snakeBossDie = Content.Load<SoundEffect>("ad/SFX/36 snake boss dies");
 
-            cannonFire = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/37 wall cannon fire"); 
-            wallDoor = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/38 wall door v2");
+            cannonFire = Content.Load<SoundEffect>("ad/SFX/37 wall cannon fire"); 
+            wallDoor = Content.Load<SoundEffect>("ad/SFX/38 wall door v2");
 
-            teleportOut = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/40 wizard teleport out v2"); 
-            teleportIn = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/41 teleport in v2"); 
-            wizSmallShot = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/42 release small magic shot");
-            wizBallOfDeath = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/43 large ball of death"); 
-            wizBowStretch = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/44 stretching bowstring"); 
-            wizBowRelease = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/45 bow release");
-            snakeArrow = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/46 snake arrow v2"); 
-            potBreak = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/31 pot break v2");; 
-            smokePoof = (SoundEffect)Content.Load<SoundEffect>("ad/SFX/smoke poof");
+            teleportOut = Content.Load<SoundEffect>("ad/SFX/40 wizard teleport out v2"); 
+            teleportIn = Content.Load<SoundEffect>("ad/SFX/41 teleport in v2"); 
+            wizSmallShot = Content.Load<SoundEffect>("ad/SFX/42 release small magic shot");
+            wizBallOfDeath = Content.Load<SoundEffect>("ad/SFX/43 large ball of death"); 
+            wizBowStretch = Content.Load<SoundEffect>("ad/SFX/44 stretching bowstring"); 
+            wizBowRelease = Content.Load<SoundEffect>("ad/SFX/45 bow release");
+            snakeArrow = Content.Load<SoundEffect>("ad/SFX/46 snake arrow v2"); 
+            potBreak = Content.Load<SoundEffect>("ad/SFX/31 pot break v2");; 
+            smokePoof = Content.Load<SoundEffect>("ad/SFX/smoke poof");
 
             MasterVolume.MasterSoundEffectVolume = Game1.instance.storedSFXVolume;
         }

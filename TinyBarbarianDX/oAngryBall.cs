@@ -341,8 +341,8 @@ namespace TinyBarbarianDX
                                 DeltaY = (TileY + 1) * TileH - CBCopy.Y1;
                             }
 
-                            float XMag = (CollisionStepMovement.X == 0) ? float.MaxValue : (float)Math.Abs(DeltaX / CollisionStepMovement.X);
-                            float YMag = (CollisionStepMovement.Y == 0) ? float.MaxValue : (float)Math.Abs(DeltaY / CollisionStepMovement.Y);
+                            float XMag = (CollisionStepMovement.X == 0) ? float.MaxValue : Math.Abs(DeltaX / CollisionStepMovement.X);
+                            float YMag = (CollisionStepMovement.Y == 0) ? float.MaxValue : Math.Abs(DeltaY / CollisionStepMovement.Y);
 
                             // Do not use X distance if colliding with wall that has tile that extends beyond wall.
                             if (CollisionStepMovement.X != 0)
@@ -476,7 +476,7 @@ namespace TinyBarbarianDX
                 Teleport = false;
                 OldLocation = Location;
             }
-            CollisionStepMovement = (Location != OldLocation) ? (Location - OldLocation) / (float)Core.NumberOfCollisionSteps : Vector2.Zero;
+            CollisionStepMovement = (Location != OldLocation) ? (Location - OldLocation) / Core.NumberOfCollisionSteps : Vector2.Zero;
         }
 
         public void Internal_Draw()

@@ -498,7 +498,7 @@ namespace TinyBarbarianDX
                                     {
                                         if (TestBox.Y2 - CollisionStepMovement.Y <= Y * TileHeight)
                                         {
-                                            float LocX = Location.X - (CollisionStepMovement.X / (float)CollisionStepMovement.Y * (TestBox.Y2 - Y * TileHeight));
+                                            float LocX = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y * (TestBox.Y2 - Y * TileHeight));
                                             if (LocX + CollisionBox.X1 < (X + 1) * TileWidth && LocX + CollisionBox.X2 > X * TileWidth)
                                             {
 

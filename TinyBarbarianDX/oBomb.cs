@@ -616,7 +616,7 @@ namespace TinyBarbarianDX
                 Teleport = false;
                 OldLocation = Location;
             }
-            CollisionStepMovement = ((!(Location != OldLocation)) ? Vector2.Zero : ((Location - OldLocation) / (float)Core.NumberOfCollisionSteps));
+            CollisionStepMovement = ((!(Location != OldLocation)) ? Vector2.Zero : ((Location - OldLocation) / Core.NumberOfCollisionSteps));
         }
 
         public void Internal_Draw()

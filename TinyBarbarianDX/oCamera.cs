@@ -687,7 +687,7 @@ namespace TinyBarbarianDX
                 OldLocation = Location;
             }
 
-            CollisionStepMovement = Location != OldLocation ? (Location - OldLocation) / (float)Core.NumberOfCollisionSteps : Vector2.Zero;
+            CollisionStepMovement = Location != OldLocation ? (Location - OldLocation) / Core.NumberOfCollisionSteps : Vector2.Zero;
         }
 
         public void Internal_Draw()

@@ -250,8 +250,8 @@ namespace TinyBarbarianDX
                     }
                     else
                     {
-                        vspeed = -Math.Abs((float)hspeed * 0.6f);
-                        hspeed = (float)hspeed * 0.2f;
+                        vspeed = -Math.Abs(hspeed * 0.6f);
+                        hspeed = hspeed * 0.2f;
                         hitBounce = true;
                     }
                 }
@@ -345,8 +345,8 @@ namespace TinyBarbarianDX
             {
                 if (hit)
                 {
-                    vspeed = -Math.Abs((float)hspeed * 0.5f);
-                    hspeed = -(float)hspeed * 0.1f;
+                    vspeed = -Math.Abs(hspeed * 0.5f);
+                    hspeed = -hspeed * 0.1f;
                     hitBounce = true;
                 }
                 else
@@ -892,8 +892,8 @@ namespace TinyBarbarianDX
                                     {
                                         YOverlap = ((y + 1) * TileHeight) - TempBox.Y1;
                                     }
-                                    float XCollisionTime = CollisionStepMovement.X == 0 ? float.MaxValue : (float)Math.Abs(XOverlap / (float)CollisionStepMovement.X);
-                                    float YCollisionTime = CollisionStepMovement.Y == 0 ? float.MaxValue : (float)Math.Abs(YOverlap / (float)CollisionStepMovement.Y);
+                                    float XCollisionTime = CollisionStepMovement.X == 0 ? float.MaxValue : Math.Abs(XOverlap / CollisionStepMovement.X);
+                                    float YCollisionTime = CollisionStepMovement.Y == 0 ? float.MaxValue : Math.Abs(YOverlap / CollisionStepMovement.Y);
 
                                     if (CollisionStepMovement.X != 0)
                                     {
@@ -1022,7 +1022,7 @@ namespace TinyBarbarianDX
                 Teleport = false;
                 OldLocation = Location;
             }
-            CollisionStepMovement = (Location != OldLocation) ? ((Location - OldLocation) / (float)Core.NumberOfCollisionSteps) : Vector2.Zero;
+            CollisionStepMovement = (Location != OldLocation) ? ((Location - OldLocation) / Core.NumberOfCollisionSteps) : Vector2.Zero;
         }
 
         public void Internal_Draw()

@@ -646,7 +646,7 @@ namespace TinyBarbarianDX
                 OldLocation = Location;
             }
             CollisionStepMovement = Location != OldLocation
-                ? (Location - OldLocation) / (float)Core.NumberOfCollisionSteps
+                ? (Location - OldLocation) / Core.NumberOfCollisionSteps
                 : Vector2.Zero;
         }
 

@@ -1049,12 +1049,12 @@ namespace TinyBarbarianDX
 				this.Teleport = false;
 				this.OldLocation = this.Location;
 			}
-			this.CollisionStepMovement = ((this.Location != this.OldLocation) ? ((this.Location - this.OldLocation) / (float)Core.NumberOfCollisionSteps) : Vector2.Zero);
+			this.CollisionStepMovement = ((this.Location != this.OldLocation) ? ((this.Location - this.OldLocation) / Core.NumberOfCollisionSteps) : Vector2.Zero);
 		}
 
 		public void Internal_Draw()
 		{
-			Display.LocalLocation = new Vector2?(this.Location);
+			Display.LocalLocation = this.Location;
 			this.Draw();
 		}
 

@@ -437,7 +437,7 @@ namespace TinyBarbarianDX
 			// update collision step movement
 			CollisionStepMovement = (Location != OldLocation
 				// in step distrabution movement
-				? ((Location - OldLocation) / (float)Core.NumberOfCollisionSteps)
+				? ((Location - OldLocation) / Core.NumberOfCollisionSteps)
 				// no movement on a collision
 				: (Vector2.Zero)); // same as new Vector2(0f, 0f)
 		}

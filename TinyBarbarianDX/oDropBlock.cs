@@ -574,7 +574,7 @@ namespace TinyBarbarianDX
             this.CollisionStepMovement =
                 (this.Location != this.OldLocation) ?
                 (this.Location - this.OldLocation) /
-                (float)Core.NumberOfCollisionSteps :
+                Core.NumberOfCollisionSteps :
                 Vector2.Zero;
         }
 

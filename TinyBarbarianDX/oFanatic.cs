@@ -1020,7 +1020,7 @@ namespace TinyBarbarianDX
             }
             CollisionStepMovement =
                 (Location != OldLocation) ?
-                (Location - OldLocation) / (float)Core.NumberOfCollisionSteps :
+                (Location - OldLocation) / Core.NumberOfCollisionSteps :
                 Vector2.Zero;
         }
 

@@ -449,7 +449,7 @@ namespace TinyBarbarianDX
 
             //Compute the movement to do during the collision step per collision
             if (Location != OldLocation)
-                CollisionStepMovement = (Location - OldLocation) / (float)Core.NumberOfCollisionSteps;
+                CollisionStepMovement = (Location - OldLocation) / Core.NumberOfCollisionSteps;
             else
                 CollisionStepMovement = Vector2.Zero;
         }

@@ -642,7 +642,7 @@ namespace TinyBarbarianDX
                 Teleport = false;
                 OldLocation = Location;
             }
-            CollisionStepMovement = Location != OldLocation ? (Location - OldLocation) / (float)Core.NumberOfCollisionSteps : Vector2.Zero;
+            CollisionStepMovement = Location != OldLocation ? (Location - OldLocation) / Core.NumberOfCollisionSteps : Vector2.Zero;
         }
 
 

@@ -870,7 +870,7 @@ public struct oGnome : IGameObject<oGnome>
 				OldLocation = Location;
 			}
 
-			CollisionStepMovement = (Location != OldLocation ? (Location - OldLocation) / (float)Core.NumberOfCollisionSteps : Vector2.Zero);
+			CollisionStepMovement = (Location != OldLocation ? (Location - OldLocation) / Core.NumberOfCollisionSteps : Vector2.Zero);
 		}
 
 		public void Internal_Draw()

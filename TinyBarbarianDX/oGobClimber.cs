@@ -77,7 +77,7 @@ public struct oGobClimber : IGameObject<oGobClimber>
     
     private void Update()
     {
-        this.time = (float)Core.TimeElapsed;
+        this.time = Core.TimeElapsed;
         
         handled = false;
         
@@ -332,8 +332,8 @@ public struct oGobClimber : IGameObject<oGobClimber>
                             ydist = ((TileY + 1) * TileHeight) - Box.Y1;
                         }
                         
-                        float TimeX = CollisionStepMovement.X == 0 ? (float)float.MaxValue : Math.Abs(xdist / CollisionStepMovement.X);
-                        float TimeY = CollisionStepMovement.Y == 0 ? (float)float.MaxValue : Math.Abs(ydist / CollisionStepMovement.Y);
+                        float TimeX = CollisionStepMovement.X == 0 ? float.MaxValue : Math.Abs(xdist / CollisionStepMovement.X);
+                        float TimeY = CollisionStepMovement.Y == 0 ? float.MaxValue : Math.Abs(ydist / CollisionStepMovement.Y);
                         
                         //Make sure this tile doesn't have a solid tile in the way.
                         if(CollisionStepMovement.X != 0)

@@ -278,19 +278,19 @@ namespace TinyBarbarianDX
                 return;
 
             if (GameObject.GetType() == typeof(oSwordBox) &&
-                Game1.instance.swordBoxCollection.GameObjectsList[(int)ObjectIndex].hurtful &&
-                hitNum != Game1.instance.swordBoxCollection.GameObjectsList[(int)ObjectIndex].attackNum && 
+                Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].hurtful &&
+                hitNum != Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].attackNum && 
                 !dead)
             {
-                hspeed = Game1.instance.swordBoxCollection.GameObjectsList[(int)ObjectIndex].power.X *
+                hspeed = Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].power.X *
                 (Location.X > Game1.instance.tinyBCollection.GameObjectsList[0].Location.X ? 1 : -1) + resistX *
                 (Location.X > Game1.instance.tinyBCollection.GameObjectsList[0].Location.X ? 1 : -1);
-                vspeed = Game1.instance.swordBoxCollection.GameObjectsList[(int)ObjectIndex].power.Y + resistY;
-                hitNum = Game1.instance.swordBoxCollection.GameObjectsList[(int)ObjectIndex].attackNum;
+                vspeed = Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].power.Y + resistY;
+                hitNum = Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].attackNum;
 
-                Vector2 StarLoc = Game1.instance.GetStarLoc(Game1.instance.swordBoxCollection.GameObjectsList[(int)ObjectIndex].Location,
+                Vector2 StarLoc = Game1.instance.GetStarLoc(Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].Location,
                                                             Location,
-                                                            Game1.instance.swordBoxCollection.GameObjectsList[(int)ObjectIndex].CollisionBox,
+                                                            Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].CollisionBox,
                                                             CollisionBox);
                 oHitStar star = default(oHitStar);
                 star.Location = StarLoc;
@@ -298,8 +298,8 @@ namespace TinyBarbarianDX
                 Game1.SFX.Play(Game1.SFX.enemyHit);
                 hit = true;
                 isBullet = false;
-                hp -= Game1.instance.swordBoxCollection.GameObjectsList[(int)ObjectIndex].sDamage;
-                Game1.instance.swordBoxCollection.GameObjectsList[(int)ObjectIndex].hitSomething = true;
+                hp -= Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].sDamage;
+                Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].hitSomething = true;
                 if (points > 0 && hp <= 0)
                 {
                     Game1.instance.currentScore += points;
@@ -315,41 +315,41 @@ namespace TinyBarbarianDX
 
             if (GameObject.GetType() == typeof(oTinyB) &&
                 !hit && hp > 0 &&
-                !Game1.instance.tinyBCollection.GameObjectsList[(int)ObjectIndex].invincible &&
-                !Game1.instance.tinyBCollection.GameObjectsList[(int)ObjectIndex].hit &&
-                !Game1.instance.tinyBCollection.GameObjectsList[(int)ObjectIndex].dead)
+                !Game1.instance.tinyBCollection.GameObjectsList[ObjectIndex].invincible &&
+                !Game1.instance.tinyBCollection.GameObjectsList[ObjectIndex].hit &&
+                !Game1.instance.tinyBCollection.GameObjectsList[ObjectIndex].dead)
             {
-                Game1.instance.tinyBCollection.GameObjectsList[(int)ObjectIndex].GetHit(power, Location);
+                Game1.instance.tinyBCollection.GameObjectsList[ObjectIndex].GetHit(power, Location);
             }
             if (GameObject.GetType() == typeof(oCat) &&
                 !hit && hp > 0 &&
-                Game1.instance.catCollection.GameObjectsList[(int)ObjectIndex].ride)
+                Game1.instance.catCollection.GameObjectsList[ObjectIndex].ride)
             {
-                Game1.instance.catCollection.GameObjectsList[(int)ObjectIndex].GetHit(power, Location);
+                Game1.instance.catCollection.GameObjectsList[ObjectIndex].GetHit(power, Location);
             }
             if (GameObject.GetType() == typeof(oBee) &&
                 !hit && hp > 0 &&
-                Game1.instance.beeCollection.GameObjectsList[(int)ObjectIndex].ride)
+                Game1.instance.beeCollection.GameObjectsList[ObjectIndex].ride)
             {
-                Game1.instance.beeCollection.GameObjectsList[(int)ObjectIndex].GetHit(power, Location);
+                Game1.instance.beeCollection.GameObjectsList[ObjectIndex].GetHit(power, Location);
             }
 
             if (GameObject.GetType() == typeof(oEnemyImpact) && 
                  Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].hurtful &&
-                 impactNum != Game1.instance.enemyImpactCollection.GameObjectsList[(int)ObjectIndex].attackNum &&
-                 Game1.instance.enemyImpactCollection.GameObjectsList[(int)ObjectIndex].id != myImpact &&
+                 impactNum != Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].attackNum &&
+                 Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].id != myImpact &&
                  !Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].hurtful &&
                  !dead)
             {
-                hspeed = Game1.instance.enemyImpactCollection.GameObjectsList[(int)ObjectIndex].power.X *
-                (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[(int)ObjectIndex].Location.X ? 1 : -1) + resistX *
-                (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[(int)ObjectIndex].Location.X ? 1 : -1);
-                vspeed = Game1.instance.enemyImpactCollection.GameObjectsList[(int)ObjectIndex].power.Y + resistY;
-                impactNum = Game1.instance.enemyImpactCollection.GameObjectsList[(int)ObjectIndex].attackNum;
+                hspeed = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.X *
+                (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location.X ? 1 : -1) + resistX *
+                (Location.X > Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location.X ? 1 : -1);
+                vspeed = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].power.Y + resistY;
+                impactNum = Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].attackNum;
 
-                Vector2 StarLoc = Game1.instance.GetStarLoc(Game1.instance.enemyImpactCollection.GameObjectsList[(int)ObjectIndex].Location,
+                Vector2 StarLoc = Game1.instance.GetStarLoc(Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].Location,
                                                             Location,
-                                                            Game1.instance.enemyImpactCollection.GameObjectsList[(int)ObjectIndex].CollisionBox,
+                                                            Game1.instance.enemyImpactCollection.GameObjectsList[ObjectIndex].CollisionBox,
                                                             CollisionBox);
                 oHitStar star = default(oHitStar);
                 star.Location = StarLoc;

@@ -257,8 +257,8 @@ namespace TinyBarbarianDX
                     // Check the tiles and resolve collisions.
                     for (int i = 0; i < TilesChecked && ContinueCollisionCheck != false; i++)
                     {
-                        int TileX = (int)Core.TilesToCheck[i].X;
-                        int TileY = (int)Core.TilesToCheck[i].Y;
+                        int TileX = Core.TilesToCheck[i].X;
+                        int TileY = Core.TilesToCheck[i].Y;
 
                         // Make sure we're not checking open space.
                         if (TileMap.Map[TileX, TileY].TileID == cTileMap.BLANK_TILE)

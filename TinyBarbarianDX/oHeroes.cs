@@ -2094,7 +2094,7 @@ heroNum = 0;
     Teleport = false;
     OldLocation = Location;
    }
-   CollisionStepMovement = Location != OldLocation ? (Location - OldLocation) / (float)Core.NumberOfCollisionSteps : Vector2.Zero;
+   CollisionStepMovement = Location != OldLocation ? (Location - OldLocation) / Core.NumberOfCollisionSteps : Vector2.Zero;
   }
   public void Internal_Draw(){
    Display.LocalLocation = Location;

@@ -212,10 +212,10 @@ namespace TinyBarbarianDX
                             dust.sheet = Game1.instance.objects16x16;
                             dust.spriteSeq = 11;
                             dust.angle = Core.RandomFloat(-10, 70);
-                            dust.speed = (float)Core.RandomFloat(40, 60) * scale;
-                            dust.gravity = (float)Core.RandomFloat(-160, -130) * scale;
+                            dust.speed = Core.RandomFloat(40, 60) * scale;
+                            dust.gravity = Core.RandomFloat(-160, -130) * scale;
                             dust.alpha = 275;
-                            dust.alphaDecay = (float)Core.RandomFloatRange(250, 350);
+                            dust.alphaDecay = Core.RandomFloatRange(250, 350);
                             var particle = Core.GameObjects.AddGameObject(ref dust, Layer);
                             Game1.instance.particleCollection.GameObjectsList[particle].sprite.HorzFlip = Core.RandomChance(50);
                             Game1.instance.particleCollection.GameObjectsList[particle].sprite.VertFlip = Core.RandomChance(50);
@@ -408,7 +408,7 @@ namespace TinyBarbarianDX
                         dust.vspeed = Core.RandomFloat(-100, -70) * scale;
                         dust.gravity = 500 * scale;
                         dust.alpha = 400;
-                        dust.alphaDecay = (float)Core.RandomFloatRange(300, 400);
+                        dust.alphaDecay = Core.RandomFloatRange(300, 400);
                         var particle = Core.GameObjects.AddGameObject(ref dust, Layer);
                         Game1.instance.particleCollection.GameObjectsList[particle].sprite.HorzFlip = Core.RandomChance(50);
                         Game1.instance.particleCollection.GameObjectsList[particle].sprite.VertFlip = Core.RandomChance(50);
@@ -420,9 +420,9 @@ namespace TinyBarbarianDX
                         dust.sheet = Game1.instance.objects16x16;
                         dust.spriteSeq = 11;
                         dust.angle = 210 + 15 * i;
-                        dust.speed = (float)Core.RandomFloat(30, 45) * scale;
+                        dust.speed = Core.RandomFloat(30, 45) * scale;
                         dust.alpha = 200;
-                        dust.alphaDecay = (float)Core.RandomFloatRange(340, 380);
+                        dust.alphaDecay = Core.RandomFloatRange(340, 380);
                         var particle = Core.GameObjects.AddGameObject(ref dust, Layer);
                         Game1.instance.particleCollection.GameObjectsList[particle].sprite.HorzFlip = Core.RandomChance(50);
                         Game1.instance.particleCollection.GameObjectsList[particle].sprite.VertFlip = Core.RandomChance(50);
@@ -815,7 +815,7 @@ namespace TinyBarbarianDX
 
             CollisionStepMovement =
                 ((Location != OldLocation) ?
-                    (Location - OldLocation) / (float)Core.NumberOfCollisionSteps :
+                    (Location - OldLocation) / Core.NumberOfCollisionSteps :
                     Vector2.Zero);
         }
         public void Internal_Draw()

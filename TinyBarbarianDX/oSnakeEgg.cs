@@ -354,8 +354,8 @@ namespace TinyBarbarianDX
                                 if (CollisionStepMovement.Y > 0) TileOffsetY = -(BoundingBox.Y2 - TileY * TileHeight);
                                 else TileOffsetY = (TileY + 1) * TileHeight - BoundingBox.Y1;
 
-                                float Left = CollisionStepMovement.X == 0 ? float.MaxValue : (float)Math.Abs(TileOffsetX / CollisionStepMovement.X);
-                                float Right = CollisionStepMovement.Y == 0 ? float.MaxValue : (float)Math.Abs(TileOffsetY / CollisionStepMovement.Y);
+                                float Left = CollisionStepMovement.X == 0 ? float.MaxValue : Math.Abs(TileOffsetX / CollisionStepMovement.X);
+                                float Right = CollisionStepMovement.Y == 0 ? float.MaxValue : Math.Abs(TileOffsetY / CollisionStepMovement.Y);
 
                                 if (CollisionStepMovement.X != 0)
                                 {

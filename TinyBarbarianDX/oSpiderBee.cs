@@ -1080,8 +1080,8 @@ namespace TinyBarbarianDX
                             float XSubtract = CollisionStepMovement.X > 0.0f ? -(LocalCollisionBoundingBox.X2 - (XIndex * TileWidth)) : ((XIndex + 1) * TileWidth) - LocalCollisionBoundingBox.X1;
                             float YSubtract = CollisionStepMovement.Y > 0.0f ? -(LocalCollisionBoundingBox.Y2 - (YIndex * TileHeight)) : ((YIndex + 1) * TileHeight) - LocalCollisionBoundingBox.Y1;
 
-                            float XTime = CollisionStepMovement.X == 0.0f ? float.MaxValue : (float)Math.Abs(XSubtract / CollisionStepMovement.X);
-                            float YTime = CollisionStepMovement.Y == 0.0f ? float.MaxValue : (float)Math.Abs(YSubtract / CollisionStepMovement.Y);
+                            float XTime = CollisionStepMovement.X == 0.0f ? float.MaxValue : Math.Abs(XSubtract / CollisionStepMovement.X);
+                            float YTime = CollisionStepMovement.Y == 0.0f ? float.MaxValue : Math.Abs(YSubtract / CollisionStepMovement.Y);
                             eTileSolidity TileIdentifier;
 
                             // check to see if we need to revert
@@ -1194,7 +1194,7 @@ namespace TinyBarbarianDX
             }
 
 
-            CollisionStepMovement = (Location != OldLocation) ? ((Location - OldLocation) / (float)Core.NumberOfCollisionSteps) : Vector2.Zero;
+            CollisionStepMovement = (Location != OldLocation) ? ((Location - OldLocation) / Core.NumberOfCollisionSteps) : Vector2.Zero;
         }
         public void Internal_Draw()
         {

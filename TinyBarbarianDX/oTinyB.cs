@@ -1871,7 +1871,7 @@ namespace TinyBarbarianDX
             }
 
             // only find collision step movement if they Location does not match the Old Location (gameobject moved)
-            CollisionStepMovement = Location != OldLocation ? (Location - OldLocation) / (float)Core.NumberOfCollisionSteps : Vector2.Zero;
+            CollisionStepMovement = Location != OldLocation ? (Location - OldLocation) / Core.NumberOfCollisionSteps : Vector2.Zero;
         }
 
         public void Internal_Draw()

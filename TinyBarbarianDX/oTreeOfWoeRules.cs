@@ -1002,7 +1002,7 @@ namespace TinyBarbarianDX
 
             if (nextLevel == false && Game1.instance.tinyBCollection.GameObjectsList[0].hp > 0 && Game1.instance.tinyBCollection.GameObjectsList[0].freezeControls == false && Game1.instance.showHealth == true && Game1.instance.currentLevelName != "pal_Z2")
             {
-                Game1.instance.myGameTime += (float)time;
+                Game1.instance.myGameTime += time;
             }
 
             Vector2 tBLoc = Game1.instance.tinyBCollection.GameObjectsList[0].Location;
@@ -1012,46 +1012,46 @@ namespace TinyBarbarianDX
                 if (deadTime >= 1.5) { nextLevel = true; slowFadeOut = true; }
             }
 
-            Game1.instance.camSpeed.X = (Game1.instance.mainCamera.CameraPosition.X - Game1.instance.camOldLocation.X) / (float)time;
+            Game1.instance.camSpeed.X = (Game1.instance.mainCamera.CameraPosition.X - Game1.instance.camOldLocation.X) / time;
             Game1.instance.camOldLocation = Game1.instance.mainCamera.CameraPosition;
 
             if (Game1.instance.currentLevelName == "Pal_X" || Game1.instance.currentLevelName == "dun_g2")
             {
                 Game1.instance.myLevel.Layers[8].LayerScrollRate.X = 1;
-                Game1.instance.myLevel.Layers[8].LayerPosition.X += (40f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * (float)time;
+                Game1.instance.myLevel.Layers[8].LayerPosition.X += (40f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * time;
 
                 Game1.instance.myLevel.Layers[9].LayerScrollRate.X = 1;
-                Game1.instance.myLevel.Layers[9].LayerPosition.X += (30f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * (float)time;
+                Game1.instance.myLevel.Layers[9].LayerPosition.X += (30f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * time;
 
                 Game1.instance.myLevel.Layers[10].LayerScrollRate.X = 1;
-                Game1.instance.myLevel.Layers[10].LayerPosition.X += (20f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * (float)time;
+                Game1.instance.myLevel.Layers[10].LayerPosition.X += (20f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * time;
 
                 Game1.instance.myLevel.Layers[3].LayerScrollRate.Y = 1;
-                Game1.instance.myLevel.Layers[3].LayerPosition.Y += -100f * (float)time;
+                Game1.instance.myLevel.Layers[3].LayerPosition.Y += -100f * time;
 
                 Game1.instance.myLevel.Layers[4].LayerScrollRate.Y = 1;
-                Game1.instance.myLevel.Layers[4].LayerPosition.Y += 50f * (float)time;
+                Game1.instance.myLevel.Layers[4].LayerPosition.Y += 50f * time;
             }
 
             if (Game1.instance.currentLevelName == "dun_g")
             {
                 Game1.instance.myLevel.Layers[11].LayerScrollRate.X = 1;
-                Game1.instance.myLevel.Layers[11].LayerPosition.X += (20f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * (float)time;
+                Game1.instance.myLevel.Layers[11].LayerPosition.X += (20f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * time;
 
                 Game1.instance.myLevel.Layers[9].LayerScrollRate.X = 1;
-                Game1.instance.myLevel.Layers[9].LayerPosition.X += (40f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * (float)time;
+                Game1.instance.myLevel.Layers[9].LayerPosition.X += (40f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * time;
 
                 Game1.instance.myLevel.Layers[10].LayerScrollRate.X = 1;
-                Game1.instance.myLevel.Layers[10].LayerPosition.X += (30f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * (float)time;
+                Game1.instance.myLevel.Layers[10].LayerPosition.X += (30f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * time;
             }
 
             if (Game1.instance.currentLevelName == "Pal_Z" || Game1.instance.currentLevelName == "pal_Z2" || Game1.instance.currentLevelName == "pal_Z3")
             {
                 Game1.instance.myLevel.Layers[Game1.instance.myLevel.Layers.NumberOfItems - 2].LayerScrollRate.X = 1;
-                Game1.instance.myLevel.Layers[Game1.instance.myLevel.Layers.NumberOfItems - 2].LayerPosition.X += (30f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * (float)time;
+                Game1.instance.myLevel.Layers[Game1.instance.myLevel.Layers.NumberOfItems - 2].LayerPosition.X += (30f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * time;
 
                 Game1.instance.myLevel.Layers[Game1.instance.myLevel.Layers.NumberOfItems - 3].LayerScrollRate.X = 1;
-                Game1.instance.myLevel.Layers[Game1.instance.myLevel.Layers.NumberOfItems - 3].LayerPosition.X += (20f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * (float)time;
+                Game1.instance.myLevel.Layers[Game1.instance.myLevel.Layers.NumberOfItems - 3].LayerPosition.X += (20f + (Layer.TileMap.Width > 27 ? Game1.instance.camSpeed.X : 0f)) * time;
             }
             else if (Game1.instance.myLevel.Layers.NumberOfItems >= 7 && Game1.instance.myLevel.Layers[Game1.instance.myLevel.Layers.NumberOfItems - 5].TileMap.TileSet == Core.TileSets["Woe_CloudsMts"] && Game1.instance.currentLevelName != "Pal_J")
             {
@@ -1995,7 +1995,7 @@ namespace TinyBarbarianDX
 
                     if (towerLoc.Y > 50 * 2 * 8 && Game1.instance.ambient != null)
                     {
-                        Game1.instance.ambient.Volume = MathHelper.Clamp(((float)Game1.instance.ambient.Volume) - time / 1.5f, 0f, 1f);
+                        Game1.instance.ambient.Volume = MathHelper.Clamp((Game1.instance.ambient.Volume) - time / 1.5f, 0f, 1f);
                     }
                 }
 
@@ -2169,8 +2169,8 @@ i <= (CollisionStepMovement.X <= 0 ? rightTile : rightTile - 1); i++)
                             {
                                 float xMove = CollisionStepMovement.X > 0 ? -(myColBox.X2 - (myX * w)) : ((myX + 1) * w) - myColBox.X1;
                                 float yMove = CollisionStepMovement.Y > 0 ? -(myColBox.Y2 - (myY * h)) : ((myY + 1) * h) - myColBox.Y1;
-                                float xTime = CollisionStepMovement.X == 0 ? float.MaxValue : (float)Math.Abs(xMove / CollisionStepMovement.X);
-                                float yTime = CollisionStepMovement.Y == 0 ? float.MaxValue : (float)Math.Abs(yMove / CollisionStepMovement.Y);
+                                float xTime = CollisionStepMovement.X == 0 ? float.MaxValue : Math.Abs(xMove / CollisionStepMovement.X);
+                                float yTime = CollisionStepMovement.Y == 0 ? float.MaxValue : Math.Abs(yMove / CollisionStepMovement.Y);
                                 if (CollisionStepMovement.X != 0)
                                 {
                                     if (CollisionStepMovement.Y > 0)

@@ -717,7 +717,7 @@ namespace TinyBarbarianDX
                 OldLocation = Location;
             }
 
-            CollisionStepMovement = (Location != OldLocation ? (Location - OldLocation) / (float)Core.NumberOfCollisionSteps : Vector2.Zero);
+            CollisionStepMovement = (Location != OldLocation ? (Location - OldLocation) / Core.NumberOfCollisionSteps : Vector2.Zero);
         }
         public void Internal_Draw() { Display.LocalLocation = Location; Draw(); }
         public void Internal_Collide<U>(ref U GameObject, int ObjectIndex) where U : struct, IGameObject<U> { this.Collide<U>(ref GameObject, ObjectIndex); }

@@ -74,7 +74,7 @@ namespace TinyBarbarianDX
             sprite = new cSprite();
             sprite.Init(Game1.instance.vulture, 0f, 0f, 2);
             alpha = 3f;
-            scale = (int)Game1.instance.scale;
+            scale = Game1.instance.scale;
             hitNum = -1;
             impactNum = -1;
             hp = 2;
@@ -604,7 +604,7 @@ namespace TinyBarbarianDX
                 OldLocation = Location;
             }
 
-            CollisionStepMovement = Location != OldLocation ? (Location - OldLocation) / (float)Core.NumberOfCollisionSteps : Vector2.Zero;
+            CollisionStepMovement = Location != OldLocation ? (Location - OldLocation) / Core.NumberOfCollisionSteps : Vector2.Zero;
         } // void Internal_UpdateWithCollisions()
 
         public void Internal_Draw()

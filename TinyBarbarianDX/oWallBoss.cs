@@ -747,7 +747,7 @@ namespace TinyBarbarianDX
           }
 
           if (Location != OldLocation)
-            CollisionStepMovement = (Location - OldLocation) / (float)Core.NumberOfCollisionSteps;
+            CollisionStepMovement = (Location - OldLocation) / Core.NumberOfCollisionSteps;
           else
             CollisionStepMovement = Vector2.Zero;
         }

@@ -101,11 +101,11 @@ namespace TinyBarbarianDX
                     newPiece.Location = starLoc;
                     newPiece.sheet = Game1.instance.objects16x16;
                     newPiece.spriteSeq = (int)(Core.RandomFloat(21f, (21f + 2.99f))); ;
-                    newPiece.hspeed = ((Core.RandomFloat((float)-60f, (float)60f))) * scale * (Core.RandomChance(50) ? 1 : -1);
-                    newPiece.vspeed = ((Core.RandomFloat((float)-100f, (float)-70f))) * scale;
+                    newPiece.hspeed = ((Core.RandomFloat(-60f, 60f))) * scale * (Core.RandomChance(50) ? 1 : -1);
+                    newPiece.vspeed = ((Core.RandomFloat(-100f, -70f))) * scale;
                     newPiece.gravity = ((500)) * scale;
                     newPiece.alpha = 400;
-                    newPiece.alphaDecay = (Core.RandomFloatRange((float)260f, (float)300f));
+                    newPiece.alphaDecay = (Core.RandomFloatRange(260f, 300f));
                     int id = Core.GameObjects.AddGameObject<pParticle>(ref newPiece, Layer);
                     Game1.instance.particleCollection.GameObjectsList[id].sprite.HorzFlip = Core.RandomChance(50);
                     Game1.instance.particleCollection.GameObjectsList[id].sprite.VertFlip = Core.RandomChance(50);
@@ -123,10 +123,10 @@ namespace TinyBarbarianDX
                         newPiece.sheet = Game1.instance.objects16x16;
                         newPiece.spriteSeq = 18 + i;
                         newPiece.hspeed = -50 + i * 50;
-                        newPiece.vspeed = ((Core.RandomFloat((float)-100f, (float)-70f))) * scale;
+                        newPiece.vspeed = ((Core.RandomFloat(-100f, -70f))) * scale;
                         newPiece.gravity = ((500)) * scale;
                         newPiece.alpha = 400;
-                        newPiece.alphaDecay = (Core.RandomFloatRange((float)260f, (float)300f));
+                        newPiece.alphaDecay = (Core.RandomFloatRange(260f, 300f));
                         Core.GameObjects.AddGameObject<pParticle>(ref newPiece, Layer);
                     }
                 }

@@ -556,7 +556,7 @@ namespace TinyBarbarianDX
 
                                         oReflectHomingShot shot = new oReflectHomingShot();
                                         shot.Location = new Vector2(Location.X - 6 * scale * facing, Location.Y - 32 * scale);
-                                        shot.angle = (float)MathHelper.ToDegrees((float)Math.Atan2(playerLoc.Y - 9 * scale - shot.Location.Y, playerLoc.X - shot.Location.X));
+                                        shot.angle = MathHelper.ToDegrees((float)Math.Atan2(playerLoc.Y - 9 * scale - shot.Location.Y, playerLoc.X - shot.Location.X));
                                         shot.turnRate = 45;
                                         shot.CollisionBox = new BoundingBox2D(-6 * scale, -6 * scale, 6 * scale, 6 * scale);
                                         shot.sheet = Game1.instance.objects32x32;
@@ -581,7 +581,7 @@ namespace TinyBarbarianDX
                                             Game1.instance.reflectHomingCollection.GameObjectsList[myShot].launched = true;
                                             Game1.instance.reflectHomingCollection.GameObjectsList[myShot].speed = 200 * scale;
                                             Game1.instance.reflectHomingCollection.GameObjectsList[myShot].reflectable = true;
-                                            Game1.instance.reflectHomingCollection.GameObjectsList[myShot].angle = (float)MathHelper.ToDegrees((float)Math.Atan2(playerLoc.Y - 9 * scale -
+                                            Game1.instance.reflectHomingCollection.GameObjectsList[myShot].angle = MathHelper.ToDegrees((float)Math.Atan2(playerLoc.Y - 9 * scale -
                                                 Game1.instance.reflectHomingCollection.GameObjectsList[myShot].Location.Y,
                                                 playerLoc.X - Game1.instance.reflectHomingCollection.GameObjectsList[myShot].Location.X));
                                             myShot = -1;
@@ -721,7 +721,7 @@ namespace TinyBarbarianDX
 
                                                     oReflectHomingShot shot = new oReflectHomingShot();
                                                     shot.Location = new Vector2(Location.X - 6 * scale * facing, Location.Y - 32 * scale);
-                                                    shot.angle = (float)MathHelper.ToDegrees((float)Math.Atan2(playerLoc.Y - 9 * scale - shot.Location.Y, playerLoc.X - shot.Location.X));
+                                                    shot.angle = MathHelper.ToDegrees((float)Math.Atan2(playerLoc.Y - 9 * scale - shot.Location.Y, playerLoc.X - shot.Location.X));
                                                     shot.turnRate = 80;
                                                     shot.CollisionBox = new BoundingBox2D(-6 * scale, -6 * scale, 6 * scale, 6 * scale);
                                                     shot.sheet = Game1.instance.objects32x32;
@@ -749,7 +749,7 @@ namespace TinyBarbarianDX
                                                         sprite.RunAnimation(7);
                                                         Game1.instance.reflectHomingCollection.GameObjectsList[myShot].launched = true;
                                                         Game1.instance.reflectHomingCollection.GameObjectsList[myShot].speed = 60 * scale;
-                                                        Game1.instance.reflectHomingCollection.GameObjectsList[myShot].angle = (float)MathHelper.ToDegrees((float)Math.Atan2(playerLoc.Y - 9 * scale -
+                                                        Game1.instance.reflectHomingCollection.GameObjectsList[myShot].angle = MathHelper.ToDegrees((float)Math.Atan2(playerLoc.Y - 9 * scale -
                                                             Game1.instance.reflectHomingCollection.GameObjectsList[myShot].Location.Y,
                                                             playerLoc.X - Game1.instance.reflectHomingCollection.GameObjectsList[myShot].Location.X));
                                                         myShot = -1;

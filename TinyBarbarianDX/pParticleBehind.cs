@@ -398,7 +398,7 @@ namespace TinyBarbarianDX
 
             //calculate the movement required for each collision step
             this.CollisionStepMovement = (this.Location != this.OldLocation) ?
-                                         ((1.0f / (float)Core.NumberOfCollisionSteps) * (this.Location - this.OldLocation))
+                                         ((1.0f / Core.NumberOfCollisionSteps) * (this.Location - this.OldLocation))
                                          : (new Vector2(0));
         }
         public void Internal_Draw()
