@@ -76,10 +76,6 @@ namespace TinyBarbarianDX
         {
             time = Core.TimeElapsed;
 
-            var playerPos = Game1.instance.tinyBCollection.GameObjectsList[0].Location;
-
-            var xx = Math.Abs(playerPos.X - Location.X);
-            var yy = Math.Abs(playerPos.Y - Location.Y);
             handled = false;
 
             if (Keyboard.GetState().IsKeyDown(Keys.K) && Game1.instance.cheats)

@@ -100,7 +100,6 @@ namespace TinyBarbarianDX
             }
 
             CollisionBox = new BoundingBox2D(-24 * scale, -46 * scale, 24 * scale, 48 * scale);
-            BoundingBox2D bbAttack = new BoundingBox2D(-48 * scale, -48 * scale, 48 * scale, 48 * scale);
             BoundingBox2D bbImpact = new BoundingBox2D(-28 * scale, -56 * scale, 28 * scale, 49 * scale);
 
             oSwordBox temp = new oSwordBox();

@@ -619,9 +619,8 @@ namespace TinyBarbarianDX
 				if (!hit)
 				{
 					vspeed = 0;
-					int f = ((Game1.instance.tinyBCollection.GameObjectsList[0].Location.X < Location.X)
+					facing = ((Game1.instance.tinyBCollection.GameObjectsList[0].Location.X < Location.X)
 						? (-1) : (1));
-					facing = f;
 					Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].hurtful = false;
 				}
 
@@ -713,9 +712,8 @@ namespace TinyBarbarianDX
 			{
 				if (!whipping && !hit && !dead)
 				{
-					int f = ((Game1.instance.tinyBCollection.GameObjectsList[0].Location.X < Location.X)
+					facing = ((Game1.instance.tinyBCollection.GameObjectsList[0].Location.X < Location.X)
 						? (-1) : (1));
-					facing = f;
 				}
 
 				if (!active)
@@ -810,9 +808,8 @@ namespace TinyBarbarianDX
 						{
 							vspeed = -225 * scale;
 							switchSides = true;
-							int f = ((Location.X < origin.X)
-								? (1) : (-1));
-							hspeed = f * 250 * scale;
+							hspeed = ((Location.X < origin.X)
+								? (1) : (-1)) * 250 * scale;
 							gotHit = false;
 							standBomb = false;
 						}
@@ -865,9 +862,8 @@ namespace TinyBarbarianDX
 						{
 							vspeed = -225 * scale;
 							switchSides = true;
-							int f = ((Location.X < origin.X)
-								? (1) : (-1));
-							hspeed = f * 250 * scale;
+							hspeed = ((Location.X < origin.X)
+								? (1) : (-1)) * 250 * scale;
 							gotHit = false;
 							groundSteps++;
 						}
@@ -914,10 +910,8 @@ namespace TinyBarbarianDX
 
 						if (vspeed != 0)
 						{
-							int i = 180 * scale;
-							int f = ((Location.X < origin.X)
+							hspeed = 180 * scale * ((Location.X < origin.X)
 								? (1) : (-1));
-							hspeed = i * f;
 						}
 					}
 					else

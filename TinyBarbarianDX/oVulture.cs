@@ -410,9 +410,7 @@ namespace TinyBarbarianDX
                         oHitStar hitStar = new oHitStar();
                         hitStar.Location = p;
                         Core.GameObjects.AddGameObject(ref hitStar, Layer);
-                        int max, i;
-                        max = 3;
-                        for (i = 0; i < max; i++)
+                        for (int i = 0; i < 3; i++)
                         {
                             pFeather pf = new pFeather();
                             pf.Location = p;
