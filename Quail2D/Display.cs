@@ -398,11 +398,11 @@ namespace Quail2D
 
         public static bool ToggleVSync()
         {
-            var NewFullScreen = !IsVSync;
+            var NewVSync = !IsVSync;
 
             try
             {
-                GDM.SynchronizeWithVerticalRetrace = NewFullScreen;
+                GDM.SynchronizeWithVerticalRetrace = NewVSync;
                 GDM.ApplyChanges();
                 Core.SaveEngineSettings();
                 return true;
@@ -410,7 +410,7 @@ namespace Quail2D
             catch
             {
                 //Revert Back
-                GDM.SynchronizeWithVerticalRetrace = !NewFullScreen;
+                GDM.SynchronizeWithVerticalRetrace = !NewVSync;
                 return false;
             }
         }

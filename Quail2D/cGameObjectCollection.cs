@@ -300,9 +300,9 @@ namespace Quail2D
       {
          //go through all the layers.
          int PrevIndex;
-         int RegisteredGameObjects = this.LastObjectOnLayer.Length;
+         int LayerCount = this.LastObjectOnLayer.Length;
          int GameObjectIndex;
-         for (int LayerArrayIndex = 0; LayerArrayIndex < RegisteredGameObjects; LayerArrayIndex++)
+         for (int LayerArrayIndex = 0; LayerArrayIndex < LayerCount; LayerArrayIndex++)
          {
             //back iterate through the list, removing each object in order indicated by the linked list.
             PrevIndex = -1;

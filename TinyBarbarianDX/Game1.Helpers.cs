@@ -191,7 +191,7 @@ namespace TinyBarbarianDX
                 {
                     //find a new position on the plat we're not hitting a wall
                     float startPos = myTinyB.platOffsetX;
-                    bool hitThing = false;
+                    bool foundClearSpot = false;
                     float add = 5;
                     for (int i = 0; i < add; i++)
                     {
@@ -201,7 +201,7 @@ namespace TinyBarbarianDX
                             (platLoc.X + myTinyB.CollisionBox.X1, platLoc.Y + myTinyB.CollisionBox.Y1,
                              platLoc.X + myTinyB.CollisionBox.X2, platLoc.Y + myTinyB.CollisionBox.Y2, false))
                         {
-                            hitThing = true;
+                            foundClearSpot = true;
                             break;
                         }
                         myTinyB.platOffsetX = startPos - i;
@@ -210,12 +210,12 @@ namespace TinyBarbarianDX
                             (platLoc.X + myTinyB.CollisionBox.X1, platLoc.Y + myTinyB.CollisionBox.Y1,
                              platLoc.X + myTinyB.CollisionBox.X2, platLoc.Y + myTinyB.CollisionBox.Y2, false))
                         {
-                            hitThing = true;
+                            foundClearSpot = true;
                             break;
                         }
                     }
 
-                    if (hitThing)
+                    if (foundClearSpot)
                     {
                         tinyBCollection.GameObjectsList[0] = myTinyB;
                     }

@@ -11,7 +11,7 @@ namespace TinyBarbarianDX
 	///	This is the main type for your game.
 	///	</summary>
 	public partial class Game1 : Game 
-	{	private void DrawAfter(cTransform someName, object someOtherName)
+	{	private void DrawAfter(cTransform Transform, object Item)
 		{	float deltaTime = Core.TimeElapsed;
 
 			if (logoScreen)

@@ -111,22 +111,22 @@ namespace TinyBarbarianDX
                 float obj1Left = Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].Location.X + Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].CollisionBox.X1;
                 float obj1Right = Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].Location.X + Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].CollisionBox.X2;
 
-                float obj1CY = obj1Bot - obj1Top;
-                float CYif = obj1Bot - obj1CY / 2;
+                float obj1Height = obj1Bot - obj1Top;
+                float obj1MidY = obj1Bot - obj1Height / 2;
 
-                float obj1CX = obj1Right - obj1Left;
-                float CXif = obj1Right - obj1CX / 2;
+                float obj1Width = obj1Right - obj1Left;
+                float obj1MidX = obj1Right - obj1Width / 2;
 
                 float obj2Top = Location.Y + CollisionBox.Y1;
                 float obj2Bot = Location.Y + CollisionBox.Y2;
                 float obj2Left = Location.X + CollisionBox.X1;
                 float obj2Right = Location.X + CollisionBox.X2;
 
-                float obj2CY = obj2Bot - obj2Top;
-                float CYif2 = obj2Bot - obj2CY / 2;
+                float obj2Height = obj2Bot - obj2Top;
+                float obj2MidY = obj2Bot - obj2Height / 2;
 
-                float obj2CX = obj2Right - obj2Left;
-                float CXif2 = obj2Right - obj2CX / 2;
+                float obj2Width = obj2Right - obj2Left;
+                float obj2MidX = obj2Right - obj2Width / 2;
 
 
 
@@ -138,7 +138,7 @@ namespace TinyBarbarianDX
                 {
                     collisionResultY = obj1Top;
                 }
-                else { collisionResultY = (obj2CY > obj1CY ? CYif : CYif2); }
+                else { collisionResultY = (obj2Height > obj1Height ? obj1MidY : obj2MidY); }
 
                 if (obj2Left < obj1Right && obj2Left > obj1Left)
                 {
@@ -148,7 +148,7 @@ namespace TinyBarbarianDX
                 {
                     collisionResultX = (obj2Right - Math.Abs((obj2Right - obj1Left)) / 2);
                 }
-                else { collisionResultX = (obj2CX > obj1CX ? CXif : CXif2); }
+                else { collisionResultX = (obj2Width > obj1Width ? obj1MidX : obj2MidX); }
              
                 hitTimer = 0.25f;
                 oHitStar hs; hs = new oHitStar();
@@ -242,9 +242,9 @@ namespace TinyBarbarianDX
                 cTileSet TileSet = TileMap.TileSet;
                 int TileW = TileSet.TileWidth;
                 int TileH = TileSet.TileHeight;
-                bool FoundCollision = false;
+                bool Resolved = false;
 
-                while (!FoundCollision)
+                while (!Resolved)
                 {
                     // Calculate range of tiles around collision box that we will need to check for collision
                     int MinTileX = (int)CBCopy.X1 / TileW;
@@ -303,9 +303,9 @@ namespace TinyBarbarianDX
                     }
 
                     // Assume no collsions for now
-                    FoundCollision = true;
+                    Resolved = true;
 
-                    for (int i = 0; i < NumTilesToCheck && FoundCollision != false; ++i)
+                    for (int i = 0; i < NumTilesToCheck && Resolved != false; ++i)
                     {
                         int TileX = Core.TilesToCheck[i].X;
                         int TileY = Core.TilesToCheck[i].Y;
@@ -417,7 +417,7 @@ namespace TinyBarbarianDX
                                 Location.Y += DeltaY + ((CollisionStepMovement.Y > 0) ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             }
 
-                            FoundCollision = false;
+                            Resolved = false;
                             break;
                         }
 
@@ -435,7 +435,7 @@ namespace TinyBarbarianDX
                             if ((EstimatedX + CollisionBox.X1 < ((TileX + 1) * TileW)) && (EstimatedX + CollisionBox.X2) > TileX * TileW)
                             {
                                 Location.Y = TileY * TileH - CollisionBox.Y2 - Core.CollisionResponseBias;
-                                FoundCollision = false;
+                                Resolved = false;
                             }
                         }
 

@@ -361,8 +361,8 @@ namespace TinyBarbarianDX
                 cTileMap TileMap = Layer.TileMap;
                 cTileSet TileSet = TileMap.TileSet;
                 int TileWidth = TileSet.TileWidth, TileHeight = TileSet.TileHeight;
-                bool Test = false;
-                while (Test == false)
+                bool Resolved = false;
+                while (Resolved == false)
                 {
                     int StartX = (int)TestBox.X1 / TileWidth, StartY = (int)TestBox.Y1 / TileHeight,
                         EndX = (int)TestBox.X2 / TileWidth, EndY = (int)TestBox.Y2 / TileHeight;
@@ -405,9 +405,9 @@ namespace TinyBarbarianDX
                         }
                     }
 
-                    Test = true;
+                    Resolved = true;
 
-                    for (int i = 0; i < TileCount && Test != false; i++)
+                    for (int i = 0; i < TileCount && Resolved != false; i++)
                     {
                         int X = Quail2D.Core.TilesToCheck[i].X, Y = Quail2D.Core.TilesToCheck[i].Y;
                         if (TileMap.Map[X, Y].TileID != ushort.MaxValue)
@@ -491,7 +491,7 @@ namespace TinyBarbarianDX
                                         Location.Y += SY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     }
 
-                                    Test = false;
+                                    Resolved = false;
                                     break;
                                 case eTileSolidity.OneWayTop:
                                     if (CollisionStepMovement.Y > 0 && Y == EndY)
@@ -504,7 +504,7 @@ namespace TinyBarbarianDX
 
                                                 Location.Y = Y * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
 
-                                                Test = false;
+                                                Resolved = false;
                                                 break;
                                             }
                                         }

@@ -409,7 +409,7 @@ namespace TinyBarbarianDX
                     int TileWidth = TileSet.TileWidth;
                     int TileHeight = TileSet.TileHeight;
 
-                    bool ContinueCollision = false;
+                    bool Resolved = false;
 
                     do
                     {
@@ -476,8 +476,8 @@ namespace TinyBarbarianDX
                             }
                         }
 
-                        ContinueCollision = true;
-                        for (int i = 0; i < TileCount && ContinueCollision != false; i++)
+                        Resolved = true;
+                        for (int i = 0; i < TileCount && Resolved != false; i++)
                         {
                             int GridX = Core.TilesToCheck[i].X;
                             int GridY = Core.TilesToCheck[i].Y;
@@ -560,7 +560,7 @@ namespace TinyBarbarianDX
                                         Location.Y += YPush + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                     }
 
-                                    ContinueCollision = false;
+                                    Resolved = false;
                                     break;
                                 }
 
@@ -571,14 +571,14 @@ namespace TinyBarbarianDX
                                     if (XIntersect + CollisionBox.X1 < (GridX + 1) * TileWidth && XIntersect + CollisionBox.X2 > GridX * TileWidth)
                                     {
                                         Location.Y = GridY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
-                                        ContinueCollision = false;
+                                        Resolved = false;
                                     }
                                 }
                             }
                         }
 
                         WorkingBox.Set(ref CollisionBox, ref Location);
-                    } while (!ContinueCollision);
+                    } while (!Resolved);
                 }
             }
 

@@ -491,9 +491,9 @@ namespace TinyBarbarianDX
                 int TileWidth = TileSet.TileWidth;
                 int TileHeight = TileSet.TileHeight;
 
-                bool Collided = false;
+                bool Resolved = false;
 
-                while (!Collided)
+                while (!Resolved)
                 {
                     int TX1 = (int)(BB.X1) / TileWidth;
                     int TY1 = (int)(BB.Y1) / TileHeight;
@@ -549,9 +549,9 @@ namespace TinyBarbarianDX
                         }
                     }
 
-                    Collided = true;
+                    Resolved = true;
 
-                    for (int i = 0; i < count2 && Collided != false; i++)
+                    for (int i = 0; i < count2 && Resolved != false; i++)
                     {
                         int X = Core.TilesToCheck[i].X;
                         int Y = Core.TilesToCheck[i].Y;
@@ -631,7 +631,7 @@ namespace TinyBarbarianDX
                             else
                                 Location.Y += (DistY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
 
-                            Collided = false;
+                            Resolved = false;
                             break;
                         }
                         else if (Solidity == eTileSolidity.OneWayTop)
@@ -649,7 +649,7 @@ namespace TinyBarbarianDX
                                 continue;
 
                             Location.Y = Y * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
-                            Collided = false;
+                            Resolved = false;
                         }
                     }
 

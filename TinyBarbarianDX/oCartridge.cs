@@ -464,8 +464,8 @@ namespace TinyBarbarianDX
                 // Here we manipulate the variables an arbitrary number of times that could be necessary for high velocity objects
                 // It may even be beneficial to create different levels of scenarios based on object velocity  First with one scan of the collision, another for 2 scans, and so on.
                 // I'm doing this with the number of times we're running the Collision detection, not the amount of movement.
-                bool Collided = false;
-                while (Collided == false)
+                bool Resolved = false;
+                while (Resolved == false)
                 {
                     // I'm going to set a boundary around the area in which we will check for tiles
                     int TileLeft = (int)TempBoundingBox.X1 / LayerTileWidth;
@@ -543,8 +543,8 @@ namespace TinyBarbarianDX
                     }
 
                     // I'm going to wrap this value in a decent sanity check so we don't ever get in a loop accidentally
-                    Collided = true;
-                    for (int i = 0; i < TileCheckIndex && Collided != false; i++)
+                    Resolved = true;
+                    for (int i = 0; i < TileCheckIndex && Resolved != false; i++)
                     {
                         int TileX = Core.TilesToCheck[i].X;
                         int TileY = Core.TilesToCheck[i].Y;
@@ -668,7 +668,7 @@ namespace TinyBarbarianDX
                                 }
 
                                 // Quit out of this test, we collided!
-                                Collided = false;
+                                Resolved = false;
                                 break;
                             }
                             else if (TileSolidity == eTileSolidity.OneWayTop)
@@ -685,7 +685,7 @@ namespace TinyBarbarianDX
                                         Location.Y = (TileY * LayerTileHeight) - CollisionBox.Y2 - (0.100001f);
 
                                         // Quit out of this test, we collided!
-                                        Collided = false;
+                                        Resolved = false;
                                         break;
                                     }
                                 }

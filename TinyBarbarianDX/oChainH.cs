@@ -118,9 +118,9 @@ namespace TinyBarbarianDX
                 int TileWidth = TileSet.TileWidth;
                 int TileHeight = TileSet.TileHeight;
 
-                bool DoMovePosition = false;
+                bool Resolved = false;
 
-                while (DoMovePosition == false)
+                while (Resolved == false)
                 {
                     int StartTileX = (int)CollisionBox.X1 / TileWidth;  // Must be rounded down, so cast to an int.
                     int StartTileY = (int)CollisionBox.Y1 / TileHeight; // Must be rounded down, so cast to an int.
@@ -157,10 +157,10 @@ namespace TinyBarbarianDX
                     { for (int TileX = (CollisionStepMovement.X >= 0f ? StartTileX : (StartTileX + 1)); TileX <= (CollisionStepMovement.X <= 0f ? EndTileX : (EndTileX - 1)); ++TileX) { Core.TilesToCheck[TilesToCheckCount++] = new Point(TileX, StartTileY); } }
 
 
-                    DoMovePosition = true;
+                    Resolved = true;
 
 
-                    for (int TilesToCheckIndex = 0; TilesToCheckIndex < TilesToCheckCount && DoMovePosition != false; ++TilesToCheckIndex)
+                    for (int TilesToCheckIndex = 0; TilesToCheckIndex < TilesToCheckCount && Resolved != false; ++TilesToCheckIndex)
                     {
                         int TilesX = Core.TilesToCheck[TilesToCheckIndex].X;
                         int TilesY = Core.TilesToCheck[TilesToCheckIndex].Y;
@@ -205,9 +205,9 @@ namespace TinyBarbarianDX
                                     else if (CollisionStepMovement.Y < 0f)
                                         if (TilesY + 1 < TileMap.Height && TileMap.Map[TilesX, TilesY + 1].TileID != cTileMap.BLANK_TILE)
                                         {
-                                            eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[TilesX, TilesY + 1].TileID].Solidity;
+                                            eTileSolidity TileBelowSolidity = TileSet.TileList[TileMap.Map[TilesX, TilesY + 1].TileID].Solidity;
 
-                                            if (TileAboveSolidity == eTileSolidity.Solid)
+                                            if (TileBelowSolidity == eTileSolidity.Solid)
                                             { RatioY = float.MaxValue; }
                                         }
                                 }
@@ -217,18 +217,18 @@ namespace TinyBarbarianDX
                                     {
                                         if (TilesX - 1 >= 0 && TileMap.Map[TilesX - 1, TilesY].TileID != cTileMap.BLANK_TILE)
                                         {
-                                            eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[TilesX - 1, TilesY].TileID].Solidity;
+                                            eTileSolidity TileLeftSolidity = TileSet.TileList[TileMap.Map[TilesX - 1, TilesY].TileID].Solidity;
 
-                                            if (TileAboveSolidity == eTileSolidity.Solid)
+                                            if (TileLeftSolidity == eTileSolidity.Solid)
                                             { RatioX = float.MaxValue; }
                                         }
                                     }
                                     else if (CollisionStepMovement.X < 0f)
                                         if (TilesX + 1 < TileMap.Width && TileMap.Map[TilesX + 1, TilesY].TileID != cTileMap.BLANK_TILE)
                                         {
-                                            eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[TilesX + 1, TilesY].TileID].Solidity;
+                                            eTileSolidity TileRightSolidity = TileSet.TileList[TileMap.Map[TilesX + 1, TilesY].TileID].Solidity;
 
-                                            if (TileAboveSolidity == eTileSolidity.Solid)
+                                            if (TileRightSolidity == eTileSolidity.Solid)
                                             { RatioX = float.MaxValue; }
                                         }
                                 }
@@ -241,7 +241,7 @@ namespace TinyBarbarianDX
                                 else
                                 { Location.Y += (MTV_Y + (CollisionStepMovement.Y > 0f ? -Core.CollisionResponseBias : Core.CollisionResponseBias)); }
 
-                                DoMovePosition = false;
+                                Resolved = false;
                                 break;
                             }
                             else if (TileToCheckSolidity == eTileSolidity.OneWayTop) // A platform tile. Only do MTV along the Y axis if the object is hitting the platform from above.
@@ -258,7 +258,7 @@ namespace TinyBarbarianDX
                                             {
                                                 Location.Y = (TilesY * TileHeight) - this.CollisionBox.Y2 - Core.CollisionResponseBias;
 
-                                                DoMovePosition = false;
+                                                Resolved = false;
                                                 break;
                                             }
                                         }
@@ -441,9 +441,9 @@ namespace TinyBarbarianDX
                 int TileWidth = TileSet.TileWidth;
                 int TileHeight = TileSet.TileHeight;
 
-                bool DoMovePosition = false;
+                bool Resolved = false;
 
-                while (DoMovePosition == false)
+                while (Resolved == false)
                 {
                     int StartTileX = (int)CollisionBox.X1 / TileWidth;  // Must be rounded down, so cast to an int.
                     int StartTileY = (int)CollisionBox.Y1 / TileHeight; // Must be rounded down, so cast to an int.
@@ -480,10 +480,10 @@ namespace TinyBarbarianDX
                     { for (int TileX = (CollisionStepMovement.X >= 0f ? StartTileX : (StartTileX + 1)); TileX <= (CollisionStepMovement.X <= 0f ? EndTileX : (EndTileX - 1)); ++TileX) { Core.TilesToCheck[TilesToCheckCount++] = new Point(TileX, StartTileY); } }
 
 
-                    DoMovePosition = true;
+                    Resolved = true;
 
 
-                    for (int TilesToCheckIndex = 0; TilesToCheckIndex < TilesToCheckCount && DoMovePosition != false; ++TilesToCheckIndex)
+                    for (int TilesToCheckIndex = 0; TilesToCheckIndex < TilesToCheckCount && Resolved != false; ++TilesToCheckIndex)
                     {
                         int TilesX = Core.TilesToCheck[TilesToCheckIndex].X;
                         int TilesY = Core.TilesToCheck[TilesToCheckIndex].Y;
@@ -528,9 +528,9 @@ namespace TinyBarbarianDX
                                     else if (CollisionStepMovement.Y < 0f)
                                         if (TilesY + 1 < TileMap.Height && TileMap.Map[TilesX, TilesY + 1].TileID != cTileMap.BLANK_TILE)
                                         {
-                                            eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[TilesX, TilesY + 1].TileID].Solidity;
+                                            eTileSolidity TileBelowSolidity = TileSet.TileList[TileMap.Map[TilesX, TilesY + 1].TileID].Solidity;
 
-                                            if (TileAboveSolidity == eTileSolidity.Solid)
+                                            if (TileBelowSolidity == eTileSolidity.Solid)
                                             { RatioY = float.MaxValue; }
                                         }
                                 }
@@ -540,18 +540,18 @@ namespace TinyBarbarianDX
                                     {
                                         if (TilesX - 1 >= 0 && TileMap.Map[TilesX - 1, TilesY].TileID != cTileMap.BLANK_TILE)
                                         {
-                                            eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[TilesX - 1, TilesY].TileID].Solidity;
+                                            eTileSolidity TileLeftSolidity = TileSet.TileList[TileMap.Map[TilesX - 1, TilesY].TileID].Solidity;
 
-                                            if (TileAboveSolidity == eTileSolidity.Solid)
+                                            if (TileLeftSolidity == eTileSolidity.Solid)
                                             { RatioX = float.MaxValue; }
                                         }
                                     }
                                     else if (CollisionStepMovement.X < 0f)
                                         if (TilesX + 1 < TileMap.Width && TileMap.Map[TilesX + 1, TilesY].TileID != cTileMap.BLANK_TILE)
                                         {
-                                            eTileSolidity TileAboveSolidity = TileSet.TileList[TileMap.Map[TilesX + 1, TilesY].TileID].Solidity;
+                                            eTileSolidity TileRightSolidity = TileSet.TileList[TileMap.Map[TilesX + 1, TilesY].TileID].Solidity;
 
-                                            if (TileAboveSolidity == eTileSolidity.Solid)
+                                            if (TileRightSolidity == eTileSolidity.Solid)
                                             { RatioX = float.MaxValue; }
                                         }
                                 }
@@ -564,7 +564,7 @@ namespace TinyBarbarianDX
                                 else
                                 { Location.Y += (MTV_Y + (CollisionStepMovement.Y > 0f ? -Core.CollisionResponseBias : Core.CollisionResponseBias)); }
 
-                                DoMovePosition = false;
+                                Resolved = false;
                                 break;
                             }
                             else if (TileToCheckSolidity == eTileSolidity.OneWayTop) // A platform tile. Only do MTV along the Y axis if the object is hitting the platform from above.
@@ -581,7 +581,7 @@ namespace TinyBarbarianDX
                                             {
                                                 Location.Y = (TilesY * TileHeight) - this.CollisionBox.Y2 - Core.CollisionResponseBias;
 
-                                                DoMovePosition = false;
+                                                Resolved = false;
                                                 break;
                                             }
                                         }

@@ -512,7 +512,7 @@ namespace TinyBarbarianDX
 
         public void Internal_CheckForCollisions(int ObjectIndex, int LayerIndex)
         {
-            BoundingBox2D Test = new BoundingBox2D(ref CollisionBox, ref Location);
+            BoundingBox2D WorldBox = new BoundingBox2D(ref CollisionBox, ref Location);
 
             //Check for map collision
             if (ParentCollection.CollideWithTileMap == true && Layer.TileMap != null && Location != OldLocation)
@@ -529,10 +529,10 @@ namespace TinyBarbarianDX
                     while (FinishedChecks == false)
                     {
                         //First, determine the tiles we need to check
-                        int MinX = (int)Test.X1 / TileWidth;
-                        int MinY = (int)Test.Y1 / TileHeight;
-                        int MaxX = (int)Test.X2 / TileWidth;
-                        int MaxY = (int)Test.Y2 / TileHeight;
+                        int MinX = (int)WorldBox.X1 / TileWidth;
+                        int MinY = (int)WorldBox.Y1 / TileHeight;
+                        int MaxX = (int)WorldBox.X2 / TileWidth;
+                        int MaxY = (int)WorldBox.Y2 / TileHeight;
 
                         if (MinX < 0) MinX = 0;
                         if (MinY < 0) MinY = 0;
@@ -598,21 +598,21 @@ namespace TinyBarbarianDX
 
                                     //If we were moving right, put us to the left of the tile
                                     if (CollisionStepMovement.X > 0)
-                                        DistX = -(Test.X2 - (TileX * TileWidth));
+                                        DistX = -(WorldBox.X2 - (TileX * TileWidth));
 
                                     //If we were moving left, put us to the right of the tile
                                     else
-                                        DistX = ((TileX + 1) * TileWidth) - Test.X1;
+                                        DistX = ((TileX + 1) * TileWidth) - WorldBox.X1;
 
                                     float DistY;
 
                                     //If we were moving down, put us up a bit
                                     if (CollisionStepMovement.Y > 0)
-                                        DistY = -(Test.Y2 - (TileY * TileHeight));
+                                        DistY = -(WorldBox.Y2 - (TileY * TileHeight));
 
                                     //If we were moving up, put us down a bit
                                     else
-                                        DistY = ((TileY + 1) * TileHeight) - Test.Y1;
+                                        DistY = ((TileY + 1) * TileHeight) - WorldBox.Y1;
 
                                     float TimeToX = CollisionStepMovement.X == 0 ? float.MaxValue : Math.Abs(DistX / CollisionStepMovement.X);
                                     float TimeToY = CollisionStepMovement.Y == 0 ? float.MaxValue : Math.Abs(DistY / CollisionStepMovement.Y);
@@ -684,11 +684,11 @@ namespace TinyBarbarianDX
                                 else if (Solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && TileY == MaxY)
                                 {
                                     //We only care if we can see the diagonal plane, so check for it!
-                                    if (Test.Y2 - CollisionStepMovement.Y <= (TileY * TileHeight))
+                                    if (WorldBox.Y2 - CollisionStepMovement.Y <= (TileY * TileHeight))
                                         continue;
 
                                     //Get the X position of the diagonal plane
-                                    float SlopeX = Location.X - ((CollisionStepMovement.X / CollisionStepMovement.Y) * (Test.Y2 - (TileY * TileHeight)));
+                                    float SlopeX = Location.X - ((CollisionStepMovement.X / CollisionStepMovement.Y) * (WorldBox.Y2 - (TileY * TileHeight)));
 
                                     //Check for overlap
                                     if (SlopeX + CollisionBox.X1 >= ((TileX + 1) * TileWidth) || SlopeX + CollisionBox.X2 <= (TileX * TileWidth))
@@ -704,7 +704,7 @@ namespace TinyBarbarianDX
                         }
 
                         //Get a new bounding box, since we might've changed the position of the character
-                        Test.Set(ref CollisionBox, ref Location);
+                        WorldBox.Set(ref CollisionBox, ref Location);
                     }
                 }
             }

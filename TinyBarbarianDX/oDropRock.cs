@@ -427,9 +427,9 @@ namespace TinyBarbarianDX
                         cTileSet TileSet = TileMap.TileSet;
                         int TileWidth = TileSet.TileWidth;
                         int TileHeight = TileSet.TileHeight;
-                        bool Internal_Break = false;
+                        bool Resolved = false;
                         
-                        while (!Internal_Break)
+                        while (!Resolved)
                         {
                             int FromX = ((int)ThisBox.X1) / TileWidth;
                             int FromY = ((int)ThisBox.Y1) / TileHeight;
@@ -493,8 +493,8 @@ namespace TinyBarbarianDX
                                 }
                             }
 
-                            Internal_Break = true;
-                            for (int i = 0; i < TileCheckNumber && Internal_Break != false; ++i)
+                            Resolved = true;
+                            for (int i = 0; i < TileCheckNumber && Resolved != false; ++i)
                             {
                                 int tileX = Core.TilesToCheck[i].X;
                                 int tileY = Core.TilesToCheck[i].Y;
@@ -569,8 +569,8 @@ namespace TinyBarbarianDX
                                                 {
                                                     if (TileMap.Map[tileX - 1, tileY].TileID != cTileMap.BLANK_TILE)
                                                     {
-                                                        eTileSolidity AboveSolidity = TileSet.TileList[(int)TileMap.Map[tileX - 1, tileY].TileID].Solidity;
-                                                        if (AboveSolidity == eTileSolidity.Solid)
+                                                        eTileSolidity LeftSolidity = TileSet.TileList[(int)TileMap.Map[tileX - 1, tileY].TileID].Solidity;
+                                                        if (LeftSolidity == eTileSolidity.Solid)
                                                         {
                                                             xTime = float.MaxValue;
                                                         }
@@ -583,8 +583,8 @@ namespace TinyBarbarianDX
                                                 {
                                                     if (TileMap.Map[tileX + 1, tileY].TileID != cTileMap.BLANK_TILE)
                                                     {
-                                                        eTileSolidity BelowSolidity = TileSet.TileList[(int)TileMap.Map[tileX + 1, tileY].TileID].Solidity;
-                                                        if (BelowSolidity == eTileSolidity.Solid)
+                                                        eTileSolidity RightSolidity = TileSet.TileList[(int)TileMap.Map[tileX + 1, tileY].TileID].Solidity;
+                                                        if (RightSolidity == eTileSolidity.Solid)
                                                         {
                                                             xTime = float.MaxValue;
                                                         }
@@ -601,7 +601,7 @@ namespace TinyBarbarianDX
                                             this.Location.Y += yResult + (this.CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                         }
 
-                                        Internal_Break = false;
+                                        Resolved = false;
                                         break;
                                     }
                                     // JUMP THROUGH
@@ -618,7 +618,7 @@ namespace TinyBarbarianDX
                                                     if (CrossBoundaryLocation + this.CollisionBox.X1 < (tileX + 1) * TileWidth && CrossBoundaryLocation + this.CollisionBox.X2 > tileX * TileWidth)
                                                     {
                                                         this.Location.Y = tileY * TileHeight - this.CollisionBox.Y2 - Core.CollisionResponseBias;
-                                                        Internal_Break = false;
+                                                        Resolved = false;
                                                     }
                                                 }
                                             }

@@ -101,9 +101,9 @@ namespace TinyBarbarianDX
             CollisionBox = new BoundingBox2D(-6 * scale, -15 * scale, 6 * scale, 0 * scale);
 
             // enemy impact
-            oEnemyImpact quail = new oEnemyImpact();
-            quail.Location = new Vector2(Location.X, Location.Y);
-            myImpact = Core.GameObjects.AddGameObject(ref quail, Layer);
+            oEnemyImpact impact = new oEnemyImpact();
+            impact.Location = new Vector2(Location.X, Location.Y);
+            myImpact = Core.GameObjects.AddGameObject(ref impact, Layer);
             Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].CollisionBox = CollisionBox;            
             Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].power = power;
             Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].id = myImpact;
@@ -210,13 +210,7 @@ namespace TinyBarbarianDX
                     impactNum = -1;
                     vspeed = 0;
                     pauseTime = 0;
-                    int face = 1;
-                    if (Game1.instance.tinyBCollection.GameObjectsList[0].Location.X < Location.X)
-                        face = -1;
-                    else
-                        face = 1;
-
-                    facing = face;
+                    facing = Game1.instance.tinyBCollection.GameObjectsList[0].Location.X < Location.X ? -1 : 1;
                     Game1.instance.enemyImpactCollection.GameObjectsList[myImpact].hurtful = false;
                 }
                                 

@@ -75,9 +75,8 @@ namespace TinyBarbarianDX
             { if(handyTimer > 0.05f) { explode = true;} } //explode on hit
             if (explode)
             {
-                Vector2 hitLoc = Location; //starburst around
                 oHitStar newHitStar = new oHitStar();
-                newHitStar.Location = hitLoc;
+                newHitStar.Location = Location; //starburst around
                 Core.GameObjects.AddGameObject(ref newHitStar, Layer);
                 for (int i = 0; i < 3; i++)
                 {
@@ -219,8 +218,8 @@ namespace TinyBarbarianDX
                 int TileHeight = TileSet.TileHeight;
 
                 //Enter a loop that will loop until no more tiles are hit
-                bool keepColliding = false;
-                while (!keepColliding)
+                bool resolved = false;
+                while (!resolved)
                 {
                     //Work out the tiles to check
 
@@ -277,10 +276,10 @@ namespace TinyBarbarianDX
                     }
 
                     //Assume the collision will be handled after this loop round
-                    keepColliding = true;
+                    resolved = true;
 
                     //Loop through the tiles we need to check
-                    for (int i = 0; i < CurrentTilesToCheckIndex && keepColliding != false; ++i)
+                    for (int i = 0; i < CurrentTilesToCheckIndex && resolved != false; ++i)
                     {
                         //Grab the x and y coordinates of the tile to check
                         int TileX = Core.TilesToCheck[i].X;
@@ -381,7 +380,7 @@ namespace TinyBarbarianDX
                                 }
 
                                 //Say this has been handled - this will cause us to break
-                                keepColliding = false;
+                                resolved = false;
                                 break;
                             }
                             //Check to see if the tile is a one way platform and we're coming from the top
@@ -401,7 +400,7 @@ namespace TinyBarbarianDX
                                         Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
 
                                         //Say this has been handled - this will cause us to break
-                                        keepColliding = false;
+                                        resolved = false;
                                     }
                                 }
                             }

@@ -660,16 +660,16 @@ namespace TinyBarbarianDX
                 var Map = Layer.TileMap;
                 var TileSet = Map.TileSet;
                 int w = TileSet.TileWidth, h = TileSet.TileHeight;
-                bool Looper = false;
-                while (!Looper)
+                bool Resolved = false;
+                while (!Resolved)
                 {
                     int xMin = (int)BB2.X1 / w, yMin = (int)BB2.Y1 / h, xMax = (int)BB2.X2 / w, yMax = (int)BB2.Y2 / h;
                     if (xMin < 0) { xMin = 0; } if (yMin < 0) { yMin = 0; } if (xMax >= Map.Width) { xMax = Map.Width - 1; }
                     if (yMax >= Map.Height) { yMax = Map.Height - 1; }
-                    int TilesToCheck = ((yMax - yMin) + 1) + ((xMax - xMin) + 1);
-                    if (Q.TilesToCheck.Length < TilesToCheck)
+                    int TilesToCheckCount = ((yMax - yMin) + 1) + ((xMax - xMin) + 1);
+                    if (Q.TilesToCheck.Length < TilesToCheckCount)
                     {
-                        Q.TilesToCheck = new Point[TilesToCheck];
+                        Q.TilesToCheck = new Point[TilesToCheckCount];
                     }
                     int index = 0;
                     if (CollisionStepMovement.X > 0)
@@ -688,8 +688,8 @@ namespace TinyBarbarianDX
                     {
                         for (int i = (CollisionStepMovement.X >= 0f ? xMin : xMin + 1); i <= (CollisionStepMovement.X <= 0f ? xMax : xMax - 1); i++) { Q.TilesToCheck[index++] = new Point(i, yMin); }
                     }
-                    Looper = true;
-                    for (int i = 0; i < index && Looper == true; i++)
+                    Resolved = true;
+                    for (int i = 0; i < index && Resolved == true; i++)
                     {
                         var TileIndex = Q.TilesToCheck[i];
                         int x = TileIndex.X, y = TileIndex.Y;
@@ -765,7 +765,7 @@ namespace TinyBarbarianDX
                                 {
                                     Location.Y += (yAmount + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
                                 }
-                                Looper = false;
+                                Resolved = false;
                                 break;
                             }
                             else if (Solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && y == yMax && BB2.Y2 - CollisionStepMovement.Y <= y * h)
@@ -774,7 +774,7 @@ namespace TinyBarbarianDX
                                 if (xPos + CollisionBox.X1 < (x + 1) * w && xPos + CollisionBox.X2 > x * w)
                                 {
                                     Location.Y = (y * h) - CollisionBox.Y2 - Core.CollisionResponseBias;
-                                    Looper = false;
+                                    Resolved = false;
                                 } 
                             }
                         }

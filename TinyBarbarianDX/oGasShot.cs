@@ -191,8 +191,8 @@ namespace TinyBarbarianDX
                 int TileWidth = TileSet.TileWidth;
                 int TileHeight = TileSet.TileHeight;
                 
-                bool Continue = false;
-                while (!Continue)
+                bool Resolved = false;
+                while (!Resolved)
                 {
                     int LeftTile = (int)CollBox.X1 / TileWidth;
                     int TopTile = (int)CollBox.Y1 / TileHeight;
@@ -224,8 +224,8 @@ namespace TinyBarbarianDX
                         for (int x = (CollisionStepMovement.X >= 0 ? LeftTile : LeftTile + 1); x <= (CollisionStepMovement.X <= 0 ? RightTile : RightTile - 1); x++)
                             Core.TilesToCheck[Index++] = new Point(x, TopTile);
 
-                    Continue = true;
-                    for (int j = 0; j < Index && Continue != false; j++)
+                    Resolved = true;
+                    for (int j = 0; j < Index && Resolved != false; j++)
                     {
                         int CellX = Core.TilesToCheck[j].X;
                         int CellY = Core.TilesToCheck[j].Y;
@@ -244,8 +244,8 @@ namespace TinyBarbarianDX
                                     VertMove = -(CollBox.Y2 - (CellY * TileHeight));
                                 else //up
                                     VertMove = ((CellY + 1) * TileHeight) - CollBox.Y1;
-                                float XMovementX = (CollisionStepMovement.X == 0 ? float.MaxValue : Math.Abs(HorzMove / CollisionStepMovement.X));
-                                float YMovementY = (CollisionStepMovement.Y == 0 ? float.MaxValue : Math.Abs(VertMove / CollisionStepMovement.Y));
+                                float XTime = (CollisionStepMovement.X == 0 ? float.MaxValue : Math.Abs(HorzMove / CollisionStepMovement.X));
+                                float YTime = (CollisionStepMovement.Y == 0 ? float.MaxValue : Math.Abs(VertMove / CollisionStepMovement.Y));
                                 if (CollisionStepMovement.X != 0)
                                 {
                                     if (CollisionStepMovement.Y > 0) //down
@@ -254,7 +254,7 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity TopSolidity = TileSet.TileList[TileMap.Map[CellX, CellY - 1].TileID].Solidity;
                                             if (TopSolidity == eTileSolidity.Solid)
-                                                YMovementY = float.MaxValue;
+                                                YTime = float.MaxValue;
                                         }
                                     }
                                     else if (CollisionStepMovement.Y < 0) //up
@@ -263,7 +263,7 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity BottomSolidity = TileSet.TileList[TileMap.Map[CellX, CellY + 1].TileID].Solidity;
                                             if (BottomSolidity == eTileSolidity.Solid)
-                                                YMovementY = float.MaxValue;
+                                                YTime = float.MaxValue;
                                         }
                                     }
                                 }
@@ -275,7 +275,7 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity LeftSolidity = TileSet.TileList[TileMap.Map[CellX - 1, CellY].TileID].Solidity;
                                             if (LeftSolidity == eTileSolidity.Solid)
-                                                XMovementX = float.MaxValue;
+                                                XTime = float.MaxValue;
                                         }
                                     }
                                     else if (CollisionStepMovement.X < 0) //left
@@ -284,12 +284,12 @@ namespace TinyBarbarianDX
                                         {
                                             eTileSolidity RightSolidity = TileSet.TileList[TileMap.Map[CellX + 1, CellY].TileID].Solidity;
                                             if (RightSolidity == eTileSolidity.Solid)
-                                                XMovementX = float.MaxValue;
+                                                XTime = float.MaxValue;
                                         }
                                     }
                                 }
 
-                                if (XMovementX < YMovementY)
+                                if (XTime < YTime)
                                 {
                                     Location.X += HorzMove + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
@@ -297,7 +297,7 @@ namespace TinyBarbarianDX
                                 {
                                     Location.Y += VertMove + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
-                                Continue = false;
+                                Resolved = false;
                                 break;
                             }
                             else if (Solidity == eTileSolidity.OneWayTop)
@@ -308,7 +308,7 @@ namespace TinyBarbarianDX
                                     if (Offset + CollisionBox.X1 < ((CellX + 1) * TileWidth) && Offset + CollisionBox.X2 > (CellX * TileWidth))
                                     {
                                         Location.Y = (CellY * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
-                                        Continue = false;
+                                        Resolved = false;
                                     }
                                 }
                             }

@@ -148,8 +148,7 @@ namespace TinyBarbarianDX
                 if (Game1.instance.currentLevelName == "dun_g")
                 {
                     gravity = 0;
-                    Vector2 pTurtleLocation = Game1.instance.tinyBCollection.GameObjectsList[0].Location;
-                    moveTarget = pTurtleLocation;
+                    moveTarget = Game1.instance.tinyBCollection.GameObjectsList[0].Location;
 
                     if (moveTarget.X < Layer.TileMap.Width * 16 * scale - 16.5f*scale*16)
                     {
@@ -525,8 +524,8 @@ namespace TinyBarbarianDX
                                         {
                                             if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
                                             {
-                                                eTileSolidity BorrowerTileMapSolidity = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
-                                                if (BorrowerTileMapSolidity == eTileSolidity.Solid)
+                                                eTileSolidity NeighbourSolidity = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
+                                                if (NeighbourSolidity == eTileSolidity.Solid)
                                                     YMoveNeeded = float.MaxValue;
                                             }
                                         }
@@ -546,8 +545,8 @@ namespace TinyBarbarianDX
                                         {
                                             if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
                                             {
-                                                eTileSolidity BorrowerTileMapSolidity = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
-                                                if (BorrowerTileMapSolidity == eTileSolidity.Solid)
+                                                eTileSolidity NeighbourSolidity = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
+                                                if (NeighbourSolidity == eTileSolidity.Solid)
                                                     XMoveNeeded = float.MaxValue;
                                             }
                                         }

@@ -584,8 +584,8 @@ namespace TinyBarbarianDX
                     int TileWidth = TileSet.TileWidth;
                     int TileHeight = TileSet.TileHeight;
 
-                    bool Collided = false;
-                    while (!Collided)
+                    bool Resolved = false;
+                    while (!Resolved)
                     {
                         int minX = (int)WorldBB.X1 / TileWidth;
                         int minY = (int)WorldBB.Y1 / TileHeight;
@@ -629,8 +629,8 @@ namespace TinyBarbarianDX
                                 Core.TilesToCheck[count++] = new Point(x, minY);
                         }
 
-                        Collided = true;
-                        for (int i = 0; i < count && Collided != false; i++)
+                        Resolved = true;
+                        for (int i = 0; i < count && Resolved != false; i++)
                         {
                             int ix = Core.TilesToCheck[i].X;
                             int iy = Core.TilesToCheck[i].Y;
@@ -713,7 +713,7 @@ namespace TinyBarbarianDX
                                     else
                                         Location.Y += y + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 
-                                    Collided = false;
+                                    Resolved = false;
                                     break;
                                 }
                                 else if (Solidity == eTileSolidity.OneWayTop)
@@ -726,7 +726,7 @@ namespace TinyBarbarianDX
                                             xx + CollisionBox.X2 > ix * TileWidth)
                                         {
                                             Location.Y = (iy * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
-                                            Collided = false;
+                                            Resolved = false;
                                         }
                                     }
                                 }

@@ -135,7 +135,7 @@ public struct oGobClimber : IGameObject<oGobClimber>
     
     #region Collide
 
-    private void Collide<Que>(ref Que GameObject, int ObjectIndex) where Que : struct, IGameObject<Que>
+    private void Collide<U>(ref U GameObject, int ObjectIndex) where U : struct, IGameObject<U>
     {
     }
     
@@ -233,8 +233,8 @@ public struct oGobClimber : IGameObject<oGobClimber>
             TileWidth = TileSet.TileWidth;
             TileHeight = TileSet.TileHeight;
             
-            bool ContinueCollisionChecking = false;
-            while(!ContinueCollisionChecking)
+            bool Resolved = false;
+            while(!Resolved)
             {
                 #region Calculate Tiles To Check
                 //Calculate the properties of our bounding box.
@@ -295,8 +295,8 @@ public struct oGobClimber : IGameObject<oGobClimber>
                 #endregion
                 
                 //Loop through each of the tiles to check, until we are finished or one of the tiles has collided.
-                ContinueCollisionChecking = true;
-                for(int CornerCount = 0; CornerCount < i && ContinueCollisionChecking != false; CornerCount++)
+                Resolved = true;
+                for(int CornerCount = 0; CornerCount < i && Resolved != false; CornerCount++)
                 {
                     int TileX = Core.TilesToCheck[CornerCount].X;
                     int TileY = Core.TilesToCheck[CornerCount].Y;
@@ -402,7 +402,7 @@ public struct oGobClimber : IGameObject<oGobClimber>
                             Location.Y += ydist + ((CollisionStepMovement.Y > 0) ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                         }
                         //Movement has been completed.
-                        ContinueCollisionChecking = false;
+                        Resolved = false;
                         break;
                         #endregion
                     }
@@ -418,7 +418,7 @@ public struct oGobClimber : IGameObject<oGobClimber>
                             if(Invasion + CollisionBox.X1 < (TileX + 1) * TileWidth && Invasion + CollisionBox.X2 > TileX * TileWidth)
                             {
                                 Location.Y = TileY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
-                                ContinueCollisionChecking = false;
+                                Resolved = false;
                             }
                         }
                         #endregion

@@ -363,8 +363,8 @@ namespace TinyBarbarianDX
                 cTileSet TileSet = TileMap.TileSet;
                 int TileWidth = TileSet.TileWidth;
                 int TileHeight = TileSet.TileHeight;
-                bool loop = false;
-                while (!loop)
+                bool resolved = false;
+                while (!resolved)
                 {
                     int xLeft = (int)bb.X1 / TileWidth;
                     int yTop = (int)bb.Y1 / TileHeight;
@@ -413,8 +413,8 @@ namespace TinyBarbarianDX
                             Core.TilesToCheck[TileCheckCount++] = new Point(x, yTop);
                         }
                     }
-                    loop = true;
-                    for (int i = 0; i < TileCheckCount && loop != false; i++)
+                    resolved = true;
+                    for (int i = 0; i < TileCheckCount && resolved != false; i++)
                     {
                         int TileLocationX = Core.TilesToCheck[i].X;
                         int TileLocationY = Core.TilesToCheck[i].Y;
@@ -508,7 +508,7 @@ namespace TinyBarbarianDX
                                 {
                                     Location.Y += yStepDist + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
-                                loop = false;
+                                resolved = false;
                                 break;
                             }
                             else if (solidity == eTileSolidity.OneWayTop)
@@ -522,7 +522,7 @@ namespace TinyBarbarianDX
                                         CollisionX + CollisionBox.X2 > TileLocationX * TileWidth)
                                     {
                                         Location.Y = TileLocationY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
-                                        loop = false;
+                                        resolved = false;
                                     }
                                 }
                             }

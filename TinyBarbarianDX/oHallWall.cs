@@ -195,9 +195,9 @@ namespace TinyBarbarianDX
                 cTileMap TileMap = Layer.TileMap;
                 cTileSet TileSet = TileMap.TileSet;
                 int TileWidth = TileSet.TileWidth, TileHeight = TileSet.TileHeight;
-                bool ContinueCollisionCheck = false;
+                bool Resolved = false;
 
-                while (ContinueCollisionCheck == false)
+                while (Resolved == false)
                 {
                     int StartX = (int)(CIObjectBox.X1 / TileWidth);
                     int StartY = (int)(CIObjectBox.Y1 / TileHeight);
@@ -252,10 +252,10 @@ namespace TinyBarbarianDX
                     }
 
                     // By default, assume we won't have to run the check again.
-                    ContinueCollisionCheck = true;
+                    Resolved = true;
 
                     // Check the tiles and resolve collisions.
-                    for (int i = 0; i < TilesChecked && ContinueCollisionCheck != false; i++)
+                    for (int i = 0; i < TilesChecked && Resolved != false; i++)
                     {
                         int TileX = Core.TilesToCheck[i].X;
                         int TileY = Core.TilesToCheck[i].Y;
@@ -362,7 +362,7 @@ namespace TinyBarbarianDX
                                 Location.Y += DistanceY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                             }
 
-                            ContinueCollisionCheck = false;
+                            Resolved = false;
                             break;
                         }
 
@@ -378,7 +378,7 @@ namespace TinyBarbarianDX
                                     (HitLocation + CollisionBox.X2 > TileX * TileWidth))
                                 {
                                     Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
-                                    ContinueCollisionCheck = false;
+                                    Resolved = false;
                                 }
                             }
                         }

@@ -1949,8 +1949,8 @@ heroNum = 0;
     cTileSet TileSet = TileMap.TileSet;
     int TileWidth = TileSet.TileWidth;
     int TileHeight = TileSet.TileHeight;
-    bool Collided = false;
-    while(!Collided){
+    bool Resolved = false;
+    while(!Resolved){
      int X1Tiles = (int)CollisionBoxLocation.X1 / TileWidth;
      int Y1Tiles = (int)CollisionBoxLocation.Y1 / TileHeight;
      int X2Tiles = (int)CollisionBoxLocation.X2 / TileWidth;
@@ -1994,8 +1994,8 @@ heroNum = 0;
        Core.TilesToCheck[j++] = new Point(x,Y1Tiles);
       }
      }
-     Collided = true;
-     for(int i = 0;i < j && Collided != false;++i){
+     Resolved = true;
+     for(int i = 0;i < j && Resolved != false;++i){
       int TileX = Core.TilesToCheck[i].X;
       int TileY = Core.TilesToCheck[i].Y;
       if(TileMap.Map[TileX,TileY].TileID != cTileMap.BLANK_TILE){
@@ -2059,7 +2059,7 @@ heroNum = 0;
         else{
          Location.Y += (yCollide + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
         }
-        Collided = false;
+        Resolved = false;
         break;
        }
        else if(TileSolidity == eTileSolidity.OneWayTop){
@@ -2067,7 +2067,7 @@ heroNum = 0;
          float Yintercept = Location.X - CollisionStepMovement.X / CollisionStepMovement.Y * (CollisionBoxLocation.Y2 - TileY * TileHeight);
          if(Yintercept + CollisionBox.X1 < (TileX + 1) * TileWidth && Yintercept + CollisionBox.X2 > TileX * TileWidth){
           Location.Y = TileY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
-          Collided = false;
+          Resolved = false;
          }
         }
        }

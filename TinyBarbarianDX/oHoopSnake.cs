@@ -797,8 +797,8 @@ namespace TinyBarbarianDX
                 int TileWidth = TS.TileWidth;
                 int TileHeight = TS.TileHeight;
 
-                bool FoundCorrectCollision = false;
-                while (!FoundCorrectCollision)
+                bool Resolved = false;
+                while (!Resolved)
                 {
                     int X1t = (int)Collision.X1 / TileWidth;
                     int Y1t = (int)Collision.Y1 / TileHeight;
@@ -833,9 +833,9 @@ namespace TinyBarbarianDX
                             Core.TilesToCheck[TCIndex++] = new Point(i, Y1t);
                     }
 
-                    FoundCorrectCollision = true;
+                    Resolved = true;
 
-                    for (int i = 0; i < TCIndex && FoundCorrectCollision != false; i++)
+                    for (int i = 0; i < TCIndex && Resolved != false; i++)
                     {
                         int Xt = Core.TilesToCheck[i].X;
                         int Yt = Core.TilesToCheck[i].Y;
@@ -934,7 +934,7 @@ namespace TinyBarbarianDX
                                     this.Location.Y += (Ymin + (this.CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
                                 }
 
-                                FoundCorrectCollision = false;
+                                Resolved = false;
 
                                 break;
 
@@ -952,7 +952,7 @@ namespace TinyBarbarianDX
                                     {
                                         this.Location.Y = Yt * TileHeight - this.CollisionBox.Y2 - Core.CollisionResponseBias;
 
-                                        FoundCorrectCollision = false;
+                                        Resolved = false;
                                     }
                                 }
 

@@ -107,7 +107,7 @@ namespace TinyBarbarianDX
 			
 			time = Core.TimeElapsed;
 			handled = false;
-			float starting = scale * 16;
+			float tileSize = scale * 16;
 			if (hitTime > 0)
 			{
 				hitTime -= time;
@@ -133,7 +133,7 @@ namespace TinyBarbarianDX
 			if (!active)
 			{
 				
-				if (!fromLeft && Location.X <= Game1.instance.mainCamera.CameraPosition.X + 1280 + 2 * starting)
+				if (!fromLeft && Location.X <= Game1.instance.mainCamera.CameraPosition.X + 1280 + 2 * tileSize)
 				{
 					
 					active = true;
@@ -147,7 +147,7 @@ namespace TinyBarbarianDX
 						Location.Y = Game1.instance.mainCamera.CameraPosition.Y + 600;
 					}
 				}
-				else if (fromLeft && Location.X <= Game1.instance.mainCamera.CameraPosition.X - 3 * starting)
+				else if (fromLeft && Location.X <= Game1.instance.mainCamera.CameraPosition.X - 3 * tileSize)
 				{
 					
 					active = true;
@@ -465,11 +465,11 @@ namespace TinyBarbarianDX
 			
 			if (active)
 			{
-				if (Location.X < Game1.instance.mainCamera.CameraPosition.X - 2 * starting && !fromLeft)
+				if (Location.X < Game1.instance.mainCamera.CameraPosition.X - 2 * tileSize && !fromLeft)
 				{
 					Destroy = true;
 				}
-				if (Location.X > Game1.instance.mainCamera.CameraPosition.X + 2 * starting + 1280 && fromLeft)
+				if (Location.X > Game1.instance.mainCamera.CameraPosition.X + 2 * tileSize + 1280 && fromLeft)
 				{
 					Destroy = true;
 				}
@@ -714,10 +714,10 @@ namespace TinyBarbarianDX
 						int TileWidth = TileSet.TileWidth;
 						int TileHeight = TileSet.TileHeight;
 
-						bool OnGround = false;
+						bool Resolved = false;
 						#endregion Setup
 
-						while (!OnGround)
+						while (!Resolved)
 						{
 							int FirstHorzGridLocation = (int)CollisionBoxWorld.X1 / TileWidth;
 							int FirstVertGridLocation = (int)CollisionBoxWorld.Y1 / TileHeight;
@@ -795,8 +795,8 @@ namespace TinyBarbarianDX
 							#endregion Determine Bottom And Right Tiles
 							#endregion Determine Tiles To Check
 
-							OnGround = true;
-							for (int C = 0; C < TilesToCheckIndex && OnGround != false; C++)
+							Resolved = true;
+							for (int C = 0; C < TilesToCheckIndex && Resolved != false; C++)
 							{
 								int TileX = Core.TilesToCheck[C].X;
 								int TileY = Core.TilesToCheck[C].Y;
@@ -897,7 +897,7 @@ namespace TinyBarbarianDX
 											Location.Y += diffY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 										}
 
-										OnGround = false;
+										Resolved = false;
 										break;
 									}
 									else if (TileSolidity == eTileSolidity.OneWayTop)
@@ -908,7 +908,7 @@ namespace TinyBarbarianDX
 											if (x + CollisionBox.X1 < (TileX + 1) * (TileWidth) && x + CollisionBox.X2 > TileX * TileWidth)
 											{
 												Location.Y = TileY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
-												OnGround = false;
+												Resolved = false;
 											}
 										}
 									}

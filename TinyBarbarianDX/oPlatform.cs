@@ -110,10 +110,10 @@ namespace TinyBarbarianDX
             {
                 CollisionBox = new BoundingBox2D(-19 * scale, 0, 20 * scale, 8 * scale);
                 canGrab = false;
-                oSpike myRock = new oSpike();
-                myRock.ceiling = true;
-                myRock.Location = new Vector2(Location.X, Location.Y + 8 * scale);
-                mySpike = Core.GameObjects.AddGameObject(ref myRock, Layer);
+                oSpike spike = new oSpike();
+                spike.ceiling = true;
+                spike.Location = new Vector2(Location.X, Location.Y + 8 * scale);
+                mySpike = Core.GameObjects.AddGameObject(ref spike, Layer);
                 Game1.instance.spikeCollection.GameObjectsList[mySpike].CollisionBox = new BoundingBox2D(-16 * scale, 0, 16 * scale, 16 * scale);
             }
             if(bigElevator)

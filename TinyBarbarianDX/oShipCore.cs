@@ -92,12 +92,12 @@ namespace TinyBarbarianDX
             topGunnerItem.Location = new Vector2(Location.X - 3 * tileSize, Location.Y - 2.8f * tileSize);
             topGunnerItem.upSideDown = true;
             topGunnerItem.stationary = true;
-            lowGunner = Core.GameObjects.AddGameObject(ref topGunnerItem, Layer);
+            topGunner = Core.GameObjects.AddGameObject(ref topGunnerItem, Layer);
             
             oMiniShip bottomGunnerItem = new oMiniShip();
             bottomGunnerItem.Location = new Vector2(Location.X - 3 * tileSize, Location.Y + 2.8f * tileSize);
             bottomGunnerItem.stationary = true;
-            topGunner = Core.GameObjects.AddGameObject(ref bottomGunnerItem, Layer);
+            lowGunner = Core.GameObjects.AddGameObject(ref bottomGunnerItem, Layer);
         }
 
         #endregion

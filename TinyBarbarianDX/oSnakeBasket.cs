@@ -245,8 +245,8 @@ namespace TinyBarbarianDX
                 cTileSet Set = TileMap.TileSet;
                 int TileWidth = Set.TileWidth;
                 int TileHeight = Set.TileHeight;
-                bool TileMapCollided = false;
-                while (!TileMapCollided)
+                bool Resolved = false;
+                while (!Resolved)
                 {
                     int LocX = (int)Box.X1 / TileWidth;
                     int LocY = (int)Box.Y1 / TileHeight;
@@ -280,8 +280,8 @@ namespace TinyBarbarianDX
                         for (int i = (CollisionStepMovement.X >= 0 ? LocX : LocX + 1); i <= (CollisionStepMovement.X <= 0 ? ImpactX : ImpactX - 1); i++)
                             Core.TilesToCheck[TotalLocations++] = new Point(i, LocY);
                     }
-                    TileMapCollided = true;
-                    for (int i = 0; i < TotalLocations && TileMapCollided != false; i++)
+                    Resolved = true;
+                    for (int i = 0; i < TotalLocations && Resolved != false; i++)
                     {
                         int TileX = Core.TilesToCheck[i].X;
                         int TileY = Core.TilesToCheck[i].Y;
@@ -347,7 +347,7 @@ namespace TinyBarbarianDX
                                 Location.X = Location.X + (XClip + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
                             else
                                 Location.Y = Location.Y + (YClip + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
-                            TileMapCollided = false;
+                            Resolved = false;
                             break;
                         }
                         else if (Solidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && TileY == ImpactY && Box.Y2 - CollisionStepMovement.Y <= TileY * TileHeight)
@@ -356,7 +356,7 @@ namespace TinyBarbarianDX
                             if (XCollideLoc + CollisionBox.X1 < (TileX + 1) * TileWidth && XCollideLoc + CollisionBox.X2 > TileX * TileWidth)
                             {
                                 Location.Y = TileY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
-                                TileMapCollided = false;
+                                Resolved = false;
                             }
                         }
                     }

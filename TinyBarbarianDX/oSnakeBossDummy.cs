@@ -226,11 +226,11 @@ namespace TinyBarbarianDX
                 myTailArray[0] = partNum;
                 for (int i = 1; i < amount; i++)
                 {
-                    oSnakeBossDummy catcus = new oSnakeBossDummy();
-                    catcus.Location = new Vector2(Location.X + myEnd.X - (18 * scale) * (i - 1) - (18 * i) * scale, Location.Y);
-                    catcus.angle = angle;
-                    catcus.master = partNum;
-                    myTailArray[i] = Core.GameObjects.AddGameObject<oSnakeBossDummy>(ref catcus, Layer);
+                    oSnakeBossDummy tailPart = new oSnakeBossDummy();
+                    tailPart.Location = new Vector2(Location.X + myEnd.X - (18 * scale) * (i - 1) - (18 * i) * scale, Location.Y);
+                    tailPart.angle = angle;
+                    tailPart.master = partNum;
+                    myTailArray[i] = Core.GameObjects.AddGameObject<oSnakeBossDummy>(ref tailPart, Layer);
                     Game1.instance.snakeBossDummyCollection.GameObjectsList[myTailArray[i]].partNum = myTailArray[i];
                 }
                 bodyGenerated = true;

@@ -406,8 +406,7 @@ namespace TinyBarbarianDX
                         }
                         if (shots <= 0 && waitTime <= 0)
                         {
-                            int amt = angry == false ? 4 : 20;
-                            shots = amt;
+                            shots = angry == false ? 4 : 20;
                             waitTime = -10;
                         }
                     }
@@ -1082,7 +1081,7 @@ namespace TinyBarbarianDX
 
                             float XTime = CollisionStepMovement.X == 0.0f ? float.MaxValue : Math.Abs(XSubtract / CollisionStepMovement.X);
                             float YTime = CollisionStepMovement.Y == 0.0f ? float.MaxValue : Math.Abs(YSubtract / CollisionStepMovement.Y);
-                            eTileSolidity TileIdentifier;
+                            eTileSolidity NeighbourSolidity;
 
                             // check to see if we need to revert
                             if (CollisionStepMovement.X != 0.0f)
@@ -1094,8 +1093,8 @@ namespace TinyBarbarianDX
                                     {
                                         if (TileMap.Map[XIndex, YIndex - 1].TileID != cTileMap.BLANK_TILE)
                                         {
-                                            TileIdentifier = TileSet.TileList[(int)TileMap.Map[XIndex, YIndex - 1].TileID].Solidity;
-                                            if (TileIdentifier == eTileSolidity.Solid)
+                                            NeighbourSolidity = TileSet.TileList[(int)TileMap.Map[XIndex, YIndex - 1].TileID].Solidity;
+                                            if (NeighbourSolidity == eTileSolidity.Solid)
                                                 YTime = float.MaxValue; // this tile acts as though it has nothing there
                                         }
                                     }
@@ -1107,8 +1106,8 @@ namespace TinyBarbarianDX
                                     {
                                         if (TileMap.Map[XIndex, YIndex + 1].TileID != cTileMap.BLANK_TILE)
                                         {
-                                            TileIdentifier = TileSet.TileList[(int)TileMap.Map[XIndex, YIndex + 1].TileID].Solidity;
-                                            if (TileIdentifier == eTileSolidity.Solid)
+                                            NeighbourSolidity = TileSet.TileList[(int)TileMap.Map[XIndex, YIndex + 1].TileID].Solidity;
+                                            if (NeighbourSolidity == eTileSolidity.Solid)
                                                 YTime = float.MaxValue; // this tile acts as though it has nothing there
                                         }
                                     }
@@ -1123,8 +1122,8 @@ namespace TinyBarbarianDX
                                     {
                                         if (TileMap.Map[XIndex - 1, YIndex].TileID != cTileMap.BLANK_TILE)
                                         {
-                                            TileIdentifier = TileSet.TileList[(int)TileMap.Map[XIndex - 1, YIndex].TileID].Solidity;
-                                            if (TileIdentifier == eTileSolidity.Solid)
+                                            NeighbourSolidity = TileSet.TileList[(int)TileMap.Map[XIndex - 1, YIndex].TileID].Solidity;
+                                            if (NeighbourSolidity == eTileSolidity.Solid)
                                                 XTime = float.MaxValue; // this tile acts as though it has nothing there
                                         }
                                     }
@@ -1136,8 +1135,8 @@ namespace TinyBarbarianDX
                                     {
                                         if (TileMap.Map[XIndex + 1, YIndex].TileID != cTileMap.BLANK_TILE)
                                         {
-                                            TileIdentifier = TileSet.TileList[(int)TileMap.Map[XIndex + 1, YIndex].TileID].Solidity;
-                                            if (TileIdentifier == eTileSolidity.Solid)
+                                            NeighbourSolidity = TileSet.TileList[(int)TileMap.Map[XIndex + 1, YIndex].TileID].Solidity;
+                                            if (NeighbourSolidity == eTileSolidity.Solid)
                                                 XTime = float.MaxValue; // this tile acts as though it has nothing there
                                         }
                                     }

@@ -258,8 +258,8 @@ namespace TinyBarbarianDX
                 int TileWidth = TileSet.TileWidth;
                 int TileHeight = TileSet.TileHeight;
 
-                bool TileCollisionFound = false;
-                while (!TileCollisionFound)
+                bool Resolved = false;
+                while (!Resolved)
                 {
                     int CollisionBoxLeft = (int)BoundingBoxAfterCollisionStepMovement.X1 / TileWidth;
                     int CollisionBoxTop = (int)BoundingBoxAfterCollisionStepMovement.Y1 / TileHeight;
@@ -322,8 +322,8 @@ namespace TinyBarbarianDX
                         }
                     }
 
-                    TileCollisionFound = true;
-                    for (int i = 0; i < NextIndex && TileCollisionFound != false; i++)
+                    Resolved = true;
+                    for (int i = 0; i < NextIndex && Resolved != false; i++)
                     {
                         //Check collisions with tiles
                         int TileX = Core.TilesToCheck[i].X;
@@ -331,8 +331,8 @@ namespace TinyBarbarianDX
                         if (TileMap.Map[TileX, TileY].TileID != cTileMap.BLANK_TILE)
                         {
                             //Tile isn't empty; Does it have collision?
-                            eTileSolidity cTileSolidity = TileSet.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
-                            if (cTileSolidity == eTileSolidity.Solid)
+                            eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
+                            if (TileSolidity == eTileSolidity.Solid)
                             {
                                 //Solid tile!
                                 //Step back so that our leading edge is right at its edge
@@ -369,8 +369,8 @@ namespace TinyBarbarianDX
                                     {
                                         if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
                                         {
-                                            eTileSolidity cTileAboveSolidity = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
-                                            if (cTileAboveSolidity == eTileSolidity.Solid)
+                                            eTileSolidity AboveSolidity = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
+                                            if (AboveSolidity == eTileSolidity.Solid)
                                             {
                                                 YStepsToTile = float.MaxValue;
                                             }
@@ -382,8 +382,8 @@ namespace TinyBarbarianDX
                                         {
                                             if (TileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
                                             {
-                                                eTileSolidity cTileAboveSolidity = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
-                                                if (cTileAboveSolidity == eTileSolidity.Solid)
+                                                eTileSolidity BelowSolidity = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
+                                                if (BelowSolidity == eTileSolidity.Solid)
                                                 {
                                                     YStepsToTile = float.MaxValue;
                                                 }
@@ -398,8 +398,8 @@ namespace TinyBarbarianDX
                                     {
                                         if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
                                         {
-                                            eTileSolidity cTileAboveSolidity = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
-                                            if (cTileAboveSolidity == eTileSolidity.Solid)
+                                            eTileSolidity LeftSolidity = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
+                                            if (LeftSolidity == eTileSolidity.Solid)
                                             {
                                                 XStepsToTile = float.MaxValue;
                                             }
@@ -411,8 +411,8 @@ namespace TinyBarbarianDX
                                         {
                                             if (TileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE)
                                             {
-                                                eTileSolidity cTileAboveSolidity = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
-                                                if (cTileAboveSolidity == eTileSolidity.Solid)
+                                                eTileSolidity RightSolidity = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
+                                                if (RightSolidity == eTileSolidity.Solid)
                                                 {
                                                     XStepsToTile = float.MaxValue;
                                                 }
@@ -433,10 +433,10 @@ namespace TinyBarbarianDX
                                     //Adjust so it's right on the Y edge
                                     Location.Y += YDistToTile + ((CollisionStepMovement.Y > 0) ? -Core.CollisionResponseBias : (Core.CollisionResponseBias));
                                 }
-                                TileCollisionFound = false;
+                                Resolved = false;
                                 break;
                             }
-                            else if (cTileSolidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && TileY == CollisionBoxBottom)
+                            else if (TileSolidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && TileY == CollisionBoxBottom)
                             {
                                 //Check if it started above tile
                                 if (BoundingBoxAfterCollisionStepMovement.Y2 - CollisionStepMovement.Y <= TileY * TileHeight)
@@ -447,7 +447,7 @@ namespace TinyBarbarianDX
                                     {
                                         //Process collision
                                         Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
-                                        TileCollisionFound = false;
+                                        Resolved = false;
                                     }
                                 }
                             }
@@ -460,8 +460,7 @@ namespace TinyBarbarianDX
             {
                 foreach (Type CollectionType in ParentCollection.CollideWithObjectTypes)
                 {
-                    cGameObjectCollectionBase curCollection = Core.GameObjects.GameObjectCollections[CollectionType];
-                    curCollection.CollisionCheckOnLayer(ref this, ObjectIndex, LayerIndex);
+                    Core.GameObjects.GameObjectCollections[CollectionType].CollisionCheckOnLayer(ref this, ObjectIndex, LayerIndex);
                 }
             }
         }

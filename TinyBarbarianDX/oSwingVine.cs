@@ -313,8 +313,8 @@ namespace TinyBarbarianDX
                 int TileWidth = TileSet.TileWidth;
                 int TileHeight = TileSet.TileHeight;
 
-                bool TileCollisionFound = false;
-                while (!TileCollisionFound)
+                bool Resolved = false;
+                while (!Resolved)
                 {
                     int CollisionBoxLeft = (int)BoundingBoxAfterCollisionStepMovement.X1 / TileWidth;
                     int CollisionBoxTop = (int)BoundingBoxAfterCollisionStepMovement.Y1 / TileHeight;
@@ -377,8 +377,8 @@ namespace TinyBarbarianDX
                         }
                     }
 
-                    TileCollisionFound = true;
-                    for (int i = 0; i < NextIndex && TileCollisionFound != false; i++)
+                    Resolved = true;
+                    for (int i = 0; i < NextIndex && Resolved != false; i++)
                     {
                         //Check collisions with tiles
                         int TileX = Core.TilesToCheck[i].X;
@@ -386,8 +386,8 @@ namespace TinyBarbarianDX
                         if (TileMap.Map[TileX, TileY].TileID != cTileMap.BLANK_TILE)
                         {
                             //Tile isn't empty; Does it have collision?
-                            eTileSolidity cTileSolidity = TileSet.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
-                            if (cTileSolidity == eTileSolidity.Solid)
+                            eTileSolidity TileSolidity = TileSet.TileList[TileMap.Map[TileX, TileY].TileID].Solidity;
+                            if (TileSolidity == eTileSolidity.Solid)
                             {
                                 //Solid tile!
                                 //Step back so that our leading edge is right at its edge
@@ -424,8 +424,8 @@ namespace TinyBarbarianDX
                                     {
                                         if (TileY - 1 >= 0 && TileMap.Map[TileX, TileY - 1].TileID != cTileMap.BLANK_TILE)
                                         {
-                                            eTileSolidity cTileAboveSolidity = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
-                                            if (cTileAboveSolidity == eTileSolidity.Solid)
+                                            eTileSolidity AboveSolidity = TileSet.TileList[TileMap.Map[TileX, TileY - 1].TileID].Solidity;
+                                            if (AboveSolidity == eTileSolidity.Solid)
                                             {
                                                 YStepsToTile = float.MaxValue;
                                             }
@@ -437,8 +437,8 @@ namespace TinyBarbarianDX
                                         {
                                             if (TileMap.Map[TileX, TileY + 1].TileID != cTileMap.BLANK_TILE)
                                             {
-                                                eTileSolidity cTileAboveSolidity = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
-                                                if (cTileAboveSolidity == eTileSolidity.Solid)
+                                                eTileSolidity BelowSolidity = TileSet.TileList[TileMap.Map[TileX, TileY + 1].TileID].Solidity;
+                                                if (BelowSolidity == eTileSolidity.Solid)
                                                 {
                                                     YStepsToTile = float.MaxValue;
                                                 }
@@ -453,8 +453,8 @@ namespace TinyBarbarianDX
                                     {
                                         if (TileX - 1 >= 0 && TileMap.Map[TileX - 1, TileY].TileID != cTileMap.BLANK_TILE)
                                         {
-                                            eTileSolidity cTileAboveSolidity = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
-                                            if (cTileAboveSolidity == eTileSolidity.Solid)
+                                            eTileSolidity LeftSolidity = TileSet.TileList[TileMap.Map[TileX - 1, TileY].TileID].Solidity;
+                                            if (LeftSolidity == eTileSolidity.Solid)
                                             {
                                                 XStepsToTile = float.MaxValue;
                                             }
@@ -466,8 +466,8 @@ namespace TinyBarbarianDX
                                         {
                                             if (TileMap.Map[TileX + 1, TileY].TileID != cTileMap.BLANK_TILE)
                                             {
-                                                eTileSolidity cTileAboveSolidity = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
-                                                if (cTileAboveSolidity == eTileSolidity.Solid)
+                                                eTileSolidity RightSolidity = TileSet.TileList[TileMap.Map[TileX + 1, TileY].TileID].Solidity;
+                                                if (RightSolidity == eTileSolidity.Solid)
                                                 {
                                                     XStepsToTile = float.MaxValue;
                                                 }
@@ -488,10 +488,10 @@ namespace TinyBarbarianDX
                                     //Adjust so it's right on the Y edge
                                     Location.Y += YDistToTile + ((CollisionStepMovement.Y > 0) ? -Core.CollisionResponseBias : (Core.CollisionResponseBias));
                                 }
-                                TileCollisionFound = false;
+                                Resolved = false;
                                 break;
                             }
-                            else if (cTileSolidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && TileY == CollisionBoxBottom)
+                            else if (TileSolidity == eTileSolidity.OneWayTop && CollisionStepMovement.Y > 0 && TileY == CollisionBoxBottom)
                             {
                                 //Check if it started above tile
                                 if (BoundingBoxAfterCollisionStepMovement.Y2 - CollisionStepMovement.Y <= TileY * TileHeight)
@@ -502,7 +502,7 @@ namespace TinyBarbarianDX
                                     {
                                         //Process collision
                                         Location.Y = (TileY * TileHeight) - CollisionBox.Y2 - Core.CollisionResponseBias;
-                                        TileCollisionFound = false;
+                                        Resolved = false;
                                     }
                                 }
                             }
@@ -515,8 +515,7 @@ namespace TinyBarbarianDX
             {
                 foreach (Type CollectionType in ParentCollection.CollideWithObjectTypes)
                 {
-                    cGameObjectCollectionBase curCollection = Core.GameObjects.GameObjectCollections[CollectionType];
-                    curCollection.CollisionCheckOnLayer(ref this, ObjectIndex, LayerIndex);
+                    Core.GameObjects.GameObjectCollections[CollectionType].CollisionCheckOnLayer(ref this, ObjectIndex, LayerIndex);
                 }
             }
         }

@@ -156,8 +156,8 @@ namespace TinyBarbarianDX
                 cTileSet cTileSet = cTileMap.TileSet;
                 int cTileMap_Width = cTileSet.TileWidth;
                 int cTileMap_Height = cTileSet.TileHeight;
-                bool TileFound = false;
-                while (!TileFound)
+                bool Resolved = false;
+                while (!Resolved)
                 {
                     int xSmall = (int)BoundingBox.X1 / cTileMap_Width;
                     int ySmall = (int)BoundingBox.Y1 / cTileMap_Height;
@@ -194,8 +194,8 @@ namespace TinyBarbarianDX
                         for (int xCheck = (this.CollisionStepMovement.X >= 0 ? xSmall : xSmall + 1); xCheck <= (this.CollisionStepMovement.X <= 0 ? xBig : xBig - 1); xCheck++)
                             Core.TilesToCheck[NumberOfTilesToCheck++] = new Point(xCheck, ySmall);
 
-                    TileFound = true;
-                    for (int i = 0; i < NumberOfTilesToCheck && TileFound != false; i++)
+                    Resolved = true;
+                    for (int i = 0; i < NumberOfTilesToCheck && Resolved != false; i++)
                     {
                         int xCheck = Core.TilesToCheck[i].X;
                         int yCheck = Core.TilesToCheck[i].Y;
@@ -274,7 +274,7 @@ namespace TinyBarbarianDX
                                 else
                                     this.Location.Y += diffY + (this.CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
 
-                                TileFound = false;
+                                Resolved = false;
                                 break;
                             }
                             else if (eTileSolidity == Quail2D.eTileSolidity.OneWayTop &&
@@ -284,7 +284,7 @@ namespace TinyBarbarianDX
                                 if (Xat + this.CollisionBox.X1 < cTileMap_Width * (xCheck + 1) && Xat + this.CollisionBox.X2 > cTileMap_Width * xCheck)
                                 {
                                     this.Location.Y = yCheck * cTileMap_Height - this.CollisionBox.Y2 - Core.CollisionResponseBias;
-                                    TileFound = false;
+                                    Resolved = false;
                                 }
                             }
                         }

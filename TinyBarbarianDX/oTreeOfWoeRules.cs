@@ -187,15 +187,10 @@ namespace TinyBarbarianDX
 
             Game1.instance.warpList = new Vector2[4];
 
-            int e = 0;
             Game1.instance.warpList[0] = new Vector2(1, 10);
-            e++;
             Game1.instance.warpList[1] = new Vector2(10, 15);
-            e++;
             Game1.instance.warpList[2] = new Vector2(15, 21);
-            e++;
             Game1.instance.warpList[3] = new Vector2(24, 31);
-            e++;
 
             if (Game1.instance.warps > 0 && Game1.instance.roomNumber == (int)Game1.instance.warpList[Game1.instance.warps - 1].X && Game1.instance.maxWoeStage >= (int)Game1.instance.warpList[Game1.instance.warps - 1].Y)
             {
@@ -426,9 +421,9 @@ namespace TinyBarbarianDX
 
             if (Game1.instance.currentLevelName == "Woe_H")
             {
-                oWallBoss myPlatform = new oWallBoss();
-                myPlatform.Location = new Vector2(Layer.TileMap.Width * 16 * scale - 60 * scale, 208 * scale);
-                Core.GameObjects.AddGameObject(ref myPlatform, Layer);
+                oWallBoss myWallBoss = new oWallBoss();
+                myWallBoss.Location = new Vector2(Layer.TileMap.Width * 16 * scale - 60 * scale, 208 * scale);
+                Core.GameObjects.AddGameObject(ref myWallBoss, Layer);
             }
 
             if (Game1.instance.currentLevelName == "dun_A2")

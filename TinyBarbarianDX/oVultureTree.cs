@@ -321,9 +321,9 @@ namespace TinyBarbarianDX
                     #endregion
 
                     #region star
-                    oHitStar scored = new oHitStar();
-                    scored.Location = new Vector2(Location.X, Location.Y);
-                    Core.GameObjects.AddGameObject(ref scored, Layer);
+                    oHitStar star = new oHitStar();
+                    star.Location = new Vector2(Location.X, Location.Y);
+                    Core.GameObjects.AddGameObject(ref star, Layer);
                     #endregion
                     #endregion
                 }
@@ -488,18 +488,18 @@ namespace TinyBarbarianDX
 
                             if (Solidity == eTileSolidity.Solid)
                             {
-                                float DepthX1, DepthX2;
+                                float DepthX, DepthY;
 
                                 if (CollisionStepMovement.X > 0)
-                                    DepthX1 = -(CollideBox.X2 - (X * TW));
+                                    DepthX = -(CollideBox.X2 - (X * TW));
                                 else
-                                    DepthX1 = ((X + 1) * TW) - CollideBox.X1;
+                                    DepthX = ((X + 1) * TW) - CollideBox.X1;
                                 if (CollisionStepMovement.Y > 0)
-                                    DepthX2 = -(CollideBox.Y2 - (Y * TH));
+                                    DepthY = -(CollideBox.Y2 - (Y * TH));
                                 else
-                                    DepthX2 = ((Y + 1) * TH) - CollideBox.Y1;
-                                float Time1 = CollisionStepMovement.X == 0 ? float.MaxValue : Math.Abs(DepthX1 / CollisionStepMovement.X);
-                                float Time2 = CollisionStepMovement.Y == 0 ? float.MaxValue : Math.Abs(DepthX2 / CollisionStepMovement.Y);
+                                    DepthY = ((Y + 1) * TH) - CollideBox.Y1;
+                                float Time1 = CollisionStepMovement.X == 0 ? float.MaxValue : Math.Abs(DepthX / CollisionStepMovement.X);
+                                float Time2 = CollisionStepMovement.Y == 0 ? float.MaxValue : Math.Abs(DepthY / CollisionStepMovement.Y);
 
                                 if (CollisionStepMovement.X != 0)
                                 {
@@ -518,9 +518,9 @@ namespace TinyBarbarianDX
                                         if (Y + 1 < TM.Height)
                                             if (TM.Map[X, Y + 1].TileID != ushort.MaxValue)
                                             {
-                                                eTileSolidity AboveSolidity = TS.TileList[TM.Map[X, Y + 1].TileID].Solidity;
+                                                eTileSolidity BelowSolidity = TS.TileList[TM.Map[X, Y + 1].TileID].Solidity;
 
-                                                if (AboveSolidity == eTileSolidity.Solid)
+                                                if (BelowSolidity == eTileSolidity.Solid)
                                                     Time2 = float.MaxValue;
                                             }
                                 }
@@ -531,9 +531,9 @@ namespace TinyBarbarianDX
                                         if (X - 1 >= 0)
                                             if (TM.Map[X - 1, Y].TileID != ushort.MaxValue)
                                             {
-                                                eTileSolidity AboveSolidity = TS.TileList[TM.Map[X - 1, Y].TileID].Solidity;
+                                                eTileSolidity LeftSolidity = TS.TileList[TM.Map[X - 1, Y].TileID].Solidity;
 
-                                                if (AboveSolidity == eTileSolidity.Solid)
+                                                if (LeftSolidity == eTileSolidity.Solid)
                                                     Time1 = float.MaxValue;
                                             }
                                     }
@@ -541,17 +541,17 @@ namespace TinyBarbarianDX
                                         if (X + 1 < TM.Width)
                                             if (TM.Map[X + 1, Y].TileID != ushort.MaxValue)
                                             {
-                                                eTileSolidity AboveSolidity = TS.TileList[TM.Map[X + 1, Y].TileID].Solidity;
+                                                eTileSolidity RightSolidity = TS.TileList[TM.Map[X + 1, Y].TileID].Solidity;
 
-                                                if (AboveSolidity == eTileSolidity.Solid)
+                                                if (RightSolidity == eTileSolidity.Solid)
                                                     Time1 = float.MaxValue;
                                             }
                                 }
 
                                 if (Time1 < Time2)
-                                    Location.X += (DepthX1 + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
+                                    Location.X += (DepthX + (CollisionStepMovement.X > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
                                 else
-                                    Location.Y += (DepthX2 + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
+                                    Location.Y += (DepthY + (CollisionStepMovement.Y > 0 ? -Core.CollisionResponseBias : Core.CollisionResponseBias));
 
                                 Done = false;
 

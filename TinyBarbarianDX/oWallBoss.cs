@@ -81,9 +81,9 @@ namespace TinyBarbarianDX
             resistY = -20 * scale;
             CollisionBox = new BoundingBox2D(-17 * scale, -92 * scale, 40 * scale, 0);
             
-            oWallBossFront noob = default(oWallBossFront);
-            noob.Location = Location;
-            Core.GameObjects.AddGameObject<oWallBossFront>(ref noob, Layer);
+            oWallBossFront front = default(oWallBossFront);
+            front.Location = Location;
+            Core.GameObjects.AddGameObject<oWallBossFront>(ref front, Layer);
             oWeakSpot spot = default(oWeakSpot);
             spot.Location.X = Location.X - 16 * scale;
             spot.Location.Y = Location.Y - 46 * scale;

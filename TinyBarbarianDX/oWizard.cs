@@ -1032,8 +1032,8 @@ namespace TinyBarbarianDX
                 int TileWidth = TileSet.TileWidth;
                 int TileHeight = TileSet.TileHeight;
 
-                bool GoAgain = false;
-                while (!GoAgain)
+                bool Resolved = false;
+                while (!Resolved)
                 {
                     int StartX = (int)ObjBoundingBox.X1 / TileWidth;
                     int StartY = (int)ObjBoundingBox.Y1 / TileHeight;
@@ -1080,9 +1080,9 @@ namespace TinyBarbarianDX
                         }
                     }
 
-                    GoAgain = true;
+                    Resolved = true;
                     int k = 0;
-                    while ((k < NumberOfTiles) && (GoAgain == true))
+                    while ((k < NumberOfTiles) && (Resolved == true))
                     {
                         int TileX = Core.TilesToCheck[k].X;
                         int TileY = Core.TilesToCheck[k].Y;
@@ -1165,7 +1165,7 @@ namespace TinyBarbarianDX
                                     Location.Y += diffY + ((CollisionStepMovement.Y > 0) ? -Core.CollisionResponseBias : Core.CollisionResponseBias);
                                 }
 
-                                GoAgain = false;
+                                Resolved = false;
                                 break;
                             }
                             else if (Solidity == eTileSolidity.OneWayTop)
@@ -1177,7 +1177,7 @@ namespace TinyBarbarianDX
                                     if (X + CollisionBox.X1 < (TileX + 1) * TileWidth && X + CollisionBox.X2 > TileX * TileWidth)
                                     {
                                         Location.Y = TileY * TileHeight - CollisionBox.Y2 - Core.CollisionResponseBias;
-                                        GoAgain = false;
+                                        Resolved = false;
                                     }
                                 }
                             }

@@ -357,7 +357,7 @@ namespace TinyBarbarianDX
 		
 		public void Internal_CheckForCollisions(int ObjectIndex, int LayerIndex)
 		{
-			Quail2D.BoundingBox2D blC = new Quail2D.BoundingBox2D(ref CollisionBox, ref Location);
+			Quail2D.BoundingBox2D box = new Quail2D.BoundingBox2D(ref CollisionBox, ref Location);
 			
 			if (ParentCollection.CollideWithTileMap == true &&
 			    Layer.TileMap != null &&
@@ -372,10 +372,10 @@ namespace TinyBarbarianDX
 				bool done = false;
 				while (done == false)
 				{
-					var minTileX = (int)blC.X1 / tileWidth;
-					var minTileY = (int)blC.Y1 / tileHeight;
-					var maxTileX = (int)blC.X2 / tileWidth;
-					var maxTileY = (int)blC.Y2 / tileHeight;
+					var minTileX = (int)box.X1 / tileWidth;
+					var minTileY = (int)box.Y1 / tileHeight;
+					var maxTileX = (int)box.X2 / tileWidth;
+					var maxTileY = (int)box.Y2 / tileHeight;
 					
 					if (minTileX < 0) minTileX = 0;
 					if (minTileY < 0) minTileY = 0;
@@ -433,21 +433,21 @@ namespace TinyBarbarianDX
 								float hDepth;
 								if (CollisionStepMovement.X > 0)
 								{
-									hDepth = -(blC.X2 - x * tileWidth);
+									hDepth = -(box.X2 - x * tileWidth);
 								}
 								else
 								{
-									hDepth = ((x + 1) * tileWidth) - blC.X1;
+									hDepth = ((x + 1) * tileWidth) - box.X1;
 								}
 
 								float vDepth;
 								if (CollisionStepMovement.Y > 0)
 								{
-									vDepth = -(blC.Y2 - y * tileHeight);
+									vDepth = -(box.Y2 - y * tileHeight);
 								}
 								else
 								{
-									vDepth = ((y + 1) * tileHeight) - blC.Y1;
+									vDepth = ((y + 1) * tileHeight) - box.Y1;
 								}
 								
 								float xTime = (CollisionStepMovement.X == 0) ? float.MaxValue : Math.Abs(hDepth / CollisionStepMovement.X);
@@ -517,9 +517,9 @@ namespace TinyBarbarianDX
 								{
 									if (y == maxTileY)
 									{
-										if (blC.Y2 - CollisionStepMovement.Y <= y * tileHeight)
+										if (box.Y2 - CollisionStepMovement.Y <= y * tileHeight)
 										{
-											float xAtPlatTop = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) * (blC.Y2 - y*tileHeight);
+											float xAtPlatTop = Location.X - (CollisionStepMovement.X / CollisionStepMovement.Y) * (box.Y2 - y*tileHeight);
 
 											if (((xAtPlatTop + CollisionBox.X1 < (x+1)*tileWidth && xAtPlatTop + CollisionBox.X2 > x*tileWidth)))
 											{
@@ -534,7 +534,7 @@ namespace TinyBarbarianDX
 						}
 					}
 					
-					blC.Set(ref CollisionBox, ref Location);
+					box.Set(ref CollisionBox, ref Location);
 				}
 			}
 			
