@@ -127,8 +127,7 @@ namespace TinyBarbarianDX
 			{
 				Game1.Songs.Play(Game1.Songs.Title, true);
 			}
-			bool flag = Keyboard.GetState().IsKeyDown(Keys.Space) && !Game1.instance.release;
-			if (flag)
+			if (Keyboard.GetState().IsKeyDown(Keys.Space) && !Game1.instance.release)
 			{
 				Game1.instance.xanBegin = true;
 				Game1.instance.roomNumber = 0;
@@ -164,9 +163,7 @@ namespace TinyBarbarianDX
 			{
 				if (Game1.instance.particleBehindCollection.GameObjectsList[this.dxLogo].alpha < 255f)
 				{
-					pParticleBehind[] gameObjectsList = Game1.instance.particleBehindCollection.GameObjectsList;
-					int num = this.dxLogo;
-					gameObjectsList[num].alpha = gameObjectsList[num].alpha + 500f * this.time;
+					Game1.instance.particleBehindCollection.GameObjectsList[this.dxLogo].alpha += 500f * this.time;
 					if (Game1.instance.particleBehindCollection.GameObjectsList[this.dxLogo].alpha > 255f)
 					{
 						Game1.instance.particleBehindCollection.GameObjectsList[this.dxLogo].alpha = 255f;
@@ -184,9 +181,7 @@ namespace TinyBarbarianDX
 					}
 					else if (Game1.instance.particleBehindCollection.GameObjectsList[this.dxSword].Location.X > 820f)
 					{
-						pParticleBehind[] gameObjectsList = Game1.instance.particleBehindCollection.GameObjectsList;
-						int num = this.dxSword;
-						gameObjectsList[num].hspeed = gameObjectsList[num].hspeed + (float)(3000 * this.scale) * this.time;
+						Game1.instance.particleBehindCollection.GameObjectsList[this.dxSword].hspeed += (float)(3000 * this.scale) * this.time;
 					}
 					else
 					{
@@ -582,12 +577,8 @@ namespace TinyBarbarianDX
 				}
 				Game1.instance.saveScores();
 			}
-			EncapsulateSimpleList<cLayer> layers = (EncapsulateSimpleList<cLayer>)Game1.instance.myLevel.Layers;
-			int num4 = 2;
-			layers[num4].LayerPosition.X = layers[num4].LayerPosition.X + 40f * this.time;
-			EncapsulateSimpleList<cLayer> layers2 = (EncapsulateSimpleList<cLayer>)Game1.instance.myLevel.Layers;
-			int num5 = 3;
-			layers2[num5].LayerPosition.X = layers2[num5].LayerPosition.X + 30f * this.time;
+			Game1.instance.myLevel.Layers[2].LayerPosition.X += 40f * this.time;
+			Game1.instance.myLevel.Layers[3].LayerPosition.X += 30f * this.time;
 			if (this.begin)
 			{
 				Game1.instance.cameraCollection.GameObjectsList[0].camFocus = false;
@@ -613,16 +604,13 @@ namespace TinyBarbarianDX
 				Game1.instance.cameraCollection.GameObjectsList[0].camTarget = new Vector2(664f, 0f);
 				if (Game1.instance.cameraCollection.GameObjectsList[0].camSpeed < (float)(30 * this.scale))
 				{
-					oCamera[] gameObjectsList2 = Game1.instance.cameraCollection.GameObjectsList;
-					int num6 = 0;
-					gameObjectsList2[num6].camSpeed = gameObjectsList2[num6].camSpeed + (float)(10 * this.scale) * this.time;
+					Game1.instance.cameraCollection.GameObjectsList[0].camSpeed += (float)(10 * this.scale) * this.time;
 					if (Game1.instance.cameraCollection.GameObjectsList[0].camSpeed > (float)(30 * this.scale))
 					{
 						Game1.instance.cameraCollection.GameObjectsList[0].camSpeed = (float)(30 * this.scale);
 					}
 				}
-				Vector2 cameraPosition = new Vector2(Game1.instance.mainCamera.CameraPosition.X, Game1.instance.mainCamera.CameraPosition.Y);
-				Game1.instance.mainCamera.CameraPosition = cameraPosition;
+				Game1.instance.mainCamera.CameraPosition = new Vector2(Game1.instance.mainCamera.CameraPosition.X, Game1.instance.mainCamera.CameraPosition.Y);
 				if (Game1.instance.mainCamera.CameraPosition.Y == Game1.instance.cameraCollection.GameObjectsList[0].camTarget.Y)
 				{
 					if (!this.menu)
@@ -636,9 +624,7 @@ namespace TinyBarbarianDX
 						this.rememberDestroyerMode = false;
 					}
 				}
-				pParticleBehind[] gameObjectsList3 = Game1.instance.particleBehindCollection.GameObjectsList;
-				int num7 = this.tinyBLogo;
-				gameObjectsList3[num7].alpha = gameObjectsList3[num7].alpha + 80f * this.time;
+				Game1.instance.particleBehindCollection.GameObjectsList[this.tinyBLogo].alpha += 80f * this.time;
 			}
 			if (!this.gameOver && !this.begin)
 			{
