@@ -132,7 +132,7 @@ namespace TinyBarbarianDX
             {
                 hitTimer -= time;
             }
-            if (Helper.IsOffScreen(Layer, ref Location, ref BoundingBox, 50) && (double)Location.Y > (double)Game1.instance.mainCamera.CameraPosition.Y && !dirtmasterDeathType)
+            if (Helper.IsOffScreen(Layer, ref Location, ref BoundingBox, 50) && Location.Y > Game1.instance.mainCamera.CameraPosition.Y && !dirtmasterDeathType)
             {
                 Destroy = true;
             }
@@ -142,12 +142,12 @@ namespace TinyBarbarianDX
             }
             oldY = Location.Y;
             oldX = Location.X;
-            if (Layer.IsTileRowSolid(Location.Y + CollisionBox.Y2 + 1f, Location.X + CollisionBox.X1, Location.X + CollisionBox.X2, vspeed > 0f) && (double)vspeed >= 0.0)
+            if (Layer.IsTileRowSolid(Location.Y + CollisionBox.Y2 + 1f, Location.X + CollisionBox.X1, Location.X + CollisionBox.X2, vspeed > 0f) && vspeed >= 0.0)
             {
                 angleType = false;
                 speed = 0f;
                 directType = false;
-                if ((double)vspeed > 10.0 * (double)scale)
+                if (vspeed > 10.0 * scale)
                 {
                     vspeed = 0f - vspeed * (unbouncy ? 0.4f : 0.7f);
                 }
@@ -155,7 +155,7 @@ namespace TinyBarbarianDX
                 {
                     vspeed = 0f;
                 }
-                if ((double)hspeed > 10.0 * (double)scale || (double)hspeed < -10.0 * (double)scale)
+                if (hspeed > 10.0 * scale || hspeed < -10.0 * scale)
                 {
                     hspeed *= 0.7f;
                 }
@@ -168,7 +168,7 @@ namespace TinyBarbarianDX
             {
                 vspeed += gravity * time;
             }
-            if ((double)hspeed > 40.0 * (double)scale)
+            if (hspeed > 40.0 * scale)
             {
                 power.X = hspeed;
             }
@@ -176,17 +176,17 @@ namespace TinyBarbarianDX
             {
                 power.X = 40 * scale;
             }
-            if ((double)hspeed == 0.0 && (double)vspeed == 0.0 && (double)speed == 0.0 && sprite.AnimationSequence == 1 && !explode)
+            if (hspeed == 0.0 && vspeed == 0.0 && speed == 0.0 && sprite.AnimationSequence == 1 && !explode)
             {
                 detonationTime = 0.25f;
             }
-            if (Layer.IsTileRowSolid(Location.Y + CollisionBox.Y1 - 1f, Location.X + CollisionBox.X1, Location.X + CollisionBox.X2, vspeed > 0f) && (double)vspeed < 0.0)
+            if (Layer.IsTileRowSolid(Location.Y + CollisionBox.Y1 - 1f, Location.X + CollisionBox.X1, Location.X + CollisionBox.X2, vspeed > 0f) && vspeed < 0.0)
             {
                 angleType = false;
                 directType = false;
                 vspeed = 0f - vspeed;
             }
-            if ((Layer.IsTileColumnSolid(Location.X + CollisionBox.X2 + 1f, Location.Y + CollisionBox.Y1, Location.Y + CollisionBox.Y2) && (double)hspeed > 0.0) || (Layer.IsTileColumnSolid(Location.X + CollisionBox.X1 - 1f, Location.Y + CollisionBox.Y1, Location.Y + CollisionBox.Y2) && (double)hspeed < 0.0))
+            if ((Layer.IsTileColumnSolid(Location.X + CollisionBox.X2 + 1f, Location.Y + CollisionBox.Y1, Location.Y + CollisionBox.Y2) && hspeed > 0.0) || (Layer.IsTileColumnSolid(Location.X + CollisionBox.X1 - 1f, Location.Y + CollisionBox.Y1, Location.Y + CollisionBox.Y2) && hspeed < 0.0))
             {
                 angleType = false;
                 directType = false;
@@ -222,7 +222,7 @@ namespace TinyBarbarianDX
                         blast.sheet = Game1.instance.objects16x16;
                         blast.spriteSeq = 34;
                         blast.angle = 360 / 6 * i + angleJitter;
-                        blast.speed = Core.RandomFloat(55f, 70f) * (float)scale;
+                        blast.speed = Core.RandomFloat(55f, 70f) * scale;
                         if (i == 6 - 1)
                         {
                             blast.Location = Location;
@@ -244,7 +244,7 @@ namespace TinyBarbarianDX
                         smoke.sheet = Game1.instance.objects16x16;
                         smoke.spriteSeq = 11;
                         smoke.angle = 240 + 4 * j;
-                        smoke.speed = Core.RandomFloat(40f, 60f) * (float)scale;
+                        smoke.speed = Core.RandomFloat(40f, 60f) * scale;
                         smoke.alpha = 275f;
                         smoke.alphaDecay = Core.RandomFloatRange(250f, 350f);
                         int smokeIndex = Core.GameObjects.AddGameObject(ref smoke, Layer);
@@ -272,7 +272,7 @@ namespace TinyBarbarianDX
                     Game1.instance.dmDeathBombCollection.GameObjectsList[myDeathBomb].power = new Vector2(100 * scale, -100 * scale);
                     Game1.instance.dmDeathBombCollection.GameObjectsList[myDeathBomb].id = myDeathBomb;
                 }
-                if ((double)explodeTime >= 0.09)
+                if (explodeTime >= 0.09)
                 {
                     Destroy = true;
                 }
@@ -292,8 +292,8 @@ namespace TinyBarbarianDX
             if (angleType)
             {
                 oldY = Location.Y;
-                Location.X = origin.X + (float)(vel * Math.Cos(angle) * (double)totalTime) * facing;
-                Location.Y = origin.Y - (float)((double)vel * Math.Sin(angle) * (double)totalTime - 0.5 * (double)gravity * Math.Pow(totalTime, 2.0));
+                Location.X = origin.X + (float)(vel * Math.Cos(angle) * totalTime) * facing;
+                Location.Y = origin.Y - (float)(vel * Math.Sin(angle) * totalTime - 0.5 * gravity * Math.Pow(totalTime, 2.0));
             }
             else if (directType)
             {
@@ -310,15 +310,15 @@ namespace TinyBarbarianDX
                 vspeed = (Location.Y - oldY) / time;
                 hspeed = (Location.X - oldX) / time;
             }
-            if ((double)hspeed < 0.0)
+            if (hspeed < 0.0)
             {
                 facing = -1f;
             }
-            if ((double)hspeed > 0.0)
+            if (hspeed > 0.0)
             {
                 facing = 1f;
             }
-            if ((double)facing == 1.0)
+            if (facing == 1.0)
             {
                 sprite.HorzFlip = true;
             }
