@@ -215,13 +215,7 @@ namespace Quail2D
         /// <returns></returns>
         public virtual T Load(string ResourceName)
         {
-            T Res = GetItem(ResourceName);
-            if (Res == null)
-            {
-                Res = Core.LoadResourceFromFile<T>(ResourceName);
-                if (Res != null) ItemDictionary[ResourceName] = Res;
-            }
-            return Res;
+            return Load(ResourceName, ResourceName);
         }
 
         /// <summary>

@@ -140,16 +140,7 @@ namespace TinyBarbarianDX {
                         if (deathBallSFX != null){deathBallSFX.Pause();}
                         if (swordSpinSFX != null){swordSpinSFX.Pause();}
                     }
-                    else{
-                        if (currentLevelName != "Dest"){MediaPlayer.Resume();}
-                        if (ambient != null){ambient.Resume();}
-                        if (door != null){door.Resume();}
-                        if (chargeSFX != null){chargeSFX.Resume();}
-                        if (laserSFX != null){laserSFX.Resume();}
-                        if (rumbleSFX != null){rumbleSFX.Resume();}
-                        if (deathBallSFX != null){deathBallSFX.Resume();}
-                        if (swordSpinSFX != null){swordSpinSFX.Resume();}
-                    }
+                    else{ResumeSounds();}
                 }
             }
 
@@ -174,7 +165,7 @@ namespace TinyBarbarianDX {
 
                     if (instance.menuPick && instance.menuPickHeld == false){
                         pauseMain = false;
-                        if (menuItem == 0){pauseMenu = false; if (currentLevelName != "Dest"){MediaPlayer.Resume();} if (ambient != null){ambient.Resume();} if (door != null){door.Resume();} if (chargeSFX != null){chargeSFX.Resume();} if (laserSFX != null){laserSFX.Resume();} if (rumbleSFX != null){rumbleSFX.Resume();} if (deathBallSFX != null){deathBallSFX.Resume();} if (swordSpinSFX != null){swordSpinSFX.Resume();} Core.Paused = false; jumpHeld = true; attackHeld = true; menuPick = false;}
+                        if (menuItem == 0){pauseMenu = false; ResumeSounds(); Core.Paused = false; jumpHeld = true; attackHeld = true; menuPick = false;}
                         if (menuItem == 1){pauseMain = false; optionMenu = true; menuAlpha = 0f; menuItem = 0;}
                         if (canRestart){if (menuItem == 3){ScoreDisplay(false, false, false, false); pauseMenu = false; Core.Paused = false; skipToTitle = true; treeOfWoe = false; xanadu=false; hall = false; LoadLevel("Dest");}}
                         else {if (menuItem == 2){ScoreDisplay(false, false, false, false); pauseMenu = false; Core.Paused = false; skipToTitle = true; treeOfWoe = false; xanadu=false; hall = false; LoadLevel("Dest");}}
@@ -334,6 +325,18 @@ namespace TinyBarbarianDX {
             Core.Update(gameTime);
             HandlePlatform();
             base.Update(gameTime);
+        }
+
+        // What the pause stopped starts again, whether the pause key or the pause menu's Resume ends the pause.
+        void ResumeSounds() {
+            if (currentLevelName != "Dest"){MediaPlayer.Resume();}
+            if (ambient != null){ambient.Resume();}
+            if (door != null){door.Resume();}
+            if (chargeSFX != null){chargeSFX.Resume();}
+            if (laserSFX != null){laserSFX.Resume();}
+            if (rumbleSFX != null){rumbleSFX.Resume();}
+            if (deathBallSFX != null){deathBallSFX.Resume();}
+            if (swordSpinSFX != null){swordSpinSFX.Resume();}
         }
     }
 }
