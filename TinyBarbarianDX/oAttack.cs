@@ -85,8 +85,6 @@ namespace TinyBarbarianDX
                     if (!Game1.instance.tinyBCollection.GameObjectsList[ObjectIndex].invincible
                         && !Game1.instance.tinyBCollection.GameObjectsList[ObjectIndex].hit && !Game1.instance.tinyBCollection.GameObjectsList[ObjectIndex].dead)
                     {
-                        Game1.instance.tinyBCollection.GameObjectsList[ObjectIndex].GetHit(power, this.Location);
-
                         Vector2 starLoc = Game1.instance.GetStarLoc(Game1.instance.tinyBCollection.GameObjectsList[ObjectIndex].Location, this.Location,
                             Game1.instance.tinyBCollection.GameObjectsList[ObjectIndex].CollisionBox, this.CollisionBox);
 
@@ -95,7 +93,7 @@ namespace TinyBarbarianDX
                             //this angle isn't flipped
                             float angle = MathHelper.ToDegrees((float)Math.Atan2(starLoc.Y - this.Location.Y, starLoc.X - this.Location.X));
                             //position radius away from center at angle
-                            Vector2 radiusLoc = new Vector2(this.Location.X + (float)Math.Cos(MathHelper.ToRadians(angle)) * radius, this.Location.Y + (float)Math.Sin(MathHelper.ToRadians(angle)) * radius * scale);
+                            Vector2 radiusLoc = new Vector2(this.Location.X + (float)Math.Cos(MathHelper.ToRadians(angle)) * radius, this.Location.Y + (float)Math.Sin(MathHelper.ToRadians(angle)) * radius);
 
                             if(starLoc.X < this.Location.X && starLoc.X < radiusLoc.X)
                                 return;
@@ -107,6 +105,7 @@ namespace TinyBarbarianDX
                                 return;
                         }
 
+                        Game1.instance.tinyBCollection.GameObjectsList[ObjectIndex].GetHit(power, this.Location);
                         oHitStar hs = new oHitStar()
                         {
                             Location = starLoc
@@ -130,10 +129,6 @@ namespace TinyBarbarianDX
                 {
                     if(pushBack > 0 && Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].attackNum != hitNum && Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].hurtful)
                     {
-                        Game1.SFX.Play(Game1.SFX.attackDeflected);
-
-                        
-                        hitNum = Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].attackNum;
                         Vector2 starLoc = Game1.instance.GetStarLoc(Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].Location, this.Location,
                             Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].CollisionBox, this.CollisionBox);
 
@@ -142,7 +137,7 @@ namespace TinyBarbarianDX
                             //this angle isn't flipped
                             float angle = MathHelper.ToDegrees((float)Math.Atan2(starLoc.Y - this.Location.Y, starLoc.X - this.Location.X));
                             //position radius away from center at angle
-                            Vector2 radiusLoc = new Vector2(this.Location.X + (float)Math.Cos(MathHelper.ToRadians(angle)) * radius, this.Location.Y + (float)Math.Sin(MathHelper.ToRadians(angle)) * radius * scale);
+                            Vector2 radiusLoc = new Vector2(this.Location.X + (float)Math.Cos(MathHelper.ToRadians(angle)) * radius, this.Location.Y + (float)Math.Sin(MathHelper.ToRadians(angle)) * radius);
 
                             if (starLoc.X < this.Location.X && starLoc.X < radiusLoc.X)
                                 return;
@@ -154,6 +149,8 @@ namespace TinyBarbarianDX
                                 return;
                         }
 
+                        Game1.SFX.Play(Game1.SFX.attackDeflected);
+                        hitNum = Game1.instance.swordBoxCollection.GameObjectsList[ObjectIndex].attackNum;
                         oHitStar hs = new oHitStar()
                         {
                             Location = starLoc
