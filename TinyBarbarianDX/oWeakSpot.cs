@@ -44,6 +44,7 @@ namespace TinyBarbarianDX
         void Update()
         {
             handled = false;
+            hit = false;
 
             //attackNum keeps track of attacks so double hits dont occur. This one breaks the weakspot free of todamage attack.
             if (hurtful && attackNum == oldAttackNum)
