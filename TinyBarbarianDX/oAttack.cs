@@ -22,7 +22,6 @@ namespace TinyBarbarianDX
         public float pushBack;
         int hitNum;
 
-        int scale;
         public Vector2 masterLoc;
         bool handled;
         public bool circle;
@@ -31,7 +30,6 @@ namespace TinyBarbarianDX
         void Initialize()
         {
             oldAttackNum = -1;
-            scale = Game1.instance.scale;
             hitNum = -1;
 
 
